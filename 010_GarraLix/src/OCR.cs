@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Diagnostics;
 using System.IO;
 using System.Xml;
+using eDocDefinitions;
 
 namespace GarraLix
 {
