@@ -6,7 +6,7 @@ namespace BaseOCRLib
 {
     public enum wsLogLevel
     {
-        wsInfo, wsWarning, wsError
+        wsLogMessage, wsLogWarning, wsLogError
     }
 
     public class SPSInfo
@@ -57,9 +57,9 @@ namespace BaseOCRLib
             get { return mInputDir; }
             set
             {
-                // Ensures a trailing backslash so file names can be appended directly; null and ""
+                // Ensures a trailing separator so file names can be appended directly; null and ""
                 // are stored unchanged.
-                if (!string.IsNullOrEmpty(value) && !value.EndsWith("\\")) value = value + "\\";
+                if (!string.IsNullOrEmpty(value) && !value.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())) value = value + System.IO.Path.DirectorySeparatorChar;
                 mInputDir = value;
             }
         }
@@ -127,7 +127,7 @@ namespace BaseOCRLib
             {
                 if (!string.IsNullOrEmpty(value))
                 {
-                    if (!value.EndsWith("\\")) value = value + @"\";
+                    if (!value.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())) value = value + System.IO.Path.DirectorySeparatorChar;
                 }
                 mTemporaryRootPath = value;
             }

@@ -20,9 +20,8 @@ namespace ZalleNo
         private String tessDataPath = "";
 
         public LorlevoOCR() {
-            tessDataPath = Assembly.GetExecutingAssembly().CodeBase;
-            tessDataPath = tessDataPath.Substring(8).Replace("/", @"\");
-            tessDataPath = tessDataPath.Substring(0,tessDataPath.LastIndexOf(@"\")) + @"\tessdata";
+            tessDataPath = Assembly.GetExecutingAssembly().Location;
+            tessDataPath = Path.Combine(Path.GetDirectoryName(tessDataPath), "tessdata");
         }
 
         public LorlevoOCR(string pathTessData){
@@ -89,7 +88,7 @@ namespace ZalleNo
             {
                 // Arabic is not combined with another language in one engine. The engine loads
                 // only lang1 here, and ProcessImage runs a second pass with lang2.
-                if(lang1 == LorlevoLanguage.Arabic || lang2 == LorlevoLanguage.Arabic)
+                if(lang1 == LorlevoLanguage.wl_ARABIC || lang2 == LorlevoLanguage.wl_ARABIC)
                     mEngArabic = true;
                 else
                     tess_lang += "+" + OCR.GetLanguageName(lang2);
@@ -107,8 +106,7 @@ namespace ZalleNo
         }
 
         /// <summary>
-        /// InitEngine must have been called first, or engine is null. With the Arabic pairing, the
-        /// engine is left loaded with lang2 only once this returns.
+        /// InitEngine must have been called first, or engine is null.
         /// </summary>
         public OCRResult ProcessImage(string imgPath, OcrType resultType, bool includeConfidence)
         {
@@ -140,13 +138,12 @@ namespace ZalleNo
                     }
                 }
 
-                // Reuses the same Pix for the second-language pass. The first page must already be
-                // disposed, because the engine allows only one page at a time.
+                // Reuses the same Pix for the second-language pass, in an engine of its own, so the
+                // first one keeps lang1 for later pages.
                 if (mEngArabic)
                 {
-                    CloseEngine();
-                    InitEngine(mLang2, mLang2);
-                    using (var page = engine.Process(img))
+                    using (var engine2 = new TesseractEngine(tessDataPath, OCR.GetLanguageName(mLang2), EngineMode.Default))
+                    using (var page = engine2.Process(img))
                     {
                         retOCR.secondwords = HOCRToWords(page.GetHOCRText(0));
                     }
@@ -204,7 +201,11 @@ namespace ZalleNo
 
     }
 
-
+    /// <summary>
+    /// Output kinds for recognition: plain text, hOCR, or both.
+    /// </summary>
+    public enum OcrType { otText, otHOCR, otBoth };
+    public enum ResolutionType { rtOCR, rtScreen, rtMinimalImageResolution }
 
 
 

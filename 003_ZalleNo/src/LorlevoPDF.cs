@@ -21,43 +21,23 @@ namespace ZalleNo
 
         private string mOutputPath;
 
-        private const int CSIDL_FONTS = 0x0014;
-       
         iTextSharp.text.Document document;
         iTextSharp.text.pdf.PdfWriter writer;
 
-        
         /// <summary>
-        /// Resolves a shell special folder such as the Windows font folder through the Win32 API.
-        /// </summary>
-        [System.Runtime.InteropServices.DllImport("shell32.dll",
-        EntryPoint = "SHGetFolderPath")]
-        private static extern int SHGetFolderPath(IntPtr hwndOwner,
-        int nFolder,
-        IntPtr hToken,
-        uint dwFlags,
-        [System.Runtime.InteropServices.Out] 
-        System.Text.StringBuilder pszPath);
-
-        /// <summary>
-        /// The return code of SHGetFolderPath is ignored, so on failure this returns whatever the
-        /// builder holds and the font paths built from it will not exist.
+        /// The font folder of the system (under Mono, ~/.fonts).
         /// </summary>
         public static string GetFontFolderPath()
         {
-            System.Text.StringBuilder szPath = new System.Text.StringBuilder();
-            
-            SHGetFolderPath(IntPtr.Zero, 
-              CSIDL_FONTS, 
-              IntPtr.Zero, 
-              0, 
-              szPath);
-            
-            return szPath.ToString();
-            
+            return Environment.GetFolderPath(Environment.SpecialFolder.Fonts);
         }
-  
-       
+
+        // The iTextSharp port reads images from bytes only.
+        private static byte[] ImageBytes(System.Drawing.Image image, ImageFormat format)
+        {
+            using (MemoryStream ms = new MemoryStream()) { image.Save(ms, format); return ms.ToArray(); }
+        }
+
         /// <summary>
         /// Only stores the path; the file is created in BeginWrite.
         /// </summary>
@@ -195,6 +175,8 @@ namespace ZalleNo
                                 // page. The word coordinates are mapped using the OCR image's
                                 // width, so both images must cover the same area.
                                 origImage = (Bitmap)System.Drawing.Image.FromFile(iSet.OriginalImage);
+                                // libgdiplus (Mono) writes no resolution into TIFF and JPEG files; the set keeps the source's.
+                                if (origImage.VerticalResolution == 0) origImage.SetResolution(iSet.HResolution, iSet.VResolution);
                                 if (watermark1 != "") { 
                                     ImageHelper wmHelper = new ImageHelper();
                                     wmHelper.SetWaterMark(origImage, watermark1, watermark2);
@@ -258,7 +240,7 @@ namespace ZalleNo
                     // Converts pixels to points at 72 points per inch. For example, a 300 dpi scan
                     // gives 72/300*100 = 24 percent, so 2480 pixels become 595 points.
                     float verticalScaleImg = 72 / ocrImage.VerticalResolution*100;
-                    iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(ocrImage, ifmt);
+                    iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(ImageBytes(ocrImage, ifmt));
                   
                     //the ocrImage is sacled with the same scale that the original image was scaled (vertically) 
                     //We assume that the both images are aligned                   
@@ -295,42 +277,41 @@ namespace ZalleNo
                     // A wide-coverage Unicode font is preferred when installed. Otherwise a
                     // language-specific font is looked up in the tessdata folder next to the
                     // assembly, and Arial is the last fallback.
-                    string fisPath = fisFolder+"\\arialuni.ttf";
+                    string fisPath = Path.Combine(fisFolder, "arialuni.ttf");
                     
                     if (!File.Exists(fisPath))
                     {
-                        string path = System.Reflection.Assembly.GetExecutingAssembly().CodeBase;
-                        path = path.Substring(8).Replace("/", "\\");
-                        path = path.Substring(0, path.LastIndexOf("\\"));
+                        string path = System.Reflection.Assembly.GetExecutingAssembly().Location;
+                        path = Path.GetDirectoryName(path);
                          
-                        fisPath =path+ "\\tessdata\\";
+                        fisPath = Path.Combine(path, "tessdata") + Path.DirectorySeparatorChar;
                         if (!ocrDataExist)
-                            fisPath = fisFolder+"\\arial.ttf";
+                            fisPath = Path.Combine(fisFolder, "arial.ttf");
                         else
                         {
-                            if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.cht || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.cht)
+                            if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_TRADITIONAL || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_TRADITIONAL)
                             {
                                 fisPath += "mingliu.ttf";
                             }
-                            else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.chs || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.chs)
+                            else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_SIMPLIFIED || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_SIMPLIFIED)
                             {
                                 fisPath += "simsun.ttf";
                             }
-                            else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.mya || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.mya)
+                            else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_BURMESE || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_BURMESE)
                             {
                                 fisPath += "unbom.ttf";
                             }
-                            else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.tha || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.tha)
+                            else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_THAI || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_THAI)
                             {
                                 fisPath += "kinnari.ttf";
                             }
                                         
                             else
-                                fisPath = fisFolder+"\\arial.ttf"; 
+                                fisPath = Path.Combine(fisFolder, "arial.ttf"); 
                         }
 
                         if (!File.Exists(fisPath))
-                            fisPath = fisFolder+"\\arial.ttf";
+                            fisPath = Path.Combine(fisFolder, "arial.ttf");
 
                     }
       
@@ -383,14 +364,14 @@ namespace ZalleNo
                                     // Urdu and Hebrew are right-aligned at the box's right edge
                                     // with RTL run direction, so the logical text order comes out
                                     // right.
-                                    if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.urd || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.urd)
+                                    if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_URDU || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_URDU)
                                     {
                                         // PDF y runs upward, so the page height minus the box top
                                         // minus the font size puts the baseline near the box
                                         // bottom.
                                         iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT, new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
                                     }
-                                    else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.heb || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.heb)
+                                    else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_HEBREW || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_HEBREW)
                                     {
                                         iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT,
                         new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
@@ -448,11 +429,11 @@ namespace ZalleNo
 
                                     iTextSharp.text.Font f = new iTextSharp.text.Font(bf, currFontSizePoint, iTextSharp.text.Font.NORMAL);
 
-                                    if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.urd || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.urd)
+                                    if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_URDU || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_URDU)
                                     {
                                         iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT, new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
                                     }
-                                    else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.heb || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.heb)
+                                    else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_HEBREW || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_HEBREW)
                                     {
                                         iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT,
                         new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
@@ -578,8 +559,10 @@ namespace ZalleNo
                                 break;
                         }
                     }
+                    // libgdiplus (Mono) writes no resolution into TIFF and JPEG files: read as 96 dpi, as GDI+ does.
+                    if (bmpOriginal.VerticalResolution == 0) bmpOriginal.SetResolution(96, 96);
                     float verticalScaleImg = 72 / bmpOriginal.VerticalResolution * 100;
-                    iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(bmpOriginal, ifmt);
+                    iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(ImageBytes(bmpOriginal, ifmt));
                     img.ScalePercent(verticalScaleImg);
 
 
@@ -603,41 +586,40 @@ namespace ZalleNo
 
                     string fisFolder = GetFontFolderPath();  
 
-                        string fisPath = fisFolder+"\\arialuni.ttf";
+                        string fisPath = Path.Combine(fisFolder, "arialuni.ttf");
 
                        
                     if (!File.Exists(fisPath))
                     {
-                        string path = System.Reflection.Assembly.GetExecutingAssembly().CodeBase;
-                        path = path.Substring(8).Replace("/", "\\");
-                        path = path.Substring(0, path.LastIndexOf("\\"));
-                        fisPath = path+"\\tessdata\\";
+                        string path = System.Reflection.Assembly.GetExecutingAssembly().Location;
+                        path = Path.GetDirectoryName(path);
+                        fisPath = Path.Combine(path, "tessdata") + Path.DirectorySeparatorChar;
                         if (!ocrDataExist)
-                            fisPath = fisFolder+"\\arial.ttf";
+                            fisPath = Path.Combine(fisFolder, "arial.ttf");
                         else
                         {
-                            if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.cht || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.cht)
+                            if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_TRADITIONAL || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_TRADITIONAL)
                             {
                             fisPath += "mingliu.ttf";
                             }
-                            else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.chs || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.chs)
+                            else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_SIMPLIFIED || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_SIMPLIFIED)
                             {
                                 fisPath += "simsun.ttf";
                             }
-                            else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.mya || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.mya)
+                            else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_BURMESE || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_BURMESE)
                             {
                                 fisPath += "unbom.ttf";
                             }
-                            else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.tha || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.tha)
+                            else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_THAI || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_THAI)
                             {
                                 fisPath += "kinnari.ttf";
                             }
                             else
-                                fisPath = fisFolder+"\\arial.ttf"; 
+                                fisPath = Path.Combine(fisFolder, "arial.ttf"); 
                         }
 
                         if (!File.Exists(fisPath))
-                            fisPath = fisFolder+"\\arial.ttf";
+                            fisPath = Path.Combine(fisFolder, "arial.ttf");
                     }
 
                     iTextSharp.text.pdf.BaseFont bf = iTextSharp.text.pdf.BaseFont.CreateFont(fisPath, BaseFont.IDENTITY_H, BaseFont.EMBEDDED);
@@ -680,11 +662,11 @@ namespace ZalleNo
 
                                     iTextSharp.text.Font f = new iTextSharp.text.Font(bf, currFontSizePoint, iTextSharp.text.Font.NORMAL);
 
-                                    if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.urd || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.urd)
+                                    if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_URDU || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_URDU)
                                     {
                                         iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT, new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
                                     }
-                                    else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.heb || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.heb)
+                                    else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_HEBREW || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_HEBREW)
                                     {
                                         iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT,
                                                 new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);

@@ -59,10 +59,9 @@ namespace LanreNex {
 
         #region ClearTemporaryFiles
         private void ClearTemporaryFiles() {
-            string sFile = System.Reflection.Assembly.GetExecutingAssembly().CodeBase;
-            sFile = sFile.Substring(8).Replace("/", "\\");
+            string sFile = System.Reflection.Assembly.GetExecutingAssembly().Location;
             // Cut back to the assembly's folder, then point at its Temporary subfolder.
-            sFile = sFile.Substring(0, sFile.LastIndexOf("\\")) + "\\Temporary";
+            sFile = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(sFile), "Temporary");
 
             try {
                 string[] files = System.IO.Directory.GetFiles(sFile);
@@ -149,7 +148,7 @@ namespace LanreNex {
         #region spooler_OnLog
         private void spooler_OnLog(string sInfo, wsLogLevel level) {
             // With LogLevel other than "1", only ERROR entries are written.
-            if (mLogAllEvents == false && level != wsLogLevel.ERROR) return;
+            if (mLogAllEvents == false && level != wsLogLevel.wsLogError) return;
             // Separate lock so logging never waits on queue access.
             lock (this.loglocker) {
                 globfuncs.WriteToLog(mLogAllEvents, sInfo, level);

@@ -73,5 +73,7 @@ namespace eDocDefinitions
     wl_TAMIL,
     wl_TELUGU,
     wl_THAI,
+    wl_BURMESE,
+    wl_URDU,
   }
 }

@@ -20,7 +20,7 @@ namespace InstallCompleter
         static void Main(string[] args)
         {
             sPath = Assembly.GetExecutingAssembly().Location;
-            sPath = sPath.Substring(0, sPath.LastIndexOf("\\") + 1);
+            sPath = sPath.Substring(0, sPath.LastIndexOf(Fix64Redirection.gslash) + 1);
 
             SetArguments();
 
@@ -138,10 +138,10 @@ namespace InstallCompleter
         {
             foreach (string sRootDir in Directory.GetDirectories(sRoot))
             {
-                if (sRootDir.ToLower() == "temporary" | sRootDir.ToLower() == "log")
+                if (Path.GetFileName(sRootDir).ToLower() == "temporary" | Path.GetFileName(sRootDir).ToLower() == "log")
                 {
-                    DeleteAll(sRootDir);
                     DeleteLogAndTempFiles(sRootDir);
+                    DeleteAll(sRootDir);
                 }
             }
         }
@@ -204,10 +204,11 @@ namespace InstallCompleter
         static void RemoveLicenseFile()
         {
             string sPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            if (sPath == "") sPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
-            if (!sPath.EndsWith("\\")) sPath = sPath + "\\";
+            if (!sPath.EndsWith(Fix64Redirection.gslash)) sPath = sPath + Fix64Redirection.gslash;
 
-            sPath = sPath + "Lorlevo Information Solutions" + "\\Lorlevo License Manager 2013" + "\\";
+            sPath = sPath + "Lorlevo Information Solutions" + Fix64Redirection.gslash + "Lorlevo License Manager 2013" + Fix64Redirection.gslash;
 
             if (!File.Exists(sPath + "LorlevoLicenseManager2013.exe"))
             {
@@ -232,7 +233,7 @@ namespace InstallCompleter
                         xmlDoc.Save(sPath + "products.xml");
                     }
                 }
-                if (File.Exists(sPath + "\\images\\" + sLicenseFile)) File.Delete(sPath + "\\images\\" + sLicenseFile);
+                if (File.Exists(Path.Combine(sPath, "images", sLicenseFile))) File.Delete(Path.Combine(sPath, "images", sLicenseFile));
             }
             catch
             {
@@ -285,10 +286,11 @@ namespace InstallCompleter
                 return false;
             }
             string sPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            if (sPath == "") sPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
-            if (!sPath.EndsWith("\\")) sPath = sPath + "\\";
+            if (!sPath.EndsWith(Fix64Redirection.gslash)) sPath = sPath + Fix64Redirection.gslash;
 
-            sPath = sPath + "Lorlevo Information Solutions" + "\\Lorlevo License Manager 2013" + "\\";
+            sPath = sPath + "Lorlevo Information Solutions" + Fix64Redirection.gslash + "Lorlevo License Manager 2013" + Fix64Redirection.gslash;
 
             if (!File.Exists(sPath + "LorlevoLicenseManager2013.exe"))
             {
@@ -301,7 +303,9 @@ namespace InstallCompleter
             string sLogoFile = sLicenseFile;
             string sSetupLogoFile = "lg" + sLicenseFile.Substring(2);
 
-            string sLicFile = Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\syswcr.tsp";
+            string sLicFile = Environment.GetFolderPath(Environment.SpecialFolder.System);
+            if (sLicFile == "") sLicFile = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            sLicFile = Path.Combine(sLicFile, "syswcr.tsp");
 
             ProductInfo productInfo = new ProductInfo();
             productInfo.Info = sLicFile;
@@ -379,8 +383,8 @@ namespace InstallCompleter
                 sw.Flush();
                 sw.Close();
             }
-            if (!Directory.Exists(sPath + "\\images")) Directory.CreateDirectory(sPath + "\\images");
-            File.Copy(Program.sPath + sLogoFile, sPath + "\\images\\" + sLogoFile, true);
+            if (!Directory.Exists(Path.Combine(sPath, "images"))) Directory.CreateDirectory(Path.Combine(sPath, "images"));
+            File.Copy(Program.sPath + sLogoFile, Path.Combine(sPath, "images", sLogoFile), true);
 
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.Load(sPath + "products.xml");

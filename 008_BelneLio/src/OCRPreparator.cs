@@ -22,8 +22,8 @@ namespace BelneLio
             set
             {
                 mTempPath = value;
-                if (!string.IsNullOrEmpty(mTempPath) && !mTempPath.EndsWith("\\"))
-                    mTempPath += "\\";
+                if (!string.IsNullOrEmpty(mTempPath) && !mTempPath.EndsWith(Fix64Redirection.gslash))
+                    mTempPath += Fix64Redirection.gslash;
             }
         }
 
@@ -171,7 +171,7 @@ namespace BelneLio
                                     try
                                     {
                                         //OCR
-                                        OCRResult attrs = ocrEngine.ProcessImage(tempFile2, OcrType.TextOnly, false);
+                                        OCRResult attrs = ocrEngine.ProcessImage(tempFile2, OcrType.otHOCR, false);
                                         //write output
                                         try
                                         {
@@ -308,7 +308,7 @@ namespace BelneLio
                                 OCRResult attrs = null;
                                 try
                                 {                                    
-                                    attrs = ocrEngine.ProcessImage(currentImages.OcrImage, OcrType.TextOnly, false);
+                                    attrs = ocrEngine.ProcessImage(currentImages.OcrImage, OcrType.otHOCR, false);
                                 }
                                 catch (Exception e)
                                 {
@@ -412,9 +412,9 @@ namespace BelneLio
             ImageSet image = new ImageSet();
             imagesToBeProcessed.Add(image);
             //Get output names
-            image.OriginalImage = TemporaryPath + @"\c_" + Path.GetFileNameWithoutExtension(sFile) + "_" + "0" + extension;
+            image.OriginalImage = TemporaryPath + "c_" + Path.GetFileNameWithoutExtension(sFile) + "_" + "0" + extension;
 
-            image.OcrImage = TemporaryPath + @"\o_" + Path.GetFileNameWithoutExtension(sFile) + "_" + "0" + extension;
+            image.OcrImage = TemporaryPath + "o_" + Path.GetFileNameWithoutExtension(sFile) + "_" + "0" + extension;
 
             if (originalExtension.StartsWith(".tif"))
             {
@@ -426,8 +426,8 @@ namespace BelneLio
                         if (i > 0)
                         {
                             image = new ImageSet();
-                            image.OriginalImage = TemporaryPath + @"\c_" + Path.GetFileNameWithoutExtension(sFile) + "_" + i.ToString() + extension;
-                            image.OcrImage = TemporaryPath + @"\o_" + Path.GetFileNameWithoutExtension(sFile) + "_" + i.ToString() + extension;
+                            image.OriginalImage = TemporaryPath + "c_" + Path.GetFileNameWithoutExtension(sFile) + "_" + i.ToString() + extension;
+                            image.OcrImage = TemporaryPath + "o_" + Path.GetFileNameWithoutExtension(sFile) + "_" + i.ToString() + extension;
                             imagesToBeProcessed.Add(image);
                         }
                         tiffImage.SelectActiveFrame(FrameDimension.Page, i);

@@ -12,6 +12,15 @@ using Microsoft.SharePoint.Utilities;
 
 namespace TellaTra
 {
+    /// <summary>
+    /// Callbacks that queue work: a single controlled file, a folder or whole site to merge into
+    /// one output, or an unattended file without a user token.
+    /// </summary>
+    public delegate void AddControlledItemEvent(string requestID, Guid siteID, Guid webID, string fileRelativeURL, string ocrLang1, string ocrLang2, Boolean convertIfContainsText, Boolean overwrite, string newFileName, Byte[] userToken);
+    public delegate void AddMergeFolderEvent(Guid siteID, Guid webID, string folderRelativeURL, string ocrLang1, string ocrLang2, bool convertIfContainsText, bool overwrite, bool recursive, string convertedFileName, Byte[] userToken);
+    public delegate void AddMergeSiteEvent(Guid siteID, Guid webID, string ocrLang1, string ocrLang2, bool convertIfContainsText, bool overwrite, bool recursive, string convertedFileName, Byte[] userToken);
+    public delegate void AddUnattendedItemEvent(string requestID, Guid siteID, Guid webID, string fileRelativeURL, string ocrLang1, string ocrLang2, Boolean convertIfContainsText, string newFileName);
+
     public class svcSPOCRService : System.ServiceProcess.ServiceBase
     {
         private const string mergeJob = "Lorlevo OCR Merge";
@@ -53,22 +62,21 @@ namespace TellaTra
 
             this.endpoint = new EndpointAddress(new Uri(sPath));
 
-            this.binding = new WSHttpBinding();
+            this.binding = new WSHttpBinding(SecurityMode.None);
             (this.binding as WSHttpBinding).MaxReceivedMessageSize = 2147483647;
 
-            sPath = System.Reflection.Assembly.GetExecutingAssembly().CodeBase;
-            sPath = sPath.Substring(8).Replace(@"/", @"\");
-            sPath = sPath.Substring(0, sPath.LastIndexOf(@"\"));
-            mTemporaryPath = sPath + @"\Temporary\";
+            sPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+            sPath = sPath.Substring(0, sPath.LastIndexOf(Path.DirectorySeparatorChar));
+            mTemporaryPath = Path.Combine(sPath, "Temporary") + Path.DirectorySeparatorChar;
             if (!System.IO.Directory.Exists(mTemporaryPath)) System.IO.Directory.CreateDirectory(mTemporaryPath);
 
-            mLogPath = sPath+ @"\Log\";
+            mLogPath = Path.Combine(sPath, "Log") + Path.DirectorySeparatorChar;
             if (!System.IO.Directory.Exists(mLogPath)) System.IO.Directory.CreateDirectory(mLogPath);
 
-            mInPath =  mTemporaryPath + @"in\";
+            mInPath =  mTemporaryPath + "in" + Path.DirectorySeparatorChar;
             if (!System.IO.Directory.Exists(mInPath)) System.IO.Directory.CreateDirectory(mInPath);
 
-            mOutPath =  mTemporaryPath + @"out\";
+            mOutPath =  mTemporaryPath + "out" + Path.DirectorySeparatorChar;
             if (!System.IO.Directory.Exists(mOutPath)) System.IO.Directory.CreateDirectory(mOutPath);
 
             ocrTimer = new System.Timers.Timer();
@@ -246,14 +254,14 @@ namespace TellaTra
             try
             {
                 this.spooler = new wcfSPOCR();
-                this.spooler.OnLog += new TellaTra.wcfSPOCR.LogEvent(this.WriteToLog);
-                this.spooler.OnSetLogLevel += new TellaTra.wcfSPOCR.SetLogLevelEvent(spooler_OnSetLogLevel);
-                this.spooler.OnAddControlledItem += new wcfSPOCR.AddControlledItemEvent(spooler_OnAddControlledItem);
-                this.spooler.OnControlledItemReady += new wcfSPOCR.ConvertStatusEvent(spooler_OnControlledItemReady);
-                this.spooler.OnAddUnattendedItem += new wcfSPOCR.AddUnattendedItemEvent(spooler_OnAddUnattendedItem);
-                this.spooler.OnAddMergeFolder += new wcfSPOCR.AddMergeFolderEvent(spooler_OnAddMergeFolder);
-                this.spooler.OnAddMergeSite += new wcfSPOCR.AddMergeSiteEvent(spooler_OnAddMergeSite);
-                this.spooler.OnServeSiteMergeRequests += new wcfSPOCR.SiteMergeRequestsEvent(spooler_OnServeSiteMergeRequests);
+                this.spooler.OnLog += new LogEvent(this.WriteToLog);
+                this.spooler.OnSetLogLevel += new SetLogLevelEvent(spooler_OnSetLogLevel);
+                this.spooler.OnAddControlledItem += new AddControlledItemEvent(spooler_OnAddControlledItem);
+                this.spooler.OnControlledItemReady += new ConvertStatusEvent(spooler_OnControlledItemReady);
+                this.spooler.OnAddUnattendedItem += new AddUnattendedItemEvent(spooler_OnAddUnattendedItem);
+                this.spooler.OnAddMergeFolder += new AddMergeFolderEvent(spooler_OnAddMergeFolder);
+                this.spooler.OnAddMergeSite += new AddMergeSiteEvent(spooler_OnAddMergeSite);
+                this.spooler.OnServeSiteMergeRequests += new SiteMergeRequestsEvent(spooler_OnServeSiteMergeRequests);
                 // The host is given the instance itself, so every WCF call reaches this same
                 // spooler and its events. Endpoints come from the configuration file, since no
                 // base addresses are passed.
@@ -281,7 +289,7 @@ namespace TellaTra
             item.Endpoint = endpoint;
             item.OCRLanguage1 = ocrLang1;
             item.OCRLanguage2 = ocrLang2;
-            item.OnLog += new ConvertItem.LogEvent(WriteToLog);
+            item.OnLog += new LogEvent(WriteToLog);
             WriteToLog("OnAddUnattendedItem. Input: " + item.FriendlyNameForLog + "; output: " + newFileName, false);
             // Unattended items are never added to controlledQueue, so they are neither polled for
             // status nor reported through OnControlledItemReady.
@@ -366,7 +374,7 @@ namespace TellaTra
             item.MergeID = "";
             item.OCRLanguage1 = ocrLang1;
             item.OCRLanguage2 = ocrLang2;
-            item.OnLog += new ConvertItem.LogEvent(WriteToLog);
+            item.OnLog += new LogEvent(WriteToLog);
             WriteToLog("OnAddControlledItem. Input: " + item.FriendlyNameForLog + "; output: " + convertedFileName, false);
             // The poll timer is enabled before the item is queued, so polling also restarts after
             // the timer switched itself off for lack of pending items.
@@ -871,7 +879,7 @@ namespace TellaTra
             item.MergeTotal = mergeTotal;
             item.OCRLanguage1 = ocrLang1;
             item.OCRLanguage2 = ocrLang2;
-            item.OnLog += new ConvertItem.LogEvent(WriteToLog);
+            item.OnLog += new LogEvent(WriteToLog);
             WriteToLog("OnAddControlledItem. Input: " + item.FriendlyNameForLog + "; output: " + convertedFileName, false);
             ocrTimer.Enabled = true;
             lock (_queuelocker)

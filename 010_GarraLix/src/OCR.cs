@@ -483,30 +483,28 @@ namespace GarraLix
         /// </summary>
         public static String OCRIt(string filePath, List<OCRWord> resList, string sLang1, string sLang2)
         {
-            string currAsmbl = Assembly.GetExecutingAssembly().CodeBase;
-            currAsmbl = currAsmbl.Substring(8).Replace("/","\\");
-            currAsmbl = currAsmbl.Substring(0, currAsmbl.LastIndexOf("\\"));
+            string currAsmbl = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             // The ocr folder must hold tesseract.exe and its language data. Every call writes to
             // the same Temporary\result output, so calls must not overlap.
-            string sOCRFolder = currAsmbl + "\\ocr";
-            string sTempFolder = currAsmbl + "\\Temporary";
+            string sOCRFolder = Path.Combine(currAsmbl, "ocr");
+            string sTempFolder = Path.Combine(currAsmbl, "Temporary");
 
             Process ocrProc = new Process();
-            ocrProc.StartInfo.FileName = sOCRFolder + "\\tesseract.exe";
+            ocrProc.StartInfo.FileName = Path.Combine(sOCRFolder, "tesseract.exe");
             // One code gives "-l eng"; two different codes give "-l eng+deu", so the engine uses
             // both. The hocr config makes the engine emit hOCR, which is read below as
             // result.html.
             if (sLang1 == sLang2)
-                ocrProc.StartInfo.Arguments = "\"" + filePath + "\" \"" + sTempFolder + "\\result\" -l " + sLang1 + " nobatch hocr";
+                ocrProc.StartInfo.Arguments = "\"" + filePath + "\" \"" + Path.Combine(sTempFolder, "result") + "\" -l " + sLang1 + " nobatch hocr";
             else
-                ocrProc.StartInfo.Arguments = "\"" + filePath + "\" \"" + sTempFolder + "\\result\" -l " + sLang1 + "+" + sLang2 + " nobatch hocr";
+                ocrProc.StartInfo.Arguments = "\"" + filePath + "\" \"" + Path.Combine(sTempFolder, "result") + "\" -l " + sLang1 + "+" + sLang2 + " nobatch hocr";
 
             // StringDictionary.Add throws on an existing key, so an inherited TESSDATA_PREFIX is
-            // overwritten instead. The trailing backslash is part of the value.
+            // overwritten instead. The trailing separator is part of the value.
             if (ocrProc.StartInfo.EnvironmentVariables.ContainsKey("TESSDATA_PREFIX"))
-                ocrProc.StartInfo.EnvironmentVariables["TESSDATA_PREFIX"] = sOCRFolder + "\\";
+                ocrProc.StartInfo.EnvironmentVariables["TESSDATA_PREFIX"] = sOCRFolder + Path.DirectorySeparatorChar;
             else
-                ocrProc.StartInfo.EnvironmentVariables.Add("TESSDATA_PREFIX", sOCRFolder + "\\");
+                ocrProc.StartInfo.EnvironmentVariables.Add("TESSDATA_PREFIX", sOCRFolder + Path.DirectorySeparatorChar);
 
             // UseShellExecute must be false for the stream redirection and for the environment
             // variables above to take effect.
@@ -536,7 +534,7 @@ namespace GarraLix
             }
             try
             {
-                FileStream fs = new FileStream(sTempFolder + "\\result.html", FileMode.Open, FileAccess.Read);
+                FileStream fs = new FileStream(Path.Combine(sTempFolder, "result.html"), FileMode.Open, FileAccess.Read);
                 StreamReader sr = new StreamReader(fs);
                 var htmlSource = sr.ReadToEnd();
                 sr.Close();

@@ -394,7 +394,7 @@ namespace TalvaVio
             try
             {
                 EndpointAddress _endPointAddr = new EndpointAddress(new Uri(SpoolerURL));
-                Binding _binding = new WSHttpBinding();
+                Binding _binding = new WSHttpBinding(SecurityMode.None);
                 (_binding as WSHttpBinding).MaxReceivedMessageSize = Int32.MaxValue;
                 IwcfOCRListenerClient _client = new IwcfOCRListenerClient(_binding, _endPointAddr);
                 string[] langs = null;

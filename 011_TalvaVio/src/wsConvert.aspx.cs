@@ -40,7 +40,7 @@ namespace TalvaVio
         protected System.Web.UI.WebControls.Label lblError;
 
         EndpointAddress endpoint = new EndpointAddress(globfunc.SPOCRURL);
-        System.ServiceModel.Channels.Binding binding = new WSHttpBinding();
+        System.ServiceModel.Channels.Binding binding = new WSHttpBinding(SecurityMode.None);
 
         protected void Page_Load(object sender, EventArgs e)
         {

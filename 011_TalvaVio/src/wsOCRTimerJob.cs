@@ -110,10 +110,10 @@ namespace TalvaVio
         /// OCR listener and to the helper service inside SharePoint.
         /// </summary>
         EndpointAddress endpoint = new EndpointAddress(new Uri(globfunc.SpoolerURL));
-        System.ServiceModel.Channels.Binding binding = new WSHttpBinding();  // this binding is to the OCR Converter
+        System.ServiceModel.Channels.Binding binding = new WSHttpBinding(SecurityMode.None);  // this binding is to the OCR Converter
 
         EndpointAddress endpointsp = new EndpointAddress(new Uri(globfunc.SPOCRURL));
-        System.ServiceModel.Channels.Binding bindingsp = new WSHttpBinding();  // this binding is to the SP DLL that sits in SharePoint
+        System.ServiceModel.Channels.Binding bindingsp = new WSHttpBinding(SecurityMode.None);  // this binding is to the SP DLL that sits in SharePoint
 
         string wordAppName = "Word Automation Services";
         /// <summary>
@@ -122,7 +122,7 @@ namespace TalvaVio
         Guid subscribtionID = new Guid("E62506ED-D227-4328-80C1-30AA77B7BFAC"); 
 
         /// <summary>
-        /// Replaced by GetTemporaryDir on every Execute; always ends with a backslash.
+        /// Replaced by GetTemporaryDir on every Execute; always ends with a directory separator.
         /// </summary>
         string mTempPath = "";  // C:\websiocloud\temporary\
 
@@ -1146,10 +1146,10 @@ namespace TalvaVio
         private string GetTemporaryDir()
         {
             string pathTemporary = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-            if (!pathTemporary.EndsWith("\\")) pathTemporary += "\\";
-            pathTemporary += "Lorlevo Information Solutions\\Lorlevo PDF and OCR Converter for SharePoint 2013\\";
-            mLogPath = pathTemporary + @"Log\";
-            mTempPath = pathTemporary + @"temporary\";
+            if (pathTemporary == "") pathTemporary = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            pathTemporary = Path.Combine(pathTemporary, "Lorlevo Information Solutions", "Lorlevo PDF and OCR Converter for SharePoint 2013") + Path.DirectorySeparatorChar;
+            mLogPath = pathTemporary + "Log" + Path.DirectorySeparatorChar;
+            mTempPath = pathTemporary + "temporary" + Path.DirectorySeparatorChar;
             // Each "PATH=..." line naming an existing folder replaces the temp path, and the last
             // such line wins. Only the text between the first and second '=' is used.
             // "PATH=D:\ocrtemp" gives "D:\ocrtemp\".
@@ -1169,7 +1169,7 @@ namespace TalvaVio
                                 string path = arr[1].Trim();
                                 if (Directory.Exists(path))
                                 {
-                                    if (path.EndsWith("\\")) mTempPath = path; else mTempPath = path + "\\";
+                                    if (path.EndsWith(Path.DirectorySeparatorChar.ToString())) mTempPath = path; else mTempPath = path + Path.DirectorySeparatorChar;
                                 }
                             }
                         }
@@ -1180,9 +1180,9 @@ namespace TalvaVio
                     r.Close();
                 }
             }
-            mOutPath = mTempPath + @"out\";
-            mInPath = mTempPath + @"in\";
-            mConverterTempDir = mTempPath + @"converter\";
+            mOutPath = mTempPath + "out" + Path.DirectorySeparatorChar;
+            mInPath = mTempPath + "in" + Path.DirectorySeparatorChar;
+            mConverterTempDir = mTempPath + "converter" + Path.DirectorySeparatorChar;
             try
             {
                 (binding as WSHttpBinding).MaxReceivedMessageSize = 2147483647;

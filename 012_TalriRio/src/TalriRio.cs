@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using BaseOCRLib;
 using GarraLix;
+using ZalleNo;
+using LorlevoLanguage = eDocDefinitions.LorlevoLanguage;
 using System.IO;
 using System.Reflection;
 using System.Drawing.Imaging;
@@ -33,22 +35,18 @@ namespace TalriRio
         }
         private bool LanguageInstalled(LorlevoLanguage lang)
         {
-            string sAppPath = Assembly.GetExecutingAssembly().CodeBase;
-            sAppPath = sAppPath.Substring(8).Replace("/", "\\");
-            // Cuts off the assembly file name so only its folder remains; the language packs are
-            // looked up under ocr\tessdata beside it.
-            sAppPath = sAppPath.Substring(0, sAppPath.LastIndexOf("\\"));
-            string sPath = sAppPath + @"\ocr\tessdata\" + OCR.GetLanguageName(lang) + ".traineddata";
+            // Only the assembly's folder is kept; the language packs are looked up under
+            // ocr/tessdata beside it.
+            string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string sPath = Path.Combine(sAppPath, "ocr", "tessdata", OCR.GetLanguageName(lang) + ".traineddata");
             return File.Exists(sPath);
         }
         public override void SupportedLanguages(SortedDictionary<string, string> lst)
         {
             // Same folder as in LanguageInstalled, so the listed languages are exactly the ones
             // that check would accept.
-            string sAppPath = Assembly.GetExecutingAssembly().CodeBase;
-            sAppPath = sAppPath.Substring(8).Replace("/", "\\");
-            sAppPath = sAppPath.Substring(0, sAppPath.LastIndexOf("\\"));
-            string folder = sAppPath + @"\ocr\tessdata\";
+            string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string folder = Path.Combine(sAppPath, "ocr", "tessdata");
             string[] files = System.IO.Directory.GetFiles(folder, "*.traineddata");
             foreach (string s in files)
             {
@@ -115,7 +113,7 @@ namespace TalriRio
                 sl = wl;
 
             // Temporary files for the writer go into a tmp folder under the input directory.
-            MultiPagePDFOCR pdfocr = new MultiPagePDFOCR(item.convertedFile, wl, sl, "", true, item.InputDir + @"\tmp\", false, 100);
+            MultiPagePDFOCR pdfocr = new MultiPagePDFOCR(item.convertedFile, wl, sl, "", true, Path.Combine(item.InputDir, "tmp"), false, 100);
             sRes = pdfocr.BeginWrite();
             if (sRes != "OK")
                 return sRes;
@@ -295,13 +293,13 @@ namespace TalriRio
                     using (Image im = Image.FromFile(currentItem.InputDir + currentItem.inputFile))
                     {
                         iCase = 2;
-                        using (Image normalized = ImageHelper.NormalizeResolution(im, ResolutionType.PDFDEFAULT))
+                        using (Image normalized = new ImageHelper().NormalizeResolution(im, ResolutionType.rtMinimalImageResolution, false))
                         {
                             iCase = 3;
                             normalized.Save(set.OriginalImage, ImageFormat.Jpeg);
                         }
                         iCase = 4;
-                        using (Image normalized = ImageHelper.NormalizeResolution(im, ResolutionType.OCRDEFAULT))
+                        using (Image normalized = new ImageHelper().NormalizeResolution(im, ResolutionType.rtOCR, false))
                         {
                             iCase = 5;
                             normalized.Save(set.OcrImage, ImageFormat.Jpeg);
@@ -351,13 +349,13 @@ namespace TalriRio
                         // frame has to be selected first.
                         image.SelectActiveFrame(System.Drawing.Imaging.FrameDimension.Page, f);
                         iCase = 3;
-                        using (Image normalized = ImageHelper.NormalizeResolution(image, ResolutionType.PDFDEFAULT))
+                        using (Image normalized = new ImageHelper().NormalizeResolution(image, ResolutionType.rtMinimalImageResolution, false))
                         {
                             iCase = 4;
                             normalized.Save(imageSet.OriginalImage, ImageFormat.Jpeg);
                         }
                         iCase = 5;
-                        using (Image normalized = ImageHelper.NormalizeResolution(image, ResolutionType.OCRDEFAULT))
+                        using (Image normalized = new ImageHelper().NormalizeResolution(image, ResolutionType.rtOCR, false))
                         {
                             iCase = 6;
                             normalized.Save(imageSet.OcrImage, ImageFormat.Jpeg);

@@ -17,7 +17,7 @@ namespace TalvaVio.ConvertEventReceiver
         /// Automatically queues supported files added to configured libraries.
         /// </summary>
         EndpointAddress endpoint = new EndpointAddress(new Uri(globfunc.SpoolerURL));
-        Binding binding = new WSHttpBinding();
+        Binding binding = new WSHttpBinding(SecurityMode.None);
         /// <summary>
         /// Logging is off unless the receiver data is LOG; it is set in ItemAdding, so the earlier
         /// entry is never written.
@@ -193,7 +193,7 @@ namespace TalvaVio.ConvertEventReceiver
 
             // The file is opened with shared read and write so several event handlers can append
             // at the same time.
-            FileStream fs = new FileStream("c:\\LorlevoLogs\\convertevent.log", FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+            FileStream fs = new FileStream(Path.Combine(Path.GetPathRoot(Path.GetTempPath()), "LorlevoLogs", "convertevent.log"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
             StreamWriter sw=new StreamWriter(fs);
 
             sw.WriteLine(System.DateTime.Now.ToString() + ":   " + sInfo);

@@ -15,7 +15,7 @@ namespace TalvaVio.ConverterEventReceiver
     public class ConverterEventReceiver : SPItemEventReceiver
     {
         EndpointAddress endpoint = new EndpointAddress(new Uri(globfunc.SpoolerURL), new AddressHeader[0]);
-        Binding binding = new WSHttpBinding();
+        Binding binding = new WSHttpBinding(SecurityMode.None);
 
         bool mLog = false;
 
@@ -142,7 +142,7 @@ namespace TalvaVio.ConverterEventReceiver
         private void WriteToLog(String sInfo)
         {
             if (!mLog) return;
-            FileStream log = new FileStream("c:\\LorlevoLogs\\convertevent.log", FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+            FileStream log = new FileStream(Path.Combine(Path.GetPathRoot(Path.GetTempPath()), "LorlevoLogs", "convertevent.log"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
             StreamWriter stw = new StreamWriter(log);
             stw.WriteLine(System.DateTime.Now.ToString()+ ":   " + sInfo);
             

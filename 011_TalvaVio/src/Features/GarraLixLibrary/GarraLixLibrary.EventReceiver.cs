@@ -28,7 +28,7 @@ namespace TalvaVio.Features.GarraLixLibrary
                 SPSite site = properties.Feature.Parent as SPSite;
 
 
-                System.ServiceModel.Channels.Binding binding = new System.ServiceModel.WSHttpBinding();
+                System.ServiceModel.Channels.Binding binding = new System.ServiceModel.WSHttpBinding(System.ServiceModel.SecurityMode.None);
                 // The binding and address are built in code, so app.config endpoint settings are
                 // never read.
                 EndpointAddress endPointAddress = new EndpointAddress(new Uri("http://localhost:9803/WcfSPSSpooler/SPSSpooler/"));
@@ -67,7 +67,7 @@ namespace TalvaVio.Features.GarraLixLibrary
             {
                 SPSite site = properties.Feature.Parent as SPSite;
 
-                System.ServiceModel.Channels.Binding binding = new System.ServiceModel.WSHttpBinding();
+                System.ServiceModel.Channels.Binding binding = new System.ServiceModel.WSHttpBinding(System.ServiceModel.SecurityMode.None);
                 EndpointAddress endPointAddress = new EndpointAddress(new Uri("http://localhost:9803/WcfSPSSpooler/SPSSpooler/"));
                 SPSSpoolerClient client = new SPSSpoolerClient(binding, endPointAddress);
 

@@ -44,7 +44,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
         /// service clients.
         /// </summary>
         EndpointAddress endpoint = new EndpointAddress(new Uri(globfunc.SPOCRURL));
-        Binding binding = new WSHttpBinding();
+        Binding binding = new WSHttpBinding(SecurityMode.None);
         protected void Page_Load(object sender, EventArgs e)
         {
             // Once a conversion has started, each postback only polls status; the buttons are not

@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Threading;
+using BelneLio;
+using Xunit;
+
+namespace Tests
+{
+    // Starts the PDF renderer stand-in and BelneLio under mono-service as the README says, and stops them.
+    public class BelneLioService : IDisposable
+    {
+        public const string Address = "http://localhost:9805/BelneLio/wcfOCRListener/";
+        private readonly Process converter;
+        private readonly Process service;
+        private readonly string lockFile = Path.Combine(Path.GetTempPath(), "belnelio-" + Guid.NewGuid().ToString("N") + ".lock");
+
+        public BelneLioService()
+        {
+            // tests/bin/CONFIG/net48 -> the repository and the build configuration.
+            string bin = Path.GetDirectoryName(typeof(BelneLioService).Assembly.Location);
+            string config = Path.GetFileName(Path.GetDirectoryName(bin));
+            string root = bin;
+            while (!File.Exists(Path.Combine(root, "Lorlevo.slnx"))) root = Path.GetDirectoryName(root);
+
+            string converterDir = Path.Combine(root, "stubs", "PdfConverter", "bin", config, "net48");
+            converter = Process.Start(new ProcessStartInfo("mono", "PdfConverter.exe") { WorkingDirectory = converterDir, UseShellExecute = false });
+            string serviceDir = Path.Combine(root, "008_BelneLio", "bin", config, "net48");
+            service = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:" + lockFile + " -d:" + serviceDir + " BelneLio.exe") { UseShellExecute = false });
+
+            for (int i = 0; ; i++)
+            {
+                try { Call(c => c.GetItemsInProgressCount()); break; }
+                catch (Exception) when (i < 60) { Thread.Sleep(1000); }
+            }
+        }
+
+        public T Call<T>(Func<IwcfOCRListener, T> call)
+        {
+            ChannelFactory<IwcfOCRListener> factory = new ChannelFactory<IwcfOCRListener>(
+                new WSHttpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue }, new EndpointAddress(Address));
+            try { return call(factory.CreateChannel()); }
+            finally { factory.Abort(); }
+        }
+
+        public void Call(Action<IwcfOCRListener> call) { Call(c => { call(c); return 0; }); }
+
+        // Polls NextReadyItem until the caller has `count` documents.
+        public List<ConvertedDocument> WaitForDocuments(string callerID, int count)
+        {
+            List<ConvertedDocument> docs = new List<ConvertedDocument>();
+            for (int i = 0; i < 240 && docs.Count < count; i++)
+            {
+                ConvertedDocument doc = Call(c => c.NextReadyItem(callerID));
+                if (doc != null) docs.Add(doc); else Thread.Sleep(1000);
+            }
+            Assert.Equal(count, docs.Count);
+            return docs;
+        }
+
+        public void Dispose()
+        {
+            if (File.Exists(lockFile)) Pages.Run("kill", File.ReadAllText(lockFile).Trim());
+            if (!service.WaitForExit(15000)) service.Kill();
+            converter.Kill();
+            converter.WaitForExit(5000);
+            File.Delete(lockFile);
+        }
+    }
+
+    [CollectionDefinition("BelneLio service")]
+    public class BelneLioCollection : ICollectionFixture<BelneLioService> { }
+
+    [Collection("BelneLio service")]
+    public class BelneLioTests : IDisposable
+    {
+        private readonly BelneLioService svc;
+        private readonly string dir = Pages.TempDir();
+        private readonly string caller = Guid.NewGuid().ToString();
+
+        public BelneLioTests(BelneLioService svc) { this.svc = svc; }
+
+        public void Dispose() { try { Directory.Delete(dir, true); } catch { } }
+
+        private void ConvertFile(string input, string output, bool convertIfAlreadyContainsText = true, string mergeID = "", int mergeTotal = 0, int mergeOrder = 0)
+        {
+            svc.Call(c => c.ConvertFile(caller, input, output, Path.GetFileName(input), "English", "ENGLISH",
+                convertIfAlreadyContainsText, false, mergeID, mergeTotal, mergeOrder));
+        }
+
+        private static void AssertConverted(ConvertedDocument doc, string input, string output, params string[] pageTexts)
+        {
+            Assert.True(doc.ConvertStatus, doc.ErrorMessage);
+            Assert.Equal(input, doc.OriginPath);
+            Assert.Equal(output, doc.ResultPath);
+            Assert.Equal(pageTexts.Length, Pages.PdfPages(output));
+            string[] pages = Pages.PdfText(output).Split('\f');
+            for (int i = 0; i < pageTexts.Length; i++)
+                Assert.Contains(pageTexts[i], pages[i]);
+        }
+
+        [Fact]
+        public void ConvertFileOfPngAndTwoPageTiff()
+        {
+            string png = Pages.Save(dir, "letter.png", "PAYMENT RECEIVED TODAY");
+            string tif = Pages.SaveTiff(dir, "scan.tif", "FIRST PAGE HELLO", "SECOND PAGE WORLD");
+            ConvertFile(png, Path.Combine(dir, "letter.pdf"));
+            ConvertFile(tif, Path.Combine(dir, "scan.pdf"));
+
+            List<ConvertedDocument> docs = svc.WaitForDocuments(caller, 2);
+            AssertConverted(docs.Single(d => d.OriginPath == png), png, Path.Combine(dir, "letter.pdf"), "PAYMENT RECEIVED TODAY");
+            AssertConverted(docs.Single(d => d.OriginPath == tif), tif, Path.Combine(dir, "scan.pdf"), "FIRST PAGE HELLO", "SECOND PAGE WORLD");
+            Assert.Null(svc.Call(c => c.NextReadyItem(caller)));
+        }
+
+        // PDF input goes through the renderer; one that holds text is left alone when the caller says so.
+        [Fact]
+        public void ConvertFileOfPdf()
+        {
+            string scanned = Pages.ImagePdf(dir, "scanned.pdf", "ORDER NUMBER SEVEN", "DELIVERY ADDRESS");
+            string withText = Pages.TextPdf(dir, "typed.pdf", "This document already holds text.");
+            ConvertFile(scanned, Path.Combine(dir, "scanned-ocr.pdf"), false);
+            ConvertFile(withText, Path.Combine(dir, "typed-ocr.pdf"), false);
+
+            List<ConvertedDocument> docs = svc.WaitForDocuments(caller, 2);
+            AssertConverted(docs.Single(d => d.OriginPath == scanned), scanned, Path.Combine(dir, "scanned-ocr.pdf"), "ORDER NUMBER SEVEN", "DELIVERY ADDRESS");
+            ConvertedDocument skipped = docs.Single(d => d.OriginPath == withText);
+            Assert.False(skipped.ConvertStatus);
+            Assert.Contains("already contains text", skipped.ErrorMessage);
+            Assert.False(File.Exists(Path.Combine(dir, "typed-ocr.pdf")));
+            Assert.True(File.Exists(scanned) && File.Exists(withText));
+        }
+
+        [Fact]
+        public void MergePartsIntoOnePdf()
+        {
+            string[] parts = { "PART ZERO ALPHA", "PART ONE BRAVO", "PART TWO CHARLIE" };
+            string mergeID = Guid.NewGuid().ToString();
+            string output = Path.Combine(dir, "merged0.pdf");
+            foreach (int order in new[] { 2, 0, 1 })
+                ConvertFile(Pages.Save(dir, "part" + order + ".png", parts[order]), Path.Combine(dir, "merged" + order + ".pdf"), true, mergeID, 3, order);
+
+            ConvertedDocument doc = svc.WaitForDocuments(caller, 1).Single();
+            AssertConverted(doc, Path.Combine(dir, "part0.png"), output, parts);
+            Thread.Sleep(2000);
+            Assert.Null(svc.Call(c => c.NextReadyItem(caller)));
+            Assert.False(File.Exists(Path.Combine(dir, "merged1.pdf")) || File.Exists(Path.Combine(dir, "merged2.pdf")));
+        }
+
+        [Fact]
+        public void ConvertPagesAndReadyItems()
+        {
+            List<string> pages = new List<string> { Pages.Save(dir, "p1.png", "INVOICE PAGE ONE"), Pages.Save(dir, "p2.png", "INVOICE PAGE TWO") };
+            string single = Pages.Save(dir, "single.png", "SEPARATE NOTE");
+            svc.Call(c => c.ConvertPages(caller, pages, Path.Combine(dir, "pages.pdf"), "English", "English"));
+            ConvertFile(single, Path.Combine(dir, "single.pdf"));
+
+            for (int i = 0; i < 240 && svc.Call(c => c.GetItemsInProgressCount()) > 0; i++) Thread.Sleep(1000);
+            List<ConvertedDocument> docs = svc.Call(c => c.ReadyItems(caller));
+            Assert.Equal(2, docs.Count);
+            AssertConverted(docs.Single(d => d.ResultPath.EndsWith("pages.pdf")), pages[0], Path.Combine(dir, "pages.pdf"), "INVOICE PAGE ONE", "INVOICE PAGE TWO");
+            AssertConverted(docs.Single(d => d.OriginPath == single), single, Path.Combine(dir, "single.pdf"), "SEPARATE NOTE");
+            Assert.Empty(svc.Call(c => c.ReadyItems(caller)));
+        }
+
+        [Fact]
+        public void InstalledLanguagesAndItemsInProgress()
+        {
+            string[] langs = svc.Call(c => c.GetInstalledLanguages());
+            Assert.Equal(new ZalleNo.LorlevoOCR().GetInstalledLanguages().Keys.OrderBy(l => l), langs.OrderBy(l => l));
+            Assert.Contains("English", langs);
+
+            ConvertFile(Pages.Save(dir, "a.png", "FIRST LETTER"), Path.Combine(dir, "a.pdf"));
+            ConvertFile(Pages.Save(dir, "b.png", "SECOND LETTER"), Path.Combine(dir, "b.pdf"));
+            List<int> counts = new List<int>();
+            for (int i = 0; i < 240 && (counts.Count == 0 || counts.Last() > 0); i++)
+            {
+                counts.Add(svc.Call(c => c.GetItemsInProgressCount()));
+                Thread.Sleep(500);
+            }
+            // Both queued, then one running, then none.
+            Assert.Contains(2, counts);
+            Assert.Contains(1, counts);
+            Assert.Equal(0, counts.Last());
+            Assert.Equal(2, svc.Call(c => c.ReadyItems(caller)).Count);
+        }
+
+        [Fact]
+        public void MissingInputEndsAsFailedDocument()
+        {
+            string missing = Path.Combine(dir, "missing.png");
+            ConvertFile(missing, Path.Combine(dir, "missing.pdf"));
+
+            ConvertedDocument doc = svc.WaitForDocuments(caller, 1).Single();
+            Assert.False(doc.ConvertStatus);
+            Assert.Equal(missing, doc.OriginPath);
+            Assert.Contains(missing, doc.ErrorMessage);
+            Assert.Equal(0, svc.Call(c => c.GetItemsInProgressCount()));
+        }
+    }
+}

@@ -1,0 +1,169 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.ServiceModel;
+using System.Text.RegularExpressions;
+using System.Threading;
+using WcfScanSpooler;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Starts 004_LanreNex from its own build folder under mono-service, as the README does, and
+    /// stops it at the end.
+    /// </summary>
+    public class LanreNexFixture : IDisposable
+    {
+        public const string Address = "http://localhost:9804/LanreNex/ScanSpooler/";
+        public readonly string ProgramDir;
+        readonly string lockFile = Path.Combine(Path.GetTempPath(), "lanrenex-" + Guid.NewGuid().ToString("N") + ".lock");
+        readonly Process service;
+        readonly ChannelFactory<IScanSpooler> factory;
+
+        public LanreNexFixture()
+        {
+            string outDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+            string config = Path.GetFileName(Path.GetDirectoryName(outDir));
+            ProgramDir = Path.GetFullPath(Path.Combine(outDir, "..", "..", "..", "..", "004_LanreNex", "bin", config, "net48"));
+            service = Process.Start(new ProcessStartInfo("mono-service",
+                "--no-daemon -l:\"" + lockFile + "\" -d:\"" + ProgramDir + "\" \"" + Path.Combine(ProgramDir, "LanreNex.exe") + "\"")
+            { UseShellExecute = false });
+            factory = new ChannelFactory<IScanSpooler>(new WSHttpBinding(SecurityMode.None), new EndpointAddress(Address));
+            for (int i = 0; ; i++)
+            {
+                try { Spooler().WaitingItemsCount(); break; }
+                catch (Exception) when (i < 60 && !service.HasExited) { Thread.Sleep(500); }
+            }
+        }
+
+        public IScanSpooler Spooler()
+        {
+            return factory.CreateChannel();
+        }
+
+        public void Dispose()
+        {
+            if (File.Exists(lockFile))
+                Process.Start("kill", File.ReadAllText(lockFile).Trim()).WaitForExit();
+            if (!service.WaitForExit(30000)) service.Kill();
+            File.Delete(lockFile);
+            factory.Abort();
+        }
+    }
+
+    public class LanreNexTests : IClassFixture<LanreNexFixture>
+    {
+        readonly LanreNexFixture fx;
+        public LanreNexTests(LanreNexFixture fx) { this.fx = fx; }
+
+        static byte[] TextImage()
+        {
+            using (Bitmap b = new Bitmap(1700, 500))
+            using (MemoryStream ms = new MemoryStream())
+            {
+                b.SetResolution(150, 150);
+                using (Graphics g = Graphics.FromImage(b))
+                using (Font f = new Font(FontFamily.GenericSansSerif, 36, FontStyle.Bold))
+                {
+                    g.Clear(Color.White);
+                    g.DrawString("SEARCHABLE SPOOLER REPORT", f, Brushes.Black, 60, 180);
+                }
+                b.Save(ms, ImageFormat.Png);
+                return ms.ToArray();
+            }
+        }
+
+        // An image-only PDF: its text can come from OCR only.
+        static void WriteImagePdf(string path)
+        {
+            var doc = new iTextSharp.text.Document(iTextSharp.text.PageSize.A4);
+            using (FileStream fs = new FileStream(path, FileMode.Create))
+            {
+                iTextSharp.text.pdf.PdfWriter.GetInstance(doc, fs);
+                doc.Open();
+                iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(TextImage());
+                img.ScaleToFit(doc.PageSize.Width - 72, doc.PageSize.Height - 72);
+                doc.Add(img);
+                doc.Close();
+            }
+        }
+
+        static string PdfText(string path)
+        {
+            var psi = new ProcessStartInfo("pdftotext", "\"" + path + "\" -") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process p = Process.Start(psi))
+            {
+                string text = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return text;
+            }
+        }
+
+        string Queue(IScanSpooler spooler, string ext, string outName, string languages)
+        {
+            string name = Guid.NewGuid().ToString("N") + "." + ext;
+            string path = Path.Combine(spooler.GetTemporaryDirectory(), name);
+            if (ext == "pdf") WriteImagePdf(path); else File.WriteAllBytes(path, TextImage());
+            string requestID = Guid.NewGuid().ToString();
+            spooler.Convert(name, outName, languages, requestID, "LanreNexTests");
+            return requestID;
+        }
+
+        static string WaitResult(IScanSpooler spooler, string requestID)
+        {
+            DateTime until = DateTime.Now.AddMinutes(3);
+            string status = spooler.ConvertStatus(requestID);
+            while (status == "INPROGRESS" && DateTime.Now < until)
+            {
+                Thread.Sleep(500);
+                status = spooler.ConvertStatus(requestID);
+            }
+            return status;
+        }
+
+        [Theory]
+        [InlineData("png")]
+        [InlineData("pdf")]
+        public void ConvertGivesSearchablePdfNamedAsAsked(string ext)
+        {
+            IScanSpooler spooler = fx.Spooler();
+            string outName = "out-" + Guid.NewGuid().ToString("N") + ".pdf";
+            string requestID = Queue(spooler, ext, outName, "ENGLISH");
+
+            Assert.Equal("OK", WaitResult(spooler, requestID));
+            string outFile = Path.Combine(spooler.GetTemporaryDirectory(), outName);
+            Assert.True(File.Exists(outFile));
+            Assert.Contains("SEARCHABLE SPOOLER REPORT", Regex.Replace(PdfText(outFile).ToUpper(), "\\s+", " "));
+        }
+
+        [Fact]
+        public void QueueCallsAnswer()
+        {
+            IScanSpooler spooler = fx.Spooler();
+            string tempDir = spooler.GetTemporaryDirectory();
+            Assert.Equal(Path.Combine(fx.ProgramDir, "Temporary") + Path.DirectorySeparatorChar, tempDir);
+            Assert.True(Directory.Exists(tempDir));
+            Assert.Contains("ENGLISH", spooler.GetInstalledLanguages());
+
+            int before = spooler.WaitingItemsCount();
+            string first = Queue(spooler, "png", "q1.pdf", "ENGLISH");
+            string second = Queue(spooler, "png", "q2.pdf", "ENGLISH");
+            Assert.Equal(before + 2, spooler.WaitingItemsCount());
+            spooler.RemoveFromQueue(first);
+            spooler.RemoveFromQueue(second);
+            Assert.Equal(before, spooler.WaitingItemsCount());
+            Assert.Equal("NOTFOUND", spooler.ConvertStatus(first));
+        }
+
+        [Fact]
+        public void LanguageNotInstalledEndsWithTalriRiosMessage()
+        {
+            IScanSpooler spooler = fx.Spooler();
+            string requestID = Queue(spooler, "png", "maltese.pdf", "MALTESE");
+            Assert.StartsWith("wl_MALTESE Language Pack is not installed.", WaitResult(spooler, requestID));
+        }
+    }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Threading;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+using TalvaVio.wsSharePointSpooler;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// A SharePoint stand-in farm of its own ($LORLEVO_SP_FARM) with 011's solution deployed as the README says
+    /// (feature folders and TalvaVio.dll), and 001_ValroRen started from its build folder under mono-service.
+    /// </summary>
+    public class SharePointFarmFixture : IDisposable
+    {
+        public const string SpoolerAddress = "http://localhost:9803/WcfSPSSpooler/SPSSpooler/";
+        public readonly string Farm = Path.Combine(Path.GetTempPath(), "farm-" + Guid.NewGuid().ToString("N"));
+        public readonly string Root;
+        readonly string lockFile = Path.Combine(Path.GetTempPath(), "valroren-" + Guid.NewGuid().ToString("N") + ".lock");
+        readonly Process service;
+
+        public SharePointFarmFixture()
+        {
+            string outDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+            string config = Path.GetFileName(Path.GetDirectoryName(outDir));
+            Root = Path.GetFullPath(Path.Combine(outDir, "..", "..", "..", ".."));
+            Environment.SetEnvironmentVariable("LORLEVO_SP_FARM", Farm);
+            foreach (string f in Directory.GetFiles(Path.Combine(Root, "011_TalvaVio", "FEATURES"), "*", SearchOption.AllDirectories))
+            {
+                string to = Path.Combine(Farm, "FEATURES", f.Substring(Path.Combine(Root, "011_TalvaVio", "FEATURES").Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(f, to);
+            }
+            Directory.CreateDirectory(Path.Combine(Farm, "bin"));
+            File.Copy(Path.Combine(Root, "011_TalvaVio", "bin", config, "net48", "TalvaVio.dll"), Path.Combine(Farm, "bin", "TalvaVio.dll"));
+
+            string programDir = Path.Combine(Root, "001_ValroRen", "bin", config, "net48");
+            service = Process.Start(new ProcessStartInfo("mono-service",
+                "--no-daemon -l:\"" + lockFile + "\" -d:\"" + programDir + "\" \"" + Path.Combine(programDir, "ValroRen.exe") + "\"")
+            { UseShellExecute = false });
+            for (int i = 0; ; i++)
+            {
+                SPSSpoolerClient client = Spooler();
+                try { client.UninstallJob(Guid.Empty); client.Close(); break; }
+                catch (Exception) when (i < 60 && !service.HasExited) { client.Abort(); Thread.Sleep(500); }
+            }
+        }
+
+        public SPSSpoolerClient Spooler()
+        {
+            return new SPSSpoolerClient(new WSHttpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue }, new EndpointAddress(SpoolerAddress));
+        }
+
+        public SPWebApplication WebApplication { get { return SPWebService.ContentService.WebApplications.First(); } }
+
+        public SPSite Site() { return WebApplication.Sites[0]; }
+
+        /// <summary>A new document library on the root web, so that each test sees only its own files.</summary>
+        public SPList NewLibrary(SPWeb web, string prefix)
+        {
+            return web.Lists[web.Lists.Add(prefix + Guid.NewGuid().ToString("N").Substring(0, 8), "", SPListTemplateType.DocumentLibrary)];
+        }
+
+        public static SPFile AddFile(SPList list, string name, byte[] content)
+        {
+            using (MemoryStream ms = new MemoryStream(content)) return list.RootFolder.Files.Add(name, ms);
+        }
+
+        public void Dispose()
+        {
+            if (File.Exists(lockFile))
+                Process.Start("kill", File.ReadAllText(lockFile).Trim()).WaitForExit();
+            if (!service.WaitForExit(30000)) service.Kill();
+            File.Delete(lockFile);
+            try { Directory.Delete(Farm, true); }
+            catch { }
+        }
+    }
+
+    /// <summary>Every test that opens the stand-in farm: one farm, one ValroRen, one test at a time.</summary>
+    [CollectionDefinition("SharePoint farm")]
+    public class SharePointFarmCollection : ICollectionFixture<SharePointFarmFixture> { }
+
+    [Collection("SharePoint farm")]
+    public class ValroRenTests
+    {
+        readonly SharePointFarmFixture fx;
+        public ValroRenTests(SharePointFarmFixture fx) { this.fx = fx; }
+
+        // 004 and the converters hand finished files to SharePoint through UploadFile.
+        [Fact]
+        public void UploadFilePutsTheFileIntoTheLibrary()
+        {
+            SPSite site = fx.Site();
+            SPWeb web = site.RootWeb;
+            SPList lib = fx.NewLibrary(web, "Upload");
+            byte[] token = site.UserToken.BinaryToken;
+            SPSSpoolerClient spooler = fx.Spooler();
+
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "%PDF-1.4 report");
+            Assert.Equal("OK", spooler.UploadFile(path, "report.pdf", site.ID, web.ID, lib.ID, Guid.Empty, false, null, token));
+            Assert.Equal("%PDF-1.4 report", System.Text.Encoding.ASCII.GetString(((SPFile)web.GetFileOrFolderObject(lib.RootFolder.ServerRelativeUrl + "/report.pdf")).OpenBinary(SPOpenBinaryOptions.None)));
+            Assert.False(File.Exists(path));
+
+            // The converted file replaces its source item.
+            SPFile source = SharePointFarmFixture.AddFile(lib, "scan.tif", new byte[] { 1, 2, 3 });
+            path = Path.GetTempFileName();
+            File.WriteAllText(path, "%PDF-1.4 scan");
+            Assert.Equal("OK", spooler.UploadFile(path, "scan.pdf", site.ID, web.ID, lib.ID, source.UniqueId, true, lib.RootFolder.ServerRelativeUrl, token));
+            Assert.Equal(new[] { "report.pdf", "scan.pdf" }, lib.Items.Cast<SPListItem>().Select(i => i.Name).OrderBy(n => n).ToArray());
+
+            string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
+            Assert.Equal("File not found: " + missing, spooler.UploadFile(missing, "missing.pdf", site.ID, web.ID, lib.ID, Guid.Empty, false, null, token));
+            spooler.Close();
+        }
+    }
+}
