@@ -6,6 +6,7 @@ using System.IO;
 using System.ServiceModel;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Microsoft.SharePoint;
 using WcfScanSpooler;
 using Xunit;
 
@@ -54,10 +55,13 @@ namespace Tests
         }
     }
 
+    // ConvertToSPS uploads through 001_ValroRen into the stand-in farm, which the collection's fixture starts.
+    [Collection("SharePoint farm")]
     public class LanreNexTests : IClassFixture<LanreNexFixture>
     {
         readonly LanreNexFixture fx;
-        public LanreNexTests(LanreNexFixture fx) { this.fx = fx; }
+        readonly SharePointFarmFixture farm;
+        public LanreNexTests(LanreNexFixture fx, SharePointFarmFixture farm) { this.fx = fx; this.farm = farm; }
 
         static byte[] TextImage()
         {
@@ -102,11 +106,18 @@ namespace Tests
             }
         }
 
-        string Queue(IScanSpooler spooler, string ext, string outName, string languages)
+        // Writes an input file into the spooler's temporary directory and returns its name.
+        static string Input(IScanSpooler spooler, string ext)
         {
             string name = Guid.NewGuid().ToString("N") + "." + ext;
             string path = Path.Combine(spooler.GetTemporaryDirectory(), name);
             if (ext == "pdf") WriteImagePdf(path); else File.WriteAllBytes(path, TextImage());
+            return name;
+        }
+
+        static string Queue(IScanSpooler spooler, string ext, string outName, string languages)
+        {
+            string name = Input(spooler, ext);
             string requestID = Guid.NewGuid().ToString();
             spooler.Convert(name, outName, languages, requestID, "LanreNexTests");
             return requestID;
@@ -137,6 +148,25 @@ namespace Tests
             string outFile = Path.Combine(spooler.GetTemporaryDirectory(), outName);
             Assert.True(File.Exists(outFile));
             Assert.Contains("SEARCHABLE SPOOLER REPORT", Regex.Replace(PdfText(outFile).ToUpper(), "\\s+", " "));
+        }
+
+        [Fact]
+        public void ConvertToSPSPutsTheSearchablePdfIntoTheLibrary()
+        {
+            SPSite site = farm.Site();
+            SPWeb web = site.RootWeb;
+            SPList lib = farm.NewLibrary(web, "Spooled");
+            IScanSpooler spooler = fx.Spooler();
+            string requestID = Guid.NewGuid().ToString();
+            spooler.ConvertToSPS(Input(spooler, "png"), "scan.pdf", "ENGLISH", requestID, site.ID, web.ID, lib.ID, Guid.Empty, null,
+                site.UserToken.BinaryToken, "LanreNexTests", false);
+
+            Assert.Equal("OK", WaitResult(spooler, requestID));
+            SPFile file = (SPFile)web.GetFileOrFolderObject(lib.RootFolder.ServerRelativeUrl + "/scan.pdf");
+            string copy = Path.GetTempFileName();
+            File.WriteAllBytes(copy, file.OpenBinary(SPOpenBinaryOptions.None));
+            Assert.Contains("SEARCHABLE SPOOLER REPORT", Regex.Replace(PdfText(copy).ToUpper(), "\\s+", " "));
+            File.Delete(copy);
         }
 
         [Fact]

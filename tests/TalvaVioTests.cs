@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -26,18 +25,18 @@ namespace Tests
             return SPFarm.Local.FeatureDefinitions.First(d => d.DisplayName == name).Id;
         }
 
-        List<SPJobDefinition> OcrJobs()
+        internal static List<SPJobDefinition> OcrJobs(SharePointFarmFixture fx)
         {
             return fx.WebApplication.JobDefinitions.Where(j => j.Name == globfunc.OCRJobName).ToList();
         }
 
-        void ActivateLibraryFeature(SPSite site)
+        internal static void ActivateLibraryFeature(SPSite site)
         {
             if (site.Features[FeatureId("GarraLixLibrary")] == null) site.Features.Add(FeatureId("GarraLixLibrary"));
         }
 
         /// <summary>A library configured in "Lorlevo Converter Config" as ocrconfigcontrol and ucEditConfig write it.</summary>
-        SPList ConfiguredLibrary(SPSite site, string suffix)
+        internal static SPList ConfiguredLibrary(SharePointFarmFixture fx, SPSite site, string suffix)
         {
             SPWeb web = site.RootWeb;
             SPList lib = fx.NewLibrary(web, "Scans");
@@ -53,7 +52,7 @@ namespace Tests
             return lib;
         }
 
-        static List<string> Queued(SPWeb web, SPList lib)
+        internal static List<string> Queued(SPWeb web, SPList lib)
         {
             return globfunc.GetJobList(web).Items.Cast<SPListItem>().Where(i => i["ListID"] as string == lib.ID.ToString())
                 .Select(i => (string)i["ItemURL"]).OrderBy(u => u).ToList();
@@ -64,18 +63,18 @@ namespace Tests
         {
             SPSite site = fx.Site();
             if (site.Features[FeatureId("GarraLixLibrary")] != null) site.Features.Remove(FeatureId("GarraLixLibrary"));
-            Assert.Empty(OcrJobs());
+            Assert.Empty(OcrJobs(fx));
 
             site.Features.Add(FeatureId("GarraLixLibrary"));
             var spooler = fx.Spooler();
             Assert.True(spooler.InstallJob(site.WebApplication.Id));
             spooler.Close();
-            SPJobDefinition job = Assert.Single(OcrJobs());
+            SPJobDefinition job = Assert.Single(OcrJobs(fx));
             Assert.IsType<wsOCRTimerJob>(job);
             Assert.Equal(5, job.Schedule.Interval);
 
             site.Features.Remove(FeatureId("GarraLixLibrary"));
-            Assert.Empty(OcrJobs());
+            Assert.Empty(OcrJobs(fx));
         }
 
         [Fact]
@@ -83,7 +82,7 @@ namespace Tests
         {
             SPSite site = fx.Site();
             ActivateLibraryFeature(site);
-            SPList lib = ConfiguredLibrary(site, "_ocr");
+            SPList lib = ConfiguredLibrary(fx, site, "_ocr");
             SPList other = fx.NewLibrary(site.RootWeb, "Plain");
 
             foreach (string name in new[] { "scan.png", "scan.pdf", "notes.txt" }) SharePointFarmFixture.AddFile(lib, name, new byte[] { 1 });
@@ -98,23 +97,61 @@ namespace Tests
         {
             SPSite site = fx.Site();
             ActivateLibraryFeature(site);
-            SPList lib = ConfiguredLibrary(site, "_ocr");
+            SPList lib = ConfiguredLibrary(fx, site, "_ocr");
 
-            string dir = Path.Combine(Path.GetTempPath(), "docx-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
+            string dir = Pages.TempDir();
             File.WriteAllText(Path.Combine(dir, "report.txt"), "Quarterly report");
-            using (Process p = Process.Start(new ProcessStartInfo("soffice", "-env:UserInstallation=" + new Uri(Path.Combine(dir, "profile")).AbsoluteUri +
-                " --headless --convert-to docx --outdir \"" + dir + "\" \"" + Path.Combine(dir, "report.txt") + "\"") { UseShellExecute = false }))
-                p.WaitForExit();
+            Pages.Run("soffice", "-env:UserInstallation=" + new Uri(Path.Combine(dir, "profile")).AbsoluteUri + " --headless --convert-to docx --outdir \"" + dir + "\" \"" + Path.Combine(dir, "report.txt") + "\"");
             SharePointFarmFixture.AddFile(lib, "report.docx", File.ReadAllBytes(Path.Combine(dir, "report.docx")));
-            Directory.Delete(dir, true);
             Assert.Equal(new[] { "/" + lib.Title + "/report.docx" }, Queued(site.RootWeb, lib));
 
-            Assert.Single(OcrJobs()).RunNow();
+            Assert.Single(OcrJobs(fx)).RunNow();
 
-            SPFile pdf = (SPFile)site.RootWeb.GetFileOrFolderObject("/" + lib.Title + "/report_ocr.pdf");
-            Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(pdf.OpenBinary(SPOpenBinaryOptions.None), 0, 4));
+            string pdf = Path.Combine(dir, "report_ocr.pdf");
+            File.WriteAllBytes(pdf, ((SPFile)site.RootWeb.GetFileOrFolderObject("/" + lib.Title + "/report_ocr.pdf")).OpenBinary(SPOpenBinaryOptions.None));
+            Assert.Contains("QUARTERLY REPORT", Pages.PdfText(pdf));
             Assert.DoesNotContain("/" + lib.Title + "/report.docx", Queued(site.RootWeb, lib));
+            Directory.Delete(dir, true);
+        }
+    }
+
+    /// <summary>The timer job with the converters running: BelneLio and TellaTra as the README starts them.</summary>
+    [Collection("SharePoint farm")]
+    public class TalvaVioTimerJobTests : IClassFixture<TellaTraFixture>
+    {
+        readonly SharePointFarmFixture fx;
+        public TalvaVioTimerJobTests(SharePointFarmFixture fx, TellaTraFixture services) { this.fx = fx; }
+
+        [Fact]
+        public void TimerJobSendsQueuedItemsToConversionAndUploadsTheirPdfs()
+        {
+            SPSite site = fx.Site();
+            TalvaVioTests.ActivateLibraryFeature(site);
+            SPList lib = TalvaVioTests.ConfiguredLibrary(fx, site, "_ocr");
+            string dir = Pages.TempDir();
+            SharePointFarmFixture.AddFile(lib, "invoice.png", File.ReadAllBytes(Pages.Save(dir, "invoice.png", "TIMER JOB INVOICE")));
+            SharePointFarmFixture.AddFile(lib, "report.pdf", File.ReadAllBytes(Pages.ImagePdf(dir, "report.pdf", "TIMER JOB REPORT")));
+            SPJobDefinition job = Assert.Single(TalvaVioTests.OcrJobs(fx));
+
+            // The first run hands both items to TellaTra and marks them as sent.
+            job.RunNow();
+            SPList queue = globfunc.GetJobList(site.RootWeb);
+            Assert.All(queue.Items.Cast<SPListItem>().Where(i => i["ListID"] as string == lib.ID.ToString()), i => Assert.NotNull(i["ItemGUID"]));
+
+            DateTime until = DateTime.Now.AddMinutes(4);
+            while (TalvaVioTests.Queued(site.RootWeb, lib).Count > 0 && DateTime.Now < until)
+            {
+                System.Threading.Thread.Sleep(3000);
+                job.RunNow();
+            }
+            Assert.Empty(TalvaVioTests.Queued(site.RootWeb, lib));
+            foreach (string name in new[] { "invoice", "report" })
+            {
+                string pdf = Path.Combine(dir, name + "_ocr.pdf");
+                File.WriteAllBytes(pdf, ((SPFile)site.RootWeb.GetFileOrFolderObject("/" + lib.Title + "/" + name + "_ocr.pdf")).OpenBinary(SPOpenBinaryOptions.None));
+                Assert.Contains("TIMER JOB " + name.ToUpper(), Pages.PdfText(pdf));
+            }
+            Directory.Delete(dir, true);
         }
     }
 }

@@ -507,9 +507,8 @@ namespace ConverterConfigurator
 
 					Application.DoEvents();
 
-                    string source = Assembly.GetExecutingAssembly().CodeBase;
-                    source = source.Substring(8).Replace("/", @"\");
-                    source = source.Substring(0, source.LastIndexOf(@"\")) + @"\test.docx";
+                    string source = Assembly.GetExecutingAssembly().Location;
+                    source = source.Substring(0, source.LastIndexOf(Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar + "test.docx";
                     if (!File.Exists(source))
                     {
                         MessageBox.Show("Test File  " + source + " not found!", "Converter Configurator");

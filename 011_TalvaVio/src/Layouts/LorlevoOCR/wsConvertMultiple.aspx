@@ -1,0 +1,14 @@
+<%@ Page Language="C#" Inherits="TalvaVio.Layouts.LorlevoOCR.wsConvertMultiple, TalvaVio" %>
+<!DOCTYPE html>
+<html>
+<head><title>Convert documents</title><script type="text/javascript" src="lorlevo.js"></script></head>
+<body>
+<form id="form1" runat="server">
+<p>The selected documents are queued for conversion to searchable PDF.</p>
+<div id="divBtnOk" runat="server"></div>
+<input type="hidden" id="fldClose" runat="server" />
+<input type="hidden" id="tbLanguage" runat="server" />
+</form>
+<script type="text/javascript">ws_action("fldClose");</script>
+</body>
+</html>

@@ -1,0 +1,202 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Threading;
+using Microsoft.SharePoint;
+using TellaTra;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// BelneLio (with its PDF renderer) and 009_TellaTra started from its build folder under mono-service, as
+    /// the README does, on the collection's stand-in farm.
+    /// </summary>
+    public class TellaTraFixture : IDisposable
+    {
+        public const string Address = "http://localhost:9806/TellaTra/wcfSPOCR/";
+        public readonly BelneLioService BelneLio = new BelneLioService();
+        readonly string lockFile = Path.Combine(Path.GetTempPath(), "tellatra-" + Guid.NewGuid().ToString("N") + ".lock");
+        readonly Process service;
+        readonly ChannelFactory<IwcfSPOCR> factory;
+
+        public TellaTraFixture()
+        {
+            string outDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+            string config = Path.GetFileName(Path.GetDirectoryName(outDir));
+            string programDir = Path.GetFullPath(Path.Combine(outDir, "..", "..", "..", "..", "009_TellaTra", "bin", config, "net48"));
+            service = Process.Start(new ProcessStartInfo("mono-service",
+                "--no-daemon -l:\"" + lockFile + "\" -d:\"" + programDir + "\" \"" + Path.Combine(programDir, "TellaTra.exe") + "\"") { UseShellExecute = false });
+            factory = new ChannelFactory<IwcfSPOCR>(new WSHttpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue }, new EndpointAddress(Address));
+            for (int i = 0; ; i++)
+            {
+                try { Spooler().ControlledItemReady("start"); break; }
+                catch (Exception) when (i < 60 && !service.HasExited) { Thread.Sleep(500); }
+            }
+        }
+
+        public IwcfSPOCR Spooler()
+        {
+            return factory.CreateChannel();
+        }
+
+        public void Dispose()
+        {
+            if (File.Exists(lockFile))
+                Process.Start("kill", File.ReadAllText(lockFile).Trim()).WaitForExit();
+            if (!service.WaitForExit(30000)) service.Kill();
+            File.Delete(lockFile);
+            factory.Abort();
+            BelneLio.Dispose();
+        }
+    }
+
+    [Collection("SharePoint farm")]
+    public class TellaTraTests : IClassFixture<TellaTraFixture>, IDisposable
+    {
+        readonly SharePointFarmFixture farm;
+        readonly TellaTraFixture fx;
+        readonly string dir = Pages.TempDir();
+
+        public TellaTraTests(SharePointFarmFixture farm, TellaTraFixture fx) { this.farm = farm; this.fx = fx; }
+
+        public void Dispose() { try { Directory.Delete(dir, true); } catch { } }
+
+        SPFile AddImage(SPList lib, string name, string text)
+        {
+            return SharePointFarmFixture.AddFile(lib, name, File.ReadAllBytes(Pages.Save(dir, name, text)));
+        }
+
+        string Local(SPFile file)
+        {
+            string path = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".pdf");
+            File.WriteAllBytes(path, file.OpenBinary(SPOpenBinaryOptions.SkipVirusScan));
+            return path;
+        }
+
+        static void WaitFor(Func<bool> done)
+        {
+            DateTime until = DateTime.Now.AddMinutes(4);
+            while (!done() && DateTime.Now < until) Thread.Sleep(1000);
+        }
+
+        ConvertStatus WaitReady(string requestID)
+        {
+            ConvertStatus status = null;
+            WaitFor(() => (status = fx.Spooler().ControlledItemReady(requestID)).Completed);
+            return status;
+        }
+
+        SPListItem[] MergeRows(SPSite site)
+        {
+            SPList list = site.RootWeb.Lists.TryGetList("Lorlevo OCR Merge");
+            return list == null ? new SPListItem[0] : list.Items.Cast<SPListItem>().ToArray();
+        }
+
+        [Fact]
+        public void ControlledItemsBecomeSearchablePdfsInTheirLibrary()
+        {
+            SPSite site = farm.Site();
+            SPList lib = farm.NewLibrary(site.RootWeb, "Controlled");
+            byte[] user = new SPUserToken(System.Text.Encoding.UTF8.GetBytes("LORLEVO\\tester")).BinaryToken;
+            SPFile png = AddImage(lib, "invoice.png", "CONTROLLED INVOICE SCAN");
+            SPFile pdf = SharePointFarmFixture.AddFile(lib, "report.pdf", File.ReadAllBytes(Pages.ImagePdf(dir, "report.pdf", "FIRST REPORT PAGE", "SECOND REPORT PAGE")));
+            IwcfSPOCR spooler = fx.Spooler();
+            spooler.AddControlledItem(png.UniqueId.ToString(), site.ID, site.RootWeb.ID, png.ServerRelativeUrl, "English", "English", true, false, "invoice_ocr.pdf", user);
+            spooler.AddControlledItem(pdf.UniqueId.ToString(), site.ID, site.RootWeb.ID, pdf.ServerRelativeUrl, "English", "English", true, true, "report_ocr.pdf", user);
+
+            ConvertStatus status = WaitReady(png.UniqueId.ToString());
+            Assert.True(status.Completed && status.Status, status.ErrorMessage);
+            status = WaitReady(pdf.UniqueId.ToString());
+            Assert.True(status.Completed && status.Status, status.ErrorMessage);
+
+            SPWeb web = site.RootWeb;
+            string root = lib.RootFolder.ServerRelativeUrl + "/";
+            SPFile converted = (SPFile)web.GetFileOrFolderObject(root + "invoice_ocr.pdf");
+            Assert.Contains("CONTROLLED INVOICE", Pages.PdfText(Local(converted)));
+            Assert.Equal("LORLEVO\\tester", converted.Item["Author"]);
+            Assert.True(((SPFile)web.GetFileOrFolderObject(root + "invoice.png")).Exists);
+
+            // With overwrite the source item itself holds the PDF, under the new name.
+            SPFile replaced = (SPFile)web.GetFileOrFolderObject(root + "report_ocr.pdf");
+            Assert.Equal(pdf.UniqueId, replaced.UniqueId);
+            string text = Local(replaced);
+            Assert.Equal(2, Pages.PdfPages(text));
+            Assert.Contains("SECOND REPORT PAGE", Pages.PdfText(text));
+            Assert.Equal(new[] { "invoice.png", "invoice_ocr.pdf", "report_ocr.pdf" }, lib.Items.Cast<SPListItem>().Select(i => i.Name).OrderBy(n => n).ToArray());
+        }
+
+        [Fact]
+        public void ControlledItemReadyReportsUnknownAndFailedRequests()
+        {
+            IwcfSPOCR spooler = fx.Spooler();
+            ConvertStatus status = spooler.ControlledItemReady(Guid.NewGuid().ToString());
+            Assert.True(status.Completed);
+            Assert.False(status.Status);
+            Assert.Equal("NOTEXISTS", status.ErrorMessage);
+
+            // A source missing from the library completes with an error, which is reported once.
+            SPSite site = farm.Site();
+            string requestID = Guid.NewGuid().ToString();
+            spooler.AddControlledItem(requestID, site.ID, site.RootWeb.ID, "/Documents/missing.png", "English", "English", true, false, "missing.pdf", null);
+            status = WaitReady(requestID);
+            Assert.False(status.Status);
+            Assert.EndsWith("Source file /Documents/missing.png not found", status.ErrorMessage);
+            Assert.Equal("NOTEXISTS", spooler.ControlledItemReady(requestID).ErrorMessage);
+        }
+
+        [Fact]
+        public void MergeRequestsBecomeOnePdfPerFolder()
+        {
+            SPSite site = farm.Site();
+            SPList lib = farm.NewLibrary(site.RootWeb, "Scans");
+            AddImage(lib, "page1.png", "MERGED PAGE ONE");
+            AddImage(lib, "page2.png", "MERGED PAGE TWO");
+            SharePointFarmFixture.AddFile(lib, "notes.txt", new byte[] { 65, 66 });
+            AddImage(lib, "page3.png", "MERGED PAGE THREE");
+            SPFolder folder = lib.RootFolder;
+            IwcfSPOCR spooler = fx.Spooler();
+
+            spooler.AddMergeFolder(site.ID, site.RootWeb.ID, folder.ServerRelativeUrl, "English", "English", true, false, false, "merged.pdf", null);
+            Func<SPListItem> row = () => MergeRows(site).FirstOrDefault(r => (string)r["FolderID"] == folder.UniqueId.ToString());
+            WaitFor(() => row() != null);
+            Assert.Equal("Waiting", row()["Status"]);
+
+            spooler.ServeSiteMergeRequests(site.ID.ToString());
+            WaitFor(() => (string)row()["Status"] == "Completed");
+            Assert.Equal("Completed", row()["Status"]);
+            string merged = Local((SPFile)site.RootWeb.GetFileOrFolderObject(folder.ServerRelativeUrl + "/merged.pdf"));
+            Assert.Equal(3, Pages.PdfPages(merged));
+            Assert.Contains("MERGED PAGE THREE", Pages.PdfText(merged));
+
+            // The whole web: one Waiting request per document library, except hidden and Lorlevo ones.
+            spooler.AddMergeSite(site.ID, site.RootWeb.ID, "English", "English", true, false, false, "site.pdf", null);
+            SPWeb web = site.RootWeb;
+            string[] libraries = Enumerable.Range(0, web.Lists.Count).Select(i => web.Lists[i])
+                .Where(l => l.BaseType == SPBaseType.DocumentLibrary && !l.Hidden && !l.Title.ToLower().StartsWith("lorlevo"))
+                .Select(l => l.RootFolder.ServerRelativeUrl).OrderBy(u => u).ToArray();
+            Func<SPListItem[]> waiting = () => MergeRows(site).Where(r => (string)r["Status"] == "Waiting").ToArray();
+            WaitFor(() => waiting().Length >= libraries.Length);
+            Assert.Equal(libraries, waiting().Select(r => (string)r["FolderURL"]).OrderBy(u => u).ToArray());
+            foreach (SPListItem r in waiting()) r.Delete();
+        }
+
+        [Fact]
+        public void UnattendedItemsWaitAtTheConverterUnderTheCallersId()
+        {
+            SPSite site = farm.Site();
+            SPFile png = AddImage(farm.NewLibrary(site.RootWeb, "Unattended"), "letter.png", "UNATTENDED LETTER");
+            string callerID = Guid.NewGuid().ToString();
+            string resultName = site.RootWeb.ID + "_" + png.Item.UniqueId + ".pdf";
+            fx.Spooler().AddUnattendedItem(callerID, site.ID, site.RootWeb.ID, png.ServerRelativeUrl, "English", "English", false, resultName);
+
+            BelneLio.ConvertedDocument doc = fx.BelneLio.WaitForDocuments(callerID, 1)[0];
+            Assert.True(doc.ConvertStatus, doc.ErrorMessage);
+            Assert.Equal(resultName, Path.GetFileName(doc.ResultPath));
+            Assert.Equal(Path.GetFileNameWithoutExtension(resultName) + ".png", Path.GetFileName(doc.OriginPath));
+            Assert.Contains("UNATTENDED LETTER", Pages.PdfText(doc.ResultPath));
+        }
+    }
+}
