@@ -6,13 +6,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.ServiceModel;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.SharePoint;
 using TalvaVio;
-using TalvaVio.wcfSPOCRHelper;
 using Xunit;
 
 namespace Tests
@@ -98,34 +96,23 @@ namespace Tests
 
     /// <summary>
     /// 011's pages served as the README starts them (stubs/SharePointWeb/start.sh on a free port) on the collection's
-    /// farm, with the services they call: BelneLio (and its PDF renderer) and TellaTra under mono-service.
+    /// farm, with the services they call (BelneLio, TellaTra) started by TellaTraFixture.
     /// </summary>
     public class TalvaVioPagesFixture : IDisposable
     {
+        public readonly TellaTraFixture Services = new TellaTraFixture();
         public readonly string Layouts;
-        public readonly BelneLioService BelneLio = new BelneLioService();
-        readonly Process web, tellatra;
-        readonly string tellatraLock = Path.Combine(Path.GetTempPath(), "tellatra-" + Guid.NewGuid().ToString("N") + ".lock");
+        readonly Process web;
 
         public TalvaVioPagesFixture()
         {
             string bin = Path.GetDirectoryName(typeof(TalvaVioPagesFixture).Assembly.Location);
-            string config = Path.GetFileName(Path.GetDirectoryName(bin));
             string root = bin;
             while (!File.Exists(Path.Combine(root, "Lorlevo.slnx"))) root = Path.GetDirectoryName(root);
-
-            string tellatraDir = Path.Combine(root, "009_TellaTra", "bin", config, "net48");
-            tellatra = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:" + tellatraLock + " -d:" + tellatraDir + " TellaTra.exe") { UseShellExecute = false });
-            for (int i = 0; ; i++)
-            {
-                try { SPOCR(c => c.ControlledItemReady("")); break; }
-                catch (Exception) when (i < 60) { Thread.Sleep(1000); }
-            }
-
-            int port = 20000 + new Random().Next(20000) * 2;
+            int port = 20000 + new Random().Next(10000) * 2;
             while (!Free(port) || !Free(port + 1)) port += 2;
             ProcessStartInfo start = new ProcessStartInfo("bash", "\"" + Path.Combine(root, "stubs", "SharePointWeb", "start.sh") + "\" " + port) { UseShellExecute = false };
-            start.EnvironmentVariables["CONFIG"] = config;
+            start.EnvironmentVariables["CONFIG"] = Path.GetFileName(Path.GetDirectoryName(bin));
             web = Process.Start(start);
             Layouts = "http://127.0.0.1:" + port + "/_layouts/15/";
             for (int i = 0; ; i++)
@@ -141,21 +128,11 @@ namespace Tests
             catch (SocketException) { return false; }
         }
 
-        public T SPOCR<T>(Func<IwcfSPOCRClient, T> call)
-        {
-            IwcfSPOCRClient c = new IwcfSPOCRClient(new WSHttpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue }, new EndpointAddress(globfunc.SPOCRURL));
-            try { return call(c); }
-            finally { c.Abort(); }
-        }
-
         public void Dispose()
         {
             Pages.Run("kill", web.Id.ToString());
             if (!web.WaitForExit(15000)) web.Kill();
-            if (File.Exists(tellatraLock)) Pages.Run("kill", File.ReadAllText(tellatraLock).Trim());
-            if (!tellatra.WaitForExit(15000)) tellatra.Kill();
-            File.Delete(tellatraLock);
-            BelneLio.Dispose();
+            Services.Dispose();
         }
     }
 
@@ -169,7 +146,7 @@ namespace Tests
 
         public TalvaVioPagesTests(SharePointFarmFixture farm, TalvaVioPagesFixture fx) { this.farm = farm; this.fx = fx; }
 
-        List<string> InstalledLanguages() { return fx.BelneLio.Call(c => c.GetInstalledLanguages()).ToList(); }
+        List<string> InstalledLanguages() { return fx.Services.BelneLio.Call(c => c.GetInstalledLanguages()).ToList(); }
 
         /// <summary>The root web's "Lorlevo Converter Config" (ocrconfig creates it) and a row for a new library.</summary>
         SPList ConfiguredLibrary(string prefix, string suffix, out SPListItem row)
@@ -384,7 +361,7 @@ namespace Tests
             Assert.Equal("CLOSE", queued.Value("tbAction"));
 
             // The timer job asks TellaTra to serve the site's merge requests.
-            fx.SPOCR(c => { c.ServeSiteMergeRequests(site.ID.ToString()); return 0; });
+            fx.Services.Spooler().ServeSiteMergeRequests(site.ID.ToString());
             string text = PdfText(WaitForFile(lib, "bundle.pdf"));
             Assert.Contains("FIRST PAGE", text);
             Assert.Contains("SECOND PAGE", text);
