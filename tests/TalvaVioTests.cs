@@ -30,9 +30,11 @@ namespace Tests
             return fx.WebApplication.JobDefinitions.Where(j => j.Name == globfunc.OCRJobName).ToList();
         }
 
+        /// <summary>Activated afresh, so that the job is there whatever other tests did with the farm's jobs.</summary>
         internal static void ActivateLibraryFeature(SPSite site)
         {
-            if (site.Features[FeatureId("GarraLixLibrary")] == null) site.Features.Add(FeatureId("GarraLixLibrary"));
+            if (site.Features[FeatureId("GarraLixLibrary")] != null) site.Features.Remove(FeatureId("GarraLixLibrary"));
+            site.Features.Add(FeatureId("GarraLixLibrary"));
         }
 
         /// <summary>A library configured in "Lorlevo Converter Config" as ocrconfigcontrol and ucEditConfig write it.</summary>
