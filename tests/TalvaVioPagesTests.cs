@@ -176,6 +176,12 @@ namespace Tests
             return globfunc.GetJobList(farm.Site().RootWeb).Items.Cast<SPListItem>().Where(i => i["ListID"] as string == lib.ID.ToString()).ToList();
         }
 
+        List<SPListItem> MergeRows()
+        {
+            SPList list = farm.Site().RootWeb.Lists.TryGetList("Lorlevo OCR Merge");
+            return list == null ? new List<SPListItem>() : list.Items.Cast<SPListItem>().ToList();
+        }
+
         static string PdfText(SPFile pdf)
         {
             string path = Path.GetTempFileName();
@@ -360,11 +366,26 @@ namespace Tests
             WebPage queued = empty.Post("btnMerge", f => f["tbMergedName"] = "bundle.docx");
             Assert.Equal("CLOSE", queued.Value("tbAction"));
 
-            // The timer job asks TellaTra to serve the site's merge requests.
+            // Queued as a Waiting row of "Lorlevo OCR Merge"; the timer job then asks TellaTra to serve the site's requests.
+            for (int i = 0; i < 60 && !MergeRows().Any(r => (string)r["FolderURL"] == lib.RootFolder.ServerRelativeUrl && (string)r["Status"] == "Waiting"); i++)
+                Thread.Sleep(500);
             fx.Services.Spooler().ServeSiteMergeRequests(site.ID.ToString());
             string text = PdfText(WaitForFile(lib, "bundle.pdf"));
             Assert.Contains("FIRST PAGE", text);
             Assert.Contains("SECOND PAGE", text);
+
+            for (int i = 0; i < 60 && !MergeRows().Any(r => (string)r["FolderURL"] == lib.RootFolder.ServerRelativeUrl && (string)r["Status"] == "Completed"); i++)
+                Thread.Sleep(500);
+
+            // A site merge, opened from ocrconfig: one Waiting row per library of the web, then back to ocrconfig.
+            page = WebPage.Get(fx.Layouts + "LorlevoOCR/ocrurlmerge.aspx");
+            WebPage back = page.Post("btnMerge", f => { f["tbURL"] = site.Url; f["cbMergeSite"] = "on"; f["tbMergedName"] = "site"; });
+            Assert.EndsWith("/LorlevoOCR/ocrconfig.aspx", back.Url.AbsolutePath);
+            Func<List<SPListItem>> waiting = () => MergeRows().Where(r => (string)r["Status"] == "Waiting" && (string)r["FileName"] == "site.pdf").ToList();
+            for (int i = 0; i < 60 && !waiting().Any(r => (string)r["FolderURL"] == lib.RootFolder.ServerRelativeUrl); i++)
+                Thread.Sleep(500);
+            Assert.Contains(lib.RootFolder.ServerRelativeUrl, waiting().Select(r => (string)r["FolderURL"]));
+            foreach (SPListItem r in waiting()) r.Delete();
         }
     }
 }

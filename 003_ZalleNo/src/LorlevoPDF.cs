@@ -23,6 +23,7 @@ namespace ZalleNo
 
         iTextSharp.text.Document document;
         iTextSharp.text.pdf.PdfWriter writer;
+        FileStream fs; // the port's Document.Close leaves the output stream open: EndWrite closes it
 
         /// <summary>
         /// The font folder of the system (under Mono, ~/.fonts).
@@ -60,7 +61,7 @@ namespace ZalleNo
                 document.SetMargins(0, 0, 0, 0);
                 // FileMode.Create overwrites an existing file, and FileShare.None keeps other
                 // processes out until the writer closes it.
-                FileStream fs = new FileStream(mOutputPath, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
+                fs = new FileStream(mOutputPath, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
                 writer = PdfWriter.GetInstance(document, fs);
                 document.Open();
             }
@@ -720,6 +721,7 @@ namespace ZalleNo
             try {
                 writer.Flush();
                 document.Close();
+                fs.Close();
             }
             catch (Exception ex) {
                 // Matched on the library's exact message text, so a change in that wording would
@@ -734,6 +736,7 @@ namespace ZalleNo
                     cb.EndText();
                     writer.Flush();
                     document.Close();
+                    fs.Close();
                     cb = null;
                     writer = null;
                     document = null;
