@@ -102,16 +102,20 @@ namespace Tests
                 Assert.Contains(pageTexts[i], pages[i]);
         }
 
+        // A JPEG carries no resolution that Mono reads: it is converted as 96 dpi.
         [Fact]
-        public void ConvertFileOfPngAndTwoPageTiff()
+        public void ConvertFileOfPngJpegAndTwoPageTiff()
         {
             string png = Pages.Save(dir, "letter.png", "PAYMENT RECEIVED TODAY");
+            string jpg = Pages.Save(dir, "photo.jpg", "INVOICE PAID IN FULL");
             string tif = Pages.SaveTiff(dir, "scan.tif", "FIRST PAGE HELLO", "SECOND PAGE WORLD");
             ConvertFile(png, Path.Combine(dir, "letter.pdf"));
+            ConvertFile(jpg, Path.Combine(dir, "photo.pdf"));
             ConvertFile(tif, Path.Combine(dir, "scan.pdf"));
 
-            List<ConvertedDocument> docs = svc.WaitForDocuments(caller, 2);
+            List<ConvertedDocument> docs = svc.WaitForDocuments(caller, 3);
             AssertConverted(docs.Single(d => d.OriginPath == png), png, Path.Combine(dir, "letter.pdf"), "PAYMENT RECEIVED TODAY");
+            AssertConverted(docs.Single(d => d.OriginPath == jpg), jpg, Path.Combine(dir, "photo.pdf"), "INVOICE PAID IN FULL");
             AssertConverted(docs.Single(d => d.OriginPath == tif), tif, Path.Combine(dir, "scan.pdf"), "FIRST PAGE HELLO", "SECOND PAGE WORLD");
             Assert.Null(svc.Call(c => c.NextReadyItem(caller)));
         }

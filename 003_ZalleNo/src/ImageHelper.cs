@@ -42,6 +42,8 @@ namespace ZalleNo
 
         public System.Drawing.Bitmap NormalizeResolution(Image img, ResolutionType res, PixelFormat pformat, bool screen)
         {
+            // libgdiplus (Mono) reads JPEG and BMP files as 0 dpi: take 96 dpi, as GDI+ does.
+            if (img.HorizontalResolution == 0 || img.VerticalResolution == 0) ((Bitmap)img).SetResolution(96, 96);
             switch (res)
             {
                 case ResolutionType.rtOCR:
@@ -480,6 +482,7 @@ namespace ZalleNo
         {
             ImageHelper ihelp = new ImageHelper();
 
+            if (img.HorizontalResolution == 0 || img.VerticalResolution == 0) ((Bitmap)img).SetResolution(96, 96);
             iSet.HResolution = (int)Math.Round(img.HorizontalResolution);
             iSet.VResolution = (int)Math.Round(img.VerticalResolution);
 
