@@ -16,6 +16,7 @@ namespace Tests
         public const string Address = "http://localhost:9805/BelneLio/wcfOCRListener/";
         private readonly Process converter;
         private readonly Process service;
+        public readonly string ServiceDir;
         private readonly string lockFile = Path.Combine(Path.GetTempPath(), "belnelio-" + Guid.NewGuid().ToString("N") + ".lock");
 
         public BelneLioService()
@@ -28,7 +29,7 @@ namespace Tests
 
             string converterDir = Path.Combine(root, "stubs", "PdfConverter", "bin", config, "net48");
             converter = Process.Start(new ProcessStartInfo("mono", "PdfConverter.exe") { WorkingDirectory = converterDir, UseShellExecute = false });
-            string serviceDir = Path.Combine(root, "008_BelneLio", "bin", config, "net48");
+            string serviceDir = ServiceDir = Path.Combine(root, "008_BelneLio", "bin", config, "net48");
             service = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:" + lockFile + " -d:" + serviceDir + " BelneLio.exe") { UseShellExecute = false });
 
             for (int i = 0; ; i++)
@@ -203,6 +204,23 @@ namespace Tests
             Assert.Equal(missing, doc.OriginPath);
             Assert.Contains(missing, doc.ErrorMessage);
             Assert.Equal(0, svc.Call(c => c.GetItemsInProgressCount()));
+        }
+
+        // Without detailed logging only errors reach the day's log file.
+        [Fact]
+        public void WriteToLogFollowsTheLogLevel()
+        {
+            string info = "info " + caller, error = "error " + caller, detailed = "detailed " + caller;
+            svc.Call(c => c.SetLogLevel(false));
+            svc.Call(c => c.WriteToLog(info, false));
+            svc.Call(c => c.WriteToLog(error, true));
+            svc.Call(c => c.SetLogLevel(true));
+            svc.Call(c => c.WriteToLog(detailed, false));
+
+            string log = File.ReadAllText(Path.Combine(svc.ServiceDir, "Log", DateTime.Today.Year + "_" + DateTime.Today.Month + "_" + DateTime.Today.Day + ".log"));
+            Assert.DoesNotContain(info, log);
+            Assert.Contains("ERROR:  " + error, log);
+            Assert.Contains(detailed, log);
         }
     }
 }
