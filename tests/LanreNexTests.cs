@@ -29,6 +29,14 @@ namespace Tests
             string outDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
             string config = Path.GetFileName(Path.GetDirectoryName(outDir));
             ProgramDir = Path.GetFullPath(Path.Combine(outDir, "..", "..", "..", "..", "004_LanreNex", "bin", config, "net48"));
+            // Temporary files are cleared at start once fifteen days old.
+            Directory.CreateDirectory(Path.Combine(ProgramDir, "Temporary"));
+            foreach (int age in new[] { 16, 10 })
+            {
+                string file = Path.Combine(ProgramDir, "Temporary", "aged" + age + ".tmp");
+                File.WriteAllText(file, "");
+                File.SetLastWriteTime(file, DateTime.Now.AddDays(-age));
+            }
             service = Process.Start(new ProcessStartInfo("mono-service",
                 "--no-daemon -l:\"" + lockFile + "\" -d:\"" + ProgramDir + "\" \"" + Path.Combine(ProgramDir, "LanreNex.exe") + "\"")
             { UseShellExecute = false });
@@ -186,6 +194,13 @@ namespace Tests
             spooler.RemoveFromQueue(second);
             Assert.Equal(before, spooler.WaitingItemsCount());
             Assert.Equal("NOTFOUND", spooler.ConvertStatus(first));
+        }
+
+        [Fact]
+        public void StartRemovesTemporaryFilesOlderThanFifteenDays()
+        {
+            Assert.False(File.Exists(Path.Combine(fx.ProgramDir, "Temporary", "aged16.tmp")));
+            Assert.True(File.Exists(Path.Combine(fx.ProgramDir, "Temporary", "aged10.tmp")));
         }
 
         [Fact]
