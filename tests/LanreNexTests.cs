@@ -1,10 +1,7 @@
 using System;
 using System.Diagnostics;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.ServiceModel;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.SharePoint;
 using WcfScanSpooler;
@@ -71,55 +68,12 @@ namespace Tests
         readonly SharePointFarmFixture farm;
         public LanreNexTests(LanreNexFixture fx, SharePointFarmFixture farm) { this.fx = fx; this.farm = farm; }
 
-        static byte[] TextImage()
-        {
-            using (Bitmap b = new Bitmap(1700, 500))
-            using (MemoryStream ms = new MemoryStream())
-            {
-                b.SetResolution(150, 150);
-                using (Graphics g = Graphics.FromImage(b))
-                using (Font f = new Font(FontFamily.GenericSansSerif, 36, FontStyle.Bold))
-                {
-                    g.Clear(Color.White);
-                    g.DrawString("SEARCHABLE SPOOLER REPORT", f, Brushes.Black, 60, 180);
-                }
-                b.Save(ms, ImageFormat.Png);
-                return ms.ToArray();
-            }
-        }
-
-        // An image-only PDF: its text can come from OCR only.
-        static void WriteImagePdf(string path)
-        {
-            var doc = new iTextSharp.text.Document(iTextSharp.text.PageSize.A4);
-            using (FileStream fs = new FileStream(path, FileMode.Create))
-            {
-                iTextSharp.text.pdf.PdfWriter.GetInstance(doc, fs);
-                doc.Open();
-                iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(TextImage());
-                img.ScaleToFit(doc.PageSize.Width - 72, doc.PageSize.Height - 72);
-                doc.Add(img);
-                doc.Close();
-            }
-        }
-
-        static string PdfText(string path)
-        {
-            var psi = new ProcessStartInfo("pdftotext", "\"" + path + "\" -") { UseShellExecute = false, RedirectStandardOutput = true };
-            using (Process p = Process.Start(psi))
-            {
-                string text = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                return text;
-            }
-        }
-
         // Writes an input file into the spooler's temporary directory and returns its name.
         static string Input(IScanSpooler spooler, string ext)
         {
             string name = Guid.NewGuid().ToString("N") + "." + ext;
-            string path = Path.Combine(spooler.GetTemporaryDirectory(), name);
-            if (ext == "pdf") WriteImagePdf(path); else File.WriteAllBytes(path, TextImage());
+            if (ext == "pdf") Pages.ImagePdf(spooler.GetTemporaryDirectory(), name, "SEARCHABLE SPOOLER REPORT");
+            else Pages.Save(spooler.GetTemporaryDirectory(), name, "SEARCHABLE SPOOLER REPORT");
             return name;
         }
 
@@ -155,7 +109,7 @@ namespace Tests
             Assert.Equal("OK", WaitResult(spooler, requestID));
             string outFile = Path.Combine(spooler.GetTemporaryDirectory(), outName);
             Assert.True(File.Exists(outFile));
-            Assert.Contains("SEARCHABLE SPOOLER REPORT", Regex.Replace(PdfText(outFile).ToUpper(), "\\s+", " "));
+            Assert.Contains("SEARCHABLE SPOOLER REPORT", Pages.PdfText(outFile));
         }
 
         [Fact]
@@ -173,7 +127,7 @@ namespace Tests
             SPFile file = (SPFile)web.GetFileOrFolderObject(lib.RootFolder.ServerRelativeUrl + "/scan.pdf");
             string copy = Path.GetTempFileName();
             File.WriteAllBytes(copy, file.OpenBinary(SPOpenBinaryOptions.None));
-            Assert.Contains("SEARCHABLE SPOOLER REPORT", Regex.Replace(PdfText(copy).ToUpper(), "\\s+", " "));
+            Assert.Contains("SEARCHABLE SPOOLER REPORT", Pages.PdfText(copy));
             File.Delete(copy);
         }
 

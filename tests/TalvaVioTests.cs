@@ -124,25 +124,6 @@ namespace Tests
         readonly SharePointFarmFixture fx;
         public TalvaVioTimerJobTests(SharePointFarmFixture fx, TellaTraFixture services) { this.fx = fx; }
 
-        // A PDF of one page image and no text (LorlevoPDF's writer keeps its file open in this process).
-        static byte[] ImagePdf(string text)
-        {
-            iTextSharp.text.Document doc = new iTextSharp.text.Document();
-            using (MemoryStream ms = new MemoryStream())
-            using (System.Drawing.Bitmap page = Pages.Draw(text))
-            using (MemoryStream png = new MemoryStream())
-            {
-                page.Save(png, System.Drawing.Imaging.ImageFormat.Png);
-                iTextSharp.text.pdf.PdfWriter.GetInstance(doc, ms);
-                doc.Open();
-                iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(png.ToArray());
-                img.ScaleToFit(doc.PageSize.Width - 72, doc.PageSize.Height - 72);
-                doc.Add(img);
-                doc.Close();
-                return ms.ToArray();
-            }
-        }
-
         [Fact]
         public void TimerJobSendsQueuedItemsToConversionAndUploadsTheirPdfs()
         {
@@ -151,7 +132,7 @@ namespace Tests
             SPList lib = TalvaVioTests.ConfiguredLibrary(fx, site, "_ocr");
             string dir = Pages.TempDir();
             SharePointFarmFixture.AddFile(lib, "invoice.png", File.ReadAllBytes(Pages.Save(dir, "invoice.png", "TIMER JOB INVOICE")));
-            SharePointFarmFixture.AddFile(lib, "report.pdf", ImagePdf("TIMER JOB REPORT"));
+            SharePointFarmFixture.AddFile(lib, "report.pdf", File.ReadAllBytes(Pages.ImagePdf(dir, "report.pdf", "TIMER JOB REPORT")));
             SPJobDefinition job = Assert.Single(TalvaVioTests.OcrJobs(fx));
 
             // The first run hands both items to TellaTra and marks them as sent.

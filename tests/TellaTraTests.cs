@@ -69,26 +69,6 @@ namespace Tests
             return SharePointFarmFixture.AddFile(lib, name, File.ReadAllBytes(Pages.Save(dir, name, text)));
         }
 
-        // An image-only PDF, one page per text.
-        byte[] ImagePdf(params string[] pages)
-        {
-            iTextSharp.text.Document doc = new iTextSharp.text.Document(iTextSharp.text.PageSize.A4);
-            using (MemoryStream ms = new MemoryStream())
-            {
-                iTextSharp.text.pdf.PdfWriter.GetInstance(doc, ms);
-                doc.Open();
-                foreach (string text in pages)
-                {
-                    iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(File.ReadAllBytes(Pages.Save(dir, Guid.NewGuid().ToString("N") + ".png", text)));
-                    img.ScaleToFit(doc.PageSize.Width - 72, doc.PageSize.Height - 72);
-                    doc.Add(img);
-                    doc.NewPage();
-                }
-                doc.Close();
-                return ms.ToArray();
-            }
-        }
-
         string Local(SPFile file)
         {
             string path = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".pdf");
@@ -122,7 +102,7 @@ namespace Tests
             SPList lib = farm.NewLibrary(site.RootWeb, "Controlled");
             byte[] user = new SPUserToken(System.Text.Encoding.UTF8.GetBytes("LORLEVO\\tester")).BinaryToken;
             SPFile png = AddImage(lib, "invoice.png", "CONTROLLED INVOICE SCAN");
-            SPFile pdf = SharePointFarmFixture.AddFile(lib, "report.pdf", ImagePdf("FIRST REPORT PAGE", "SECOND REPORT PAGE"));
+            SPFile pdf = SharePointFarmFixture.AddFile(lib, "report.pdf", File.ReadAllBytes(Pages.ImagePdf(dir, "report.pdf", "FIRST REPORT PAGE", "SECOND REPORT PAGE")));
             IwcfSPOCR spooler = fx.Spooler();
             spooler.AddControlledItem(png.UniqueId.ToString(), site.ID, site.RootWeb.ID, png.ServerRelativeUrl, "English", "English", true, false, "invoice_ocr.pdf", user);
             spooler.AddControlledItem(pdf.UniqueId.ToString(), site.ID, site.RootWeb.ID, pdf.ServerRelativeUrl, "English", "English", true, true, "report_ocr.pdf", user);
