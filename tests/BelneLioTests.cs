@@ -15,28 +15,15 @@ namespace Tests
     {
         public const string Address = "http://localhost:9805/BelneLio/wcfOCRListener/";
         private readonly Process converter;
-        private readonly Process service;
-        public readonly string ServiceDir;
-        private readonly string lockFile = Path.Combine(Path.GetTempPath(), "belnelio-" + Guid.NewGuid().ToString("N") + ".lock");
+        private readonly MonoService service;
+        public string ServiceDir { get { return service.ProgramDir; } }
 
         public BelneLioService()
         {
-            // tests/bin/CONFIG/net48 -> the repository and the build configuration.
-            string bin = Path.GetDirectoryName(typeof(BelneLioService).Assembly.Location);
-            string config = Path.GetFileName(Path.GetDirectoryName(bin));
-            string root = bin;
-            while (!File.Exists(Path.Combine(root, "Lorlevo.slnx"))) root = Path.GetDirectoryName(root);
-
-            string converterDir = Path.Combine(root, "stubs", "PdfConverter", "bin", config, "net48");
+            string converterDir = MonoService.PartOutput(Path.Combine("stubs", "PdfConverter"));
             converter = Process.Start(new ProcessStartInfo("mono", "PdfConverter.exe") { WorkingDirectory = converterDir, UseShellExecute = false });
-            string serviceDir = ServiceDir = Path.Combine(root, "008_BelneLio", "bin", config, "net48");
-            service = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:" + lockFile + " -d:" + serviceDir + " BelneLio.exe") { UseShellExecute = false });
-
-            for (int i = 0; ; i++)
-            {
-                try { Call(c => c.GetItemsInProgressCount()); break; }
-                catch (Exception) when (i < 60) { Thread.Sleep(1000); }
-            }
+            service = new MonoService("008_BelneLio", "BelneLio.exe");
+            service.WaitUntilAnswering(() => Call(c => c.GetItemsInProgressCount()), 60);
         }
 
         public T Call<T>(Func<IwcfOCRListener, T> call)
@@ -64,11 +51,9 @@ namespace Tests
 
         public void Dispose()
         {
-            if (File.Exists(lockFile)) Pages.Run("kill", File.ReadAllText(lockFile).Trim());
-            if (!service.WaitForExit(15000)) service.Kill();
+            service.Dispose();
             converter.Kill();
             converter.WaitForExit(5000);
-            File.Delete(lockFile);
         }
     }
 

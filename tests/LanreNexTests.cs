@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.ServiceModel;
 using System.Threading;
@@ -16,16 +15,12 @@ namespace Tests
     public class LanreNexFixture : IDisposable
     {
         public const string Address = "http://localhost:9804/LanreNex/ScanSpooler/";
-        public readonly string ProgramDir;
-        readonly string lockFile = Path.Combine(Path.GetTempPath(), "lanrenex-" + Guid.NewGuid().ToString("N") + ".lock");
-        readonly Process service;
+        public readonly string ProgramDir = MonoService.PartOutput("004_LanreNex");
+        readonly MonoService service;
         readonly ChannelFactory<IScanSpooler> factory;
 
         public LanreNexFixture()
         {
-            string outDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
-            string config = Path.GetFileName(Path.GetDirectoryName(outDir));
-            ProgramDir = Path.GetFullPath(Path.Combine(outDir, "..", "..", "..", "..", "004_LanreNex", "bin", config, "net48"));
             // Temporary files are cleared at start once fifteen days old.
             Directory.CreateDirectory(Path.Combine(ProgramDir, "Temporary"));
             foreach (int age in new[] { 16, 10 })
@@ -34,15 +29,9 @@ namespace Tests
                 File.WriteAllText(file, "");
                 File.SetLastWriteTime(file, DateTime.Now.AddDays(-age));
             }
-            service = Process.Start(new ProcessStartInfo("mono-service",
-                "--no-daemon -l:\"" + lockFile + "\" -d:\"" + ProgramDir + "\" \"" + Path.Combine(ProgramDir, "LanreNex.exe") + "\"")
-            { UseShellExecute = false });
+            service = new MonoService("004_LanreNex", "LanreNex.exe");
             factory = new ChannelFactory<IScanSpooler>(new WSHttpBinding(SecurityMode.None), new EndpointAddress(Address));
-            for (int i = 0; ; i++)
-            {
-                try { Spooler().WaitingItemsCount(); break; }
-                catch (Exception) when (i < 60 && !service.HasExited) { Thread.Sleep(500); }
-            }
+            service.WaitUntilAnswering(() => Spooler().WaitingItemsCount(), 30);
         }
 
         public IScanSpooler Spooler()
@@ -52,10 +41,7 @@ namespace Tests
 
         public void Dispose()
         {
-            if (File.Exists(lockFile))
-                Process.Start("kill", File.ReadAllText(lockFile).Trim()).WaitForExit();
-            if (!service.WaitForExit(30000)) service.Kill();
-            File.Delete(lockFile);
+            service.Dispose();
             factory.Abort();
         }
     }

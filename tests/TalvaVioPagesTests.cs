@@ -154,14 +154,7 @@ namespace Tests
             WebPage.Get(fx.Layouts + "LorlevoOCR/ocrconfig.aspx");
             SPWeb web = farm.Site().RootWeb;
             SPList lib = farm.NewLibrary(web, prefix);
-            SPList config = web.Lists.TryGetList(converterdefs.SYS_LIST_NAME);
-            row = config.Items.Add();
-            row[config.Fields.GetFieldByInternalName("Title").Id] = lib.ID.ToString();
-            row["Language"] = "English";
-            row["Language1"] = "English";
-            row["Overwrite"] = "FALSE";
-            row["Suffix"] = suffix;
-            row.Update();
+            row = TalvaVioTests.AddConfigRow(web, lib, suffix);
             return lib;
         }
 

@@ -43,6 +43,13 @@ namespace Tests
             SPWeb web = site.RootWeb;
             SPList lib = fx.NewLibrary(web, "Scans");
             typeof(ocrconfigcontrol).GetMethod("CreateList", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new ocrconfigcontrol(), new object[] { site.ID, web.ID });
+            AddConfigRow(web, lib, suffix);
+            return lib;
+        }
+
+        /// <summary>The library's row in the web's "Lorlevo Converter Config", as ucEditConfig writes it.</summary>
+        internal static SPListItem AddConfigRow(SPWeb web, SPList lib, string suffix)
+        {
             SPList config = web.Lists.TryGetList(converterdefs.SYS_LIST_NAME);
             SPListItem item = config.Items.Add();
             item[config.Fields.GetFieldByInternalName("Title").Id] = lib.ID.ToString();
@@ -51,7 +58,7 @@ namespace Tests
             item["Overwrite"] = "FALSE";
             item["Suffix"] = suffix;
             item.Update();
-            return lib;
+            return item;
         }
 
         internal static List<string> Queued(SPWeb web, SPList lib)

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
@@ -18,23 +17,14 @@ namespace Tests
     {
         public const string Address = "http://localhost:9806/TellaTra/wcfSPOCR/";
         public readonly BelneLioService BelneLio = new BelneLioService();
-        readonly string lockFile = Path.Combine(Path.GetTempPath(), "tellatra-" + Guid.NewGuid().ToString("N") + ".lock");
-        readonly Process service;
+        readonly MonoService service;
         readonly ChannelFactory<IwcfSPOCR> factory;
 
         public TellaTraFixture()
         {
-            string outDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
-            string config = Path.GetFileName(Path.GetDirectoryName(outDir));
-            string programDir = Path.GetFullPath(Path.Combine(outDir, "..", "..", "..", "..", "009_TellaTra", "bin", config, "net48"));
-            service = Process.Start(new ProcessStartInfo("mono-service",
-                "--no-daemon -l:\"" + lockFile + "\" -d:\"" + programDir + "\" \"" + Path.Combine(programDir, "TellaTra.exe") + "\"") { UseShellExecute = false });
+            service = new MonoService("009_TellaTra", "TellaTra.exe");
             factory = new ChannelFactory<IwcfSPOCR>(new WSHttpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue }, new EndpointAddress(Address));
-            for (int i = 0; ; i++)
-            {
-                try { Spooler().ControlledItemReady("start"); break; }
-                catch (Exception) when (i < 60 && !service.HasExited) { Thread.Sleep(500); }
-            }
+            service.WaitUntilAnswering(() => Spooler().ControlledItemReady("start"), 30);
         }
 
         public IwcfSPOCR Spooler()
@@ -44,10 +34,7 @@ namespace Tests
 
         public void Dispose()
         {
-            if (File.Exists(lockFile))
-                Process.Start("kill", File.ReadAllText(lockFile).Trim()).WaitForExit();
-            if (!service.WaitForExit(30000)) service.Kill();
-            File.Delete(lockFile);
+            service.Dispose();
             factory.Abort();
             BelneLio.Dispose();
         }

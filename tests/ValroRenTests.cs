@@ -1,9 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
-using System.Threading;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using TalvaVio.wsSharePointSpooler;
@@ -20,14 +18,11 @@ namespace Tests
         public const string SpoolerAddress = "http://localhost:9803/WcfSPSSpooler/SPSSpooler/";
         public readonly string Farm = Path.Combine(Path.GetTempPath(), "farm-" + Guid.NewGuid().ToString("N"));
         public readonly string Root;
-        readonly string lockFile = Path.Combine(Path.GetTempPath(), "valroren-" + Guid.NewGuid().ToString("N") + ".lock");
-        readonly Process service;
+        readonly MonoService service;
 
         public SharePointFarmFixture()
         {
-            string outDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
-            string config = Path.GetFileName(Path.GetDirectoryName(outDir));
-            Root = Path.GetFullPath(Path.Combine(outDir, "..", "..", "..", ".."));
+            Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
             Environment.SetEnvironmentVariable("LORLEVO_SP_FARM", Farm);
             foreach (string f in Directory.GetFiles(Path.Combine(Root, "011_TalvaVio", "FEATURES"), "*", SearchOption.AllDirectories))
             {
@@ -36,18 +31,15 @@ namespace Tests
                 File.Copy(f, to);
             }
             Directory.CreateDirectory(Path.Combine(Farm, "bin"));
-            File.Copy(Path.Combine(Root, "011_TalvaVio", "bin", config, "net48", "TalvaVio.dll"), Path.Combine(Farm, "bin", "TalvaVio.dll"));
+            File.Copy(Path.Combine(MonoService.PartOutput("011_TalvaVio"), "TalvaVio.dll"), Path.Combine(Farm, "bin", "TalvaVio.dll"));
 
-            string programDir = Path.Combine(Root, "001_ValroRen", "bin", config, "net48");
-            service = Process.Start(new ProcessStartInfo("mono-service",
-                "--no-daemon -l:\"" + lockFile + "\" -d:\"" + programDir + "\" \"" + Path.Combine(programDir, "ValroRen.exe") + "\"")
-            { UseShellExecute = false });
-            for (int i = 0; ; i++)
+            service = new MonoService("001_ValroRen", "ValroRen.exe");
+            service.WaitUntilAnswering(() =>
             {
                 SPSSpoolerClient client = Spooler();
-                try { client.UninstallJob(Guid.Empty); client.Close(); break; }
-                catch (Exception) when (i < 60 && !service.HasExited) { client.Abort(); Thread.Sleep(500); }
-            }
+                try { client.UninstallJob(Guid.Empty); client.Close(); }
+                catch { client.Abort(); throw; }
+            }, 30);
         }
 
         public SPSSpoolerClient Spooler()
@@ -72,10 +64,7 @@ namespace Tests
 
         public void Dispose()
         {
-            if (File.Exists(lockFile))
-                Process.Start("kill", File.ReadAllText(lockFile).Trim()).WaitForExit();
-            if (!service.WaitForExit(30000)) service.Kill();
-            File.Delete(lockFile);
+            service.Dispose();
             try { Directory.Delete(Farm, true); }
             catch { }
         }
