@@ -36,18 +36,8 @@ namespace WcfScanSpooler
         {
             while (!StopRequest)
             {
-                SpoolInfo item = null;
-                lock (lockObject)
-                {
-                    foreach (SpoolInfo si in WorkQueue)
-                    {
-                        if (!si.ocrcompleted && !si.completed)
-                        {
-                            item = si;
-                            break;
-                        }
-                    }
-                }
+                SpoolInfo item;
+                lock (lockObject) item = WorkQueue.Find(si => !si.ocrcompleted && !si.completed);
                 if (item == null)
                 {
                     Thread.Sleep(500);

@@ -22,18 +22,8 @@ namespace WcfScanSpooler
         {
             while (!StopRequest)
             {
-                SpoolInfo item = null;
-                lock (lockObject)
-                {
-                    foreach (SpoolInfo si in WorkQueue)
-                    {
-                        if (si.spsData != null && si.ocrcompleted && !si.completed)
-                        {
-                            item = si;
-                            break;
-                        }
-                    }
-                }
+                SpoolInfo item;
+                lock (lockObject) item = WorkQueue.Find(si => si.spsData != null && si.ocrcompleted && !si.completed);
                 if (item == null)
                 {
                     Thread.Sleep(500);
