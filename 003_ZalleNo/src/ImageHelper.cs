@@ -132,6 +132,8 @@ namespace ZalleNo
                     // Screen copies of indexed images are drawn from a 24-bit copy. That temporary
                     // copy is disposed in the finally block; the caller's image is not.
                     rsImg = new Bitmap(img);
+                    // libgdiplus (Mono) gives the copy 0 dpi: it keeps the source's.
+                    if (rsImg.HorizontalResolution == 0) ((Bitmap)rsImg).SetResolution(img.HorizontalResolution, img.VerticalResolution);
                     releaseImage = true;
                     break;
                 default:
@@ -415,7 +417,11 @@ namespace ZalleNo
                     break;
                 case PixelFormat.Format4bppIndexed:
                 case PixelFormat.Format8bppIndexed:
-                    SaveSingleTiffPage(bmp, destPath, EncoderValue.CompressionLZW);
+                    // libgdiplus (Mono) cannot write an indexed TIFF: there a 24-bit copy is written.
+                    if (Type.GetType("Mono.Runtime") == null)
+                        SaveSingleTiffPage(bmp, destPath, EncoderValue.CompressionLZW);
+                    else using (Bitmap rgb = ChangeResolution(bmp, -1, PixelFormat.Format8bppIndexed, true))
+                        SaveSingleTiffPage(rgb, destPath, EncoderValue.CompressionLZW);
                     break;
                 default:
                     switch (Path.GetExtension(destPath).ToLower())

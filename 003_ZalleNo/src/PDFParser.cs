@@ -186,7 +186,7 @@ namespace ZalleNo
        }
 
        /// <summary>
-       /// Check if a certain 2 character token just came along. 
+       /// Check if a certain 1 or 2 character token just came along, between whitespace. 
        /// (Encoding is a little tricky, see code below where the function is used.)
        /// </summary>
        /// <param name="tokens">Tokens.</param>
@@ -196,14 +196,14 @@ namespace ZalleNo
        {
            foreach (string token in tokens)
            {
-               if ((recent[_numberOfCharsToKeep - 3] == token[0]) &&
-                   (recent[_numberOfCharsToKeep - 2] == token[1]) &&
+               int start = _numberOfCharsToKeep - 1 - token.Length;
+               if (new string(recent, start, token.Length) == token &&
                    ((recent[_numberOfCharsToKeep - 1] == ' ') ||
                    (recent[_numberOfCharsToKeep - 1] == 0x0d) ||
                    (recent[_numberOfCharsToKeep - 1] == 0x0a)) &&
-                   ((recent[_numberOfCharsToKeep - 4] == ' ') ||
-                   (recent[_numberOfCharsToKeep - 4] == 0x0d) ||
-                   (recent[_numberOfCharsToKeep - 4] == 0x0a)))
+                   ((recent[start - 1] == ' ') ||
+                   (recent[start - 1] == 0x0d) ||
+                   (recent[start - 1] == 0x0a)))
                {
                    return true;
                }
