@@ -36,7 +36,7 @@ namespace Microsoft.SharePoint.Administration
             }
         }
 
-        public List<SPFeatureDefinition> FeatureDefinitions { get { return SPFeatureDefinition.All(); } }
+        public SPFeatureDefinitionCollection FeatureDefinitions { get { return new SPFeatureDefinitionCollection(); } }
     }
 
     public class SPServer

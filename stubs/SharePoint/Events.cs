@@ -71,7 +71,7 @@ namespace Microsoft.SharePoint
     public class SPFeatureDefinition
     {
         private readonly XElement x;
-        private readonly string dir;
+        internal readonly string dir;
 
         private SPFeatureDefinition(string dir)
         {
@@ -117,13 +117,11 @@ namespace Microsoft.SharePoint
     public abstract class SPFeatureReceiver
     {
         public virtual void FeatureActivated(SPFeatureReceiverProperties properties) { }
+        public virtual void FeatureDeactivating(SPFeatureReceiverProperties properties) { }
         public virtual void FeatureUninstalling(SPFeatureReceiverProperties properties) { }
     }
 
-    /// <summary>
-    /// The features active on a site collection. The stand-in has no separate uninstall step: removing a
-    /// feature from the site is when its receiver's FeatureUninstalling runs.
-    /// </summary>
+    /// <summary>The features active on a site collection: Add runs the receiver's FeatureActivated, Remove its FeatureDeactivating.</summary>
     public class SPFeatureCollection
     {
         private readonly SPSite site;
@@ -162,8 +160,30 @@ namespace Microsoft.SharePoint
             SPFeature feature = this[featureId];
             if (feature == null) throw new InvalidOperationException("Feature " + featureId + " is not activated.");
             SPFeatureReceiver receiver = feature.Definition.Receiver();
-            if (receiver != null) receiver.FeatureUninstalling(new SPFeatureReceiverProperties { Feature = feature });
+            if (receiver != null) receiver.FeatureDeactivating(new SPFeatureReceiverProperties { Feature = feature });
             Store.EditFarm(farm => farm.Descendants("Site").First(e => Store.Id(e) == site.ID).Elements("Feature").Where(e => Store.Id(e) == featureId).Remove());
+        }
+    }
+
+    /// <summary>
+    /// The features installed in the farm: the folders of its FEATURES. Remove uninstalls one, as the administrator
+    /// does when the solution is retracted: the receiver's FeatureUninstalling runs for the first site collection
+    /// that has it active (else the farm's first), then the feature leaves every site collection and its folder goes.
+    /// </summary>
+    public class SPFeatureDefinitionCollection : IEnumerable<SPFeatureDefinition>
+    {
+        public IEnumerator<SPFeatureDefinition> GetEnumerator() { return SPFeatureDefinition.All().GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        public void Remove(Guid featureId)
+        {
+            SPFeatureDefinition def = this.FirstOrDefault(d => d.Id == featureId);
+            if (def == null) throw new ArgumentException("Feature " + featureId + " is not installed in this farm.");
+            SPFeatureReceiver receiver = def.Receiver();
+            XElement site = Store.Farm.Descendants("Site").OrderBy(s => s.Elements("Feature").Any(e => Store.Id(e) == featureId) ? 0 : 1).First();
+            if (receiver != null) receiver.FeatureUninstalling(new SPFeatureReceiverProperties { Feature = new SPFeature(def, new SPSite(Store.Id(site))) });
+            Store.EditFarm(farm => farm.Descendants("Feature").Where(e => Store.Id(e) == featureId).Remove());
+            Directory.Delete(def.dir, true);
         }
     }
 }
