@@ -88,22 +88,32 @@ namespace Tests
                 Assert.Contains(pageTexts[i], pages[i]);
         }
 
-        // A JPEG carries no resolution that Mono reads: it is converted as 96 dpi.
+        // A JPEG carries no resolution that Mono reads: it is converted as 96 dpi. A GIF loads as an indexed image.
         [Fact]
-        public void ConvertFileOfPngJpegAndTwoPageTiff()
+        public void ConvertFileOfPngJpegGifAndTwoPageTiff()
         {
             string png = Pages.Save(dir, "letter.png", "PAYMENT RECEIVED TODAY");
             string jpg = Pages.Save(dir, "photo.jpg", "INVOICE PAID IN FULL");
+            string gif = Pages.Save(dir, "notice.gif", "SHIPPING NOTICE");
             string tif = Pages.SaveTiff(dir, "scan.tif", "FIRST PAGE HELLO", "SECOND PAGE WORLD");
-            ConvertFile(png, Path.Combine(dir, "letter.pdf"));
-            ConvertFile(jpg, Path.Combine(dir, "photo.pdf"));
-            ConvertFile(tif, Path.Combine(dir, "scan.pdf"));
+            foreach (string input in new[] { png, jpg, gif, tif })
+                ConvertFile(input, Path.ChangeExtension(input, ".pdf"));
 
-            List<ConvertedDocument> docs = svc.WaitForDocuments(caller, 3);
+            List<ConvertedDocument> docs = svc.WaitForDocuments(caller, 4);
             AssertConverted(docs.Single(d => d.OriginPath == png), png, Path.Combine(dir, "letter.pdf"), "PAYMENT RECEIVED TODAY");
             AssertConverted(docs.Single(d => d.OriginPath == jpg), jpg, Path.Combine(dir, "photo.pdf"), "INVOICE PAID IN FULL");
+            AssertConverted(docs.Single(d => d.OriginPath == gif), gif, Path.Combine(dir, "notice.pdf"), "SHIPPING NOTICE");
             AssertConverted(docs.Single(d => d.OriginPath == tif), tif, Path.Combine(dir, "scan.pdf"), "FIRST PAGE HELLO", "SECOND PAGE WORLD");
             Assert.Null(svc.Call(c => c.NextReadyItem(caller)));
+
+            // The page shows the image: its rendering has the dark strokes of the words.
+            Pages.Run("pdftoppm", "-r 30 -f 1 -l 1 -png \"" + Path.Combine(dir, "scan.pdf") + "\" \"" + Path.Combine(dir, "shot") + "\"");
+            int dark = 0;
+            using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(Directory.GetFiles(dir, "shot*.png").Single()))
+                for (int y = 0; y < b.Height; y++)
+                    for (int x = 0; x < b.Width; x++)
+                        if (b.GetPixel(x, y).GetBrightness() < 0.5) dark++;
+            Assert.True(dark > 20, "rendered page has " + dark + " dark pixels");
         }
 
         // PDF input goes through the renderer; one that holds text is left alone when the caller says so.
@@ -111,7 +121,8 @@ namespace Tests
         public void ConvertFileOfPdf()
         {
             string scanned = Pages.ImagePdf(dir, "scanned.pdf", "ORDER NUMBER SEVEN", "DELIVERY ADDRESS");
-            string withText = Pages.TextPdf(dir, "typed.pdf", "This document already holds text.");
+            // Its text ends in a quote before the string closes, as the ' operator sits between whitespace.
+            string withText = Pages.TextPdf(dir, "typed.pdf", "This document already holds text, don't");
             ConvertFile(scanned, Path.Combine(dir, "scanned-ocr.pdf"), false);
             ConvertFile(withText, Path.Combine(dir, "typed-ocr.pdf"), false);
 
@@ -162,9 +173,14 @@ namespace Tests
             string[] langs = svc.Call(c => c.GetInstalledLanguages());
             Assert.Equal(new ZalleNo.LorlevoOCR().GetInstalledLanguages().Keys.OrderBy(l => l), langs.OrderBy(l => l));
             Assert.Contains("English", langs);
+            // Debian's tessdata holds eng and osd; osd is no language.
+            Assert.Equal(Directory.GetFiles("/usr/share/tesseract-ocr/5/tessdata", "*.traineddata")
+                .Count(f => eDocDefinitions.OCR.FileNameToLanguage(Path.GetFileName(f)) != "UNKNOWN"), langs.Length);
 
             ConvertFile(Pages.Save(dir, "a.png", "FIRST LETTER"), Path.Combine(dir, "a.pdf"));
             ConvertFile(Pages.Save(dir, "b.png", "SECOND LETTER"), Path.Combine(dir, "b.pdf"));
+            // ConvertFile reaches the service asynchronously: counting starts once something is queued.
+            for (int i = 0; i < 60 && svc.Call(c => c.GetItemsInProgressCount()) == 0; i++) Thread.Sleep(100);
             List<int> counts = new List<int>();
             for (int i = 0; i < 240 && (counts.Count == 0 || counts.Last() > 0); i++)
             {

@@ -16,7 +16,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 006's window driven through Form1's own handlers, each test on a farm folder of its own with 011's feature
+    /// 006's window started by its Main and driven through Form1's own handlers, each test on a farm folder of its own with 011's feature
     /// folders deployed. Activation reaches the fixture's ValroRen through the feature receiver. Message boxes are
     /// answered OK and their texts kept.
     /// </summary>
@@ -55,68 +55,56 @@ namespace Tests
             typeof(Form1).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form, EventArgs.Empty });
         }
 
-        static Guid FeatureId(string name)
-        {
-            return SPFarm.Local.FeatureDefinitions.First(d => d.DisplayName == name).Id;
-        }
-
-        static List<SPJobDefinition> OcrJobs()
-        {
-            return SPWebService.ContentService.WebApplications.First().JobDefinitions.Where(j => j.Name == globfunc.OCRJobName).ToList();
-        }
 
         /// <summary>
-        /// Runs test on a thread of its own with a new Form1 started as its timer starts it and the web application
-        /// chosen, in a new farm; returns the texts of the message boxes shown.
+        /// Starts the window on a thread of its own through its Main, in a new farm; once the window's startup tick has
+        /// filled the lists, runs test on the window's thread with the web application chosen, then closes the window.
+        /// Returns the texts of the message boxes shown.
         /// </summary>
         List<string> WithForm(Action<Form1> test)
         {
             string farm = Path.Combine(Path.GetTempPath(), "farm-" + Guid.NewGuid().ToString("N"));
-            string features = Path.Combine(fx.Root, "011_TalvaVio", "FEATURES");
-            foreach (string f in Directory.GetFiles(features, "*", SearchOption.AllDirectories))
-            {
-                string to = Path.Combine(farm, "FEATURES", f.Substring(features.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(f, to);
-            }
-            bool fixtureJob = OcrJobs().Any();
+            fx.DeployFeatures(farm);
             Environment.SetEnvironmentVariable("LORLEVO_SP_FARM", farm);
             List<string> messages = new List<string>();
             Exception error = null;
             Thread t = new Thread(() =>
             {
-                try
+                using (System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100 })
                 {
-                    using (Form1 form = new Form1())
-                    using (System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100 })
+                    bool started = false;
+                    answer.Tick += (s, e) =>
                     {
-                        answer.Tick += (s, e) =>
+                        foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
                         {
-                            foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                            messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+                            box.DialogResult = DialogResult.OK;
+                        }
+                        Form1 form = Application.OpenForms.OfType<Form1>().FirstOrDefault();
+                        if (started || form == null || Get<System.Windows.Forms.Timer>(form, "timer1").Enabled || Get<ComboBox>(form, "cbApplications").Items.Count == 0) return;
+                        started = true;
+                        // Posted, so that this timer goes on answering the message boxes that test brings up.
+                        form.BeginInvoke((Action)(() =>
+                        {
+                            try
                             {
-                                messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
-                                box.DialogResult = DialogResult.OK;
+                                Get<ComboBox>(form, "cbApplications").SelectedIndex = 0;
+                                test(form);
                             }
-                        };
-                        answer.Start();
-                        Call(form, "timer1_Tick");
-                        Get<ComboBox>(form, "cbApplications").SelectedIndex = 0;
-                        test(form);
-                    }
+                            catch (Exception ex) { error = ex; }
+                            form.Close();
+                        }));
+                    };
+                    EventHandler idle = null;
+                    idle = (s, e) => { Application.Idle -= idle; answer.Start(); };
+                    Application.Idle += idle;
+                    typeof(Form1).Assembly.EntryPoint.Invoke(null, null);
                 }
-                catch (Exception e) { error = e; }
             });
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
             t.Join();
             Environment.SetEnvironmentVariable("LORLEVO_SP_FARM", fx.Farm);
-            // The feature receiver's ValroRen works on the fixture's farm: its OCR job is put back as it was.
-            if (fixtureJob && !OcrJobs().Any())
-            {
-                var spooler = fx.Spooler();
-                spooler.InstallJob(fx.WebApplication.Id);
-                spooler.Close();
-            }
             try { Directory.Delete(farm, true); }
             catch { }
             if (error != null) ExceptionDispatchInfo.Capture(error is TargetInvocationException ? error.InnerException : error).Throw();
@@ -131,21 +119,21 @@ namespace Tests
                 Assert.Equal("SharePoint - 80", Get<ComboBox>(form, "cbApplications").SelectedItem);
                 Assert.Single(Get<ComboBox>(form, "cbServer").Items);
                 Assert.True(Get<Button>(form, "btnEnable").Enabled);
-                Assert.Empty(OcrJobs());
+                Assert.Empty(fx.OcrJobs());
 
                 Call(form, "btnEnable_Click");
-                Assert.Equal(5, Assert.IsType<wsOCRTimerJob>(Assert.Single(OcrJobs())).Schedule.Interval);
+                Assert.Equal(5, Assert.IsType<wsOCRTimerJob>(Assert.Single(fx.OcrJobs())).Schedule.Interval);
                 Assert.Equal(2, Get<ComboBox>(form, "cbSiteCollections").Items.Count);
                 Call(form, "btnEnable_Click");
-                Assert.Single(OcrJobs());
+                Assert.Single(fx.OcrJobs());
 
                 SPSite site = SPWebService.ContentService.WebApplications.First().Sites[0];
-                site.Features.Add(FeatureId("GarraLixLibrary"));
-                site.Features.Add(FeatureId("GarraLixMenu"));
+                site.Features.Add(SharePointFarmFixture.FeatureId("GarraLixLibrary"));
+                site.Features.Add(SharePointFarmFixture.FeatureId("GarraLixMenu"));
                 Call(form, "btnDisable_Click");
-                Assert.Empty(OcrJobs());
-                Assert.Null(site.Features[FeatureId("GarraLixLibrary")]);
-                Assert.Null(site.Features[FeatureId("GarraLixMenu")]);
+                Assert.Empty(fx.OcrJobs());
+                Assert.Null(site.Features[SharePointFarmFixture.FeatureId("GarraLixLibrary")]);
+                Assert.Null(site.Features[SharePointFarmFixture.FeatureId("GarraLixMenu")]);
                 Assert.True(Get<Button>(form, "btnEnable").Enabled);
             });
             Assert.Equal(new[] { Done, Done, Done }, messages);
@@ -163,13 +151,13 @@ namespace Tests
 
                 // The library feature's receiver throws unless it installed the job through ValroRen.
                 Call(form, "btnAdd_Click");
-                Assert.NotNull(site.Features[FeatureId("GarraLixLibrary")]);
-                Assert.NotNull(site.Features[FeatureId("GarraLixMenu")]);
+                Assert.NotNull(site.Features[SharePointFarmFixture.FeatureId("GarraLixLibrary")]);
+                Assert.NotNull(site.Features[SharePointFarmFixture.FeatureId("GarraLixMenu")]);
                 Assert.True(Get<Button>(form, "btnRemove").Enabled);
 
                 Call(form, "btnRemove_Click");
-                Assert.Null(site.Features[FeatureId("GarraLixLibrary")]);
-                Assert.Null(site.Features[FeatureId("GarraLixMenu")]);
+                Assert.Null(site.Features[SharePointFarmFixture.FeatureId("GarraLixLibrary")]);
+                Assert.Null(site.Features[SharePointFarmFixture.FeatureId("GarraLixMenu")]);
                 Assert.True(Get<Button>(form, "btnAdd").Enabled);
             });
             Assert.Equal(new[] { Done, Done, Done }, messages);

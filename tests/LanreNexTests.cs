@@ -110,11 +110,7 @@ namespace Tests
                 site.UserToken.BinaryToken, "LanreNexTests", false);
 
             Assert.Equal("OK", WaitResult(spooler, requestID));
-            SPFile file = (SPFile)web.GetFileOrFolderObject(lib.RootFolder.ServerRelativeUrl + "/scan.pdf");
-            string copy = Path.GetTempFileName();
-            File.WriteAllBytes(copy, file.OpenBinary(SPOpenBinaryOptions.None));
-            Assert.Contains("SEARCHABLE SPOOLER REPORT", Pages.PdfText(copy));
-            File.Delete(copy);
+            Assert.Contains("SEARCHABLE SPOOLER REPORT", Pages.PdfText(Pages.Local((SPFile)web.GetFileOrFolderObject(lib.RootFolder.ServerRelativeUrl + "/scan.pdf"))));
         }
 
         [Fact]

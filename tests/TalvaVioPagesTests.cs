@@ -164,34 +164,6 @@ namespace Tests
             return config.Items.Cast<SPListItem>().Where(i => i[config.Fields.GetFieldByInternalName("Title").Id] as string == lib.ID.ToString()).ToList();
         }
 
-        List<SPListItem> Queued(SPList lib)
-        {
-            return globfunc.GetJobList(farm.Site().RootWeb).Items.Cast<SPListItem>().Where(i => i["ListID"] as string == lib.ID.ToString()).ToList();
-        }
-
-        List<SPListItem> MergeRows()
-        {
-            SPList list = farm.Site().RootWeb.Lists.TryGetList("Lorlevo OCR Merge");
-            return list == null ? new List<SPListItem>() : list.Items.Cast<SPListItem>().ToList();
-        }
-
-        static string PdfText(SPFile pdf)
-        {
-            string path = Path.GetTempFileName();
-            File.WriteAllBytes(path, pdf.OpenBinary(SPOpenBinaryOptions.None));
-            try { return Pages.PdfText(path); }
-            finally { File.Delete(path); }
-        }
-
-        static SPFile AddImage(SPList lib, string name, string text)
-        {
-            using (MemoryStream ms = new MemoryStream())
-            {
-                using (var bmp = Pages.Draw(text)) bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-                return SharePointFarmFixture.AddFile(lib, name, ms.ToArray());
-            }
-        }
-
         SPFile WaitForFile(SPList lib, string name)
         {
             for (int i = 0; ; i++)
@@ -301,7 +273,7 @@ namespace Tests
         {
             SPListItem row;
             SPList lib = ConfiguredLibrary("Convert", "_ocr", out row);
-            SPFile scan = AddImage(lib, "letter.png", "HELLO PAGES");
+            SPFile scan = SharePointFarmFixture.AddImage(lib, "letter.png", "HELLO PAGES");
 
             WebPage page = WebPage.Get(fx.Layouts + path + "?item=" + scan.ServerRelativeUrl);
             Assert.Equal("letter_ocr.pdf", page.Fields["textNewDocName"]);
@@ -318,7 +290,7 @@ namespace Tests
                 run = run.Post(null);
             }
             Assert.Equal("success", run.Text("lblInformation"));
-            Assert.Contains("HELLO PAGES", PdfText(WaitForFile(lib, "letter_ocr.pdf")));
+            Assert.Contains("HELLO PAGES", Pages.PdfText(Pages.Local(WaitForFile(lib, "letter_ocr.pdf"))));
         }
 
         [Fact]
@@ -335,20 +307,21 @@ namespace Tests
 
             WebPage queued = WebPage.Get(fx.Layouts + "LorlevoOCR/wsConvertMultiple.aspx?items=" + a.Item.ID + ";" + b.Item.ID + list).Post("btnOK");
             Assert.Equal("CLOSE", queued.Value("fldClose"));
-            Assert.Equal(new[] { a.ServerRelativeUrl + " 1", b.ServerRelativeUrl + " 1" }, Queued(lib).Select(i => i["ItemURL"] + " " + i["Priority"]).OrderBy(s => s));
+            Assert.Equal(new[] { a.ServerRelativeUrl + " 1", b.ServerRelativeUrl + " 1" }, farm.Queued(lib).Select(i => i["ItemURL"] + " " + i["Priority"]).OrderBy(s => s));
 
             WebPage all = WebPage.Get(fx.Layouts + "LorlevoOCR/convertlib.aspx?ListID=" + lib.ID).Post("btnOK");
             Assert.Equal("CLOSE", all.Value("fldClose"));
-            Assert.Contains("LIST 1", Queued(lib).Select(i => i["ItemURL"] + " " + i["Priority"]));
+            Assert.Contains("LIST 1", farm.Queued(lib).Select(i => i["ItemURL"] + " " + i["Priority"]));
         }
 
         [Fact]
         public void OcrUrlMergeQueuesAFolderThatTellaTraMergesIntoOnePdf()
         {
             SPSite site = farm.Site();
+            TalvaVioTests.ActivateLibraryFeature(site);
             SPList lib = farm.NewLibrary(site.RootWeb, "Merge");
-            AddImage(lib, "one.png", "FIRST PAGE");
-            AddImage(lib, "two.png", "SECOND PAGE");
+            SharePointFarmFixture.AddImage(lib, "one.png", "FIRST PAGE");
+            SharePointFarmFixture.AddImage(lib, "two.png", "SECOND PAGE");
 
             WebPage page = WebPage.Get(fx.Layouts + "LorlevoOCR/ocrurlmerge.aspx?ListID=" + lib.ID);
             Assert.Equal(site.Url + lib.RootFolder.ServerRelativeUrl, page.Fields["tbURL"]);
@@ -359,22 +332,22 @@ namespace Tests
             WebPage queued = empty.Post("btnMerge", f => f["tbMergedName"] = "bundle.docx");
             Assert.Equal("CLOSE", queued.Value("tbAction"));
 
-            // Queued as a Waiting row of "Lorlevo OCR Merge"; the timer job then asks TellaTra to serve the site's requests.
-            for (int i = 0; i < 60 && !MergeRows().Any(r => (string)r["FolderURL"] == lib.RootFolder.ServerRelativeUrl && (string)r["Status"] == "Waiting"); i++)
+            // Queued as a Waiting row of "Lorlevo OCR Merge"; the stored timer job then asks TellaTra to serve the site's requests.
+            for (int i = 0; i < 60 && !farm.MergeRows().Any(r => (string)r["FolderURL"] == lib.RootFolder.ServerRelativeUrl && (string)r["Status"] == "Waiting"); i++)
                 Thread.Sleep(500);
-            fx.Services.Spooler().ServeSiteMergeRequests(site.ID.ToString());
-            string text = PdfText(WaitForFile(lib, "bundle.pdf"));
+            Assert.Single(farm.OcrJobs()).RunNow();
+            string text = Pages.PdfText(Pages.Local(WaitForFile(lib, "bundle.pdf")));
             Assert.Contains("FIRST PAGE", text);
             Assert.Contains("SECOND PAGE", text);
 
-            for (int i = 0; i < 60 && !MergeRows().Any(r => (string)r["FolderURL"] == lib.RootFolder.ServerRelativeUrl && (string)r["Status"] == "Completed"); i++)
+            for (int i = 0; i < 60 && !farm.MergeRows().Any(r => (string)r["FolderURL"] == lib.RootFolder.ServerRelativeUrl && (string)r["Status"] == "Completed"); i++)
                 Thread.Sleep(500);
 
             // A site merge, opened from ocrconfig: one Waiting row per library of the web, then back to ocrconfig.
             page = WebPage.Get(fx.Layouts + "LorlevoOCR/ocrurlmerge.aspx");
             WebPage back = page.Post("btnMerge", f => { f["tbURL"] = site.Url; f["cbMergeSite"] = "on"; f["tbMergedName"] = "site"; });
             Assert.EndsWith("/LorlevoOCR/ocrconfig.aspx", back.Url.AbsolutePath);
-            Func<List<SPListItem>> waiting = () => MergeRows().Where(r => (string)r["Status"] == "Waiting" && (string)r["FileName"] == "site.pdf").ToList();
+            Func<List<SPListItem>> waiting = () => farm.MergeRows().Where(r => (string)r["Status"] == "Waiting" && (string)r["FileName"] == "site.pdf").ToList();
             for (int i = 0; i < 60 && !waiting().Any(r => (string)r["FolderURL"] == lib.RootFolder.ServerRelativeUrl); i++)
                 Thread.Sleep(500);
             Assert.Contains(lib.RootFolder.ServerRelativeUrl, waiting().Select(r => (string)r["FolderURL"]));

@@ -20,21 +20,11 @@ namespace Tests
         readonly SharePointFarmFixture fx;
         public TalvaVioTests(SharePointFarmFixture fx) { this.fx = fx; }
 
-        static Guid FeatureId(string name)
-        {
-            return SPFarm.Local.FeatureDefinitions.First(d => d.DisplayName == name).Id;
-        }
-
-        internal static List<SPJobDefinition> OcrJobs(SharePointFarmFixture fx)
-        {
-            return fx.WebApplication.JobDefinitions.Where(j => j.Name == globfunc.OCRJobName).ToList();
-        }
-
         /// <summary>Activated afresh, so that the job is there whatever other tests did with the farm's jobs.</summary>
         internal static void ActivateLibraryFeature(SPSite site)
         {
-            if (site.Features[FeatureId("GarraLixLibrary")] != null) site.Features.Remove(FeatureId("GarraLixLibrary"));
-            site.Features.Add(FeatureId("GarraLixLibrary"));
+            if (site.Features[SharePointFarmFixture.FeatureId("GarraLixLibrary")] != null) site.Features.Remove(SharePointFarmFixture.FeatureId("GarraLixLibrary"));
+            site.Features.Add(SharePointFarmFixture.FeatureId("GarraLixLibrary"));
         }
 
         /// <summary>A library configured in "Lorlevo Converter Config" as ocrconfigcontrol and ucEditConfig write it.</summary>
@@ -61,29 +51,30 @@ namespace Tests
             return item;
         }
 
-        internal static List<string> Queued(SPWeb web, SPList lib)
-        {
-            return globfunc.GetJobList(web).Items.Cast<SPListItem>().Where(i => i["ListID"] as string == lib.ID.ToString())
-                .Select(i => (string)i["ItemURL"]).OrderBy(u => u).ToList();
-        }
-
+        // Deactivating the feature on a site collection leaves the job; uninstalling it from the farm removes it.
         [Fact]
-        public void ActivatingTheFeatureInstallsTheTimerJobOnce()
+        public void ActivatingTheFeatureInstallsTheTimerJobOnceAndUninstallingRemovesIt()
         {
             SPSite site = fx.Site();
-            if (site.Features[FeatureId("GarraLixLibrary")] != null) site.Features.Remove(FeatureId("GarraLixLibrary"));
-            Assert.Empty(OcrJobs(fx));
+            Guid feature = SharePointFarmFixture.FeatureId("GarraLixLibrary");
+            SPFarm.Local.FeatureDefinitions.Remove(feature);
+            Assert.Empty(fx.OcrJobs());
+            fx.DeployFeatures(fx.Farm);
 
-            site.Features.Add(FeatureId("GarraLixLibrary"));
+            site.Features.Add(feature);
             var spooler = fx.Spooler();
             Assert.True(spooler.InstallJob(site.WebApplication.Id));
             spooler.Close();
-            SPJobDefinition job = Assert.Single(OcrJobs(fx));
+            SPJobDefinition job = Assert.Single(fx.OcrJobs());
             Assert.IsType<wsOCRTimerJob>(job);
             Assert.Equal(5, job.Schedule.Interval);
 
-            site.Features.Remove(FeatureId("GarraLixLibrary"));
-            Assert.Empty(OcrJobs(fx));
+            site.Features.Remove(feature);
+            Assert.Single(fx.OcrJobs());
+            SPFarm.Local.FeatureDefinitions.Remove(feature);
+            Assert.Empty(fx.OcrJobs());
+            Assert.DoesNotContain(SPFarm.Local.FeatureDefinitions, d => d.Id == feature);
+            fx.DeployFeatures(fx.Farm);
         }
 
         [Fact]
@@ -97,8 +88,8 @@ namespace Tests
             foreach (string name in new[] { "scan.png", "scan.pdf", "notes.txt" }) SharePointFarmFixture.AddFile(lib, name, new byte[] { 1 });
             SharePointFarmFixture.AddFile(other, "photo.png", new byte[] { 1 });
 
-            Assert.Equal(new[] { "/" + lib.Title + "/scan.pdf", "/" + lib.Title + "/scan.png" }, Queued(site.RootWeb, lib));
-            Assert.Empty(Queued(site.RootWeb, other));
+            Assert.Equal(new[] { "/" + lib.Title + "/scan.pdf", "/" + lib.Title + "/scan.png" }, fx.Queued(lib).Select(i => (string)i["ItemURL"]).OrderBy(u => u));
+            Assert.Empty(fx.Queued(other));
         }
 
         [Fact]
@@ -112,14 +103,12 @@ namespace Tests
             File.WriteAllText(Path.Combine(dir, "report.txt"), "Quarterly report");
             Pages.Run("soffice", "-env:UserInstallation=" + new Uri(Path.Combine(dir, "profile")).AbsoluteUri + " --headless --convert-to docx --outdir \"" + dir + "\" \"" + Path.Combine(dir, "report.txt") + "\"");
             SharePointFarmFixture.AddFile(lib, "report.docx", File.ReadAllBytes(Path.Combine(dir, "report.docx")));
-            Assert.Equal(new[] { "/" + lib.Title + "/report.docx" }, Queued(site.RootWeb, lib));
+            Assert.Equal("/" + lib.Title + "/report.docx", Assert.Single(fx.Queued(lib))["ItemURL"]);
 
-            Assert.Single(OcrJobs(fx)).RunNow();
+            Assert.Single(fx.OcrJobs()).RunNow();
 
-            string pdf = Path.Combine(dir, "report_ocr.pdf");
-            File.WriteAllBytes(pdf, ((SPFile)site.RootWeb.GetFileOrFolderObject("/" + lib.Title + "/report_ocr.pdf")).OpenBinary(SPOpenBinaryOptions.None));
-            Assert.Contains("QUARTERLY REPORT", Pages.PdfText(pdf));
-            Assert.DoesNotContain("/" + lib.Title + "/report.docx", Queued(site.RootWeb, lib));
+            Assert.Contains("QUARTERLY REPORT", Pages.PdfText(Pages.Local((SPFile)site.RootWeb.GetFileOrFolderObject("/" + lib.Title + "/report_ocr.pdf"))));
+            Assert.DoesNotContain(fx.Queued(lib), i => (string)i["ItemURL"] == "/" + lib.Title + "/report.docx");
             Directory.Delete(dir, true);
         }
     }
@@ -138,28 +127,23 @@ namespace Tests
             TalvaVioTests.ActivateLibraryFeature(site);
             SPList lib = TalvaVioTests.ConfiguredLibrary(fx, site, "_ocr");
             string dir = Pages.TempDir();
-            SharePointFarmFixture.AddFile(lib, "invoice.png", File.ReadAllBytes(Pages.Save(dir, "invoice.png", "TIMER JOB INVOICE")));
+            SharePointFarmFixture.AddImage(lib, "invoice.png", "TIMER JOB INVOICE");
             SharePointFarmFixture.AddFile(lib, "report.pdf", File.ReadAllBytes(Pages.ImagePdf(dir, "report.pdf", "TIMER JOB REPORT")));
-            SPJobDefinition job = Assert.Single(TalvaVioTests.OcrJobs(fx));
+            SPJobDefinition job = Assert.Single(fx.OcrJobs());
 
             // The first run hands both items to TellaTra and marks them as sent.
             job.RunNow();
-            SPList queue = globfunc.GetJobList(site.RootWeb);
-            Assert.All(queue.Items.Cast<SPListItem>().Where(i => i["ListID"] as string == lib.ID.ToString()), i => Assert.NotNull(i["ItemGUID"]));
+            Assert.All(fx.Queued(lib), i => Assert.NotNull(i["ItemGUID"]));
 
             DateTime until = DateTime.Now.AddMinutes(4);
-            while (TalvaVioTests.Queued(site.RootWeb, lib).Count > 0 && DateTime.Now < until)
+            while (fx.Queued(lib).Count > 0 && DateTime.Now < until)
             {
                 System.Threading.Thread.Sleep(3000);
                 job.RunNow();
             }
-            Assert.Empty(TalvaVioTests.Queued(site.RootWeb, lib));
+            Assert.Empty(fx.Queued(lib));
             foreach (string name in new[] { "invoice", "report" })
-            {
-                string pdf = Path.Combine(dir, name + "_ocr.pdf");
-                File.WriteAllBytes(pdf, ((SPFile)site.RootWeb.GetFileOrFolderObject("/" + lib.Title + "/" + name + "_ocr.pdf")).OpenBinary(SPOpenBinaryOptions.None));
-                Assert.Contains("TIMER JOB " + name.ToUpper(), Pages.PdfText(pdf));
-            }
+                Assert.Contains("TIMER JOB " + name.ToUpper(), Pages.PdfText(Pages.Local((SPFile)site.RootWeb.GetFileOrFolderObject("/" + lib.Title + "/" + name + "_ocr.pdf"))));
             Directory.Delete(dir, true);
         }
     }

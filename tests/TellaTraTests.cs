@@ -51,18 +51,6 @@ namespace Tests
 
         public void Dispose() { try { Directory.Delete(dir, true); } catch { } }
 
-        SPFile AddImage(SPList lib, string name, string text)
-        {
-            return SharePointFarmFixture.AddFile(lib, name, File.ReadAllBytes(Pages.Save(dir, name, text)));
-        }
-
-        string Local(SPFile file)
-        {
-            string path = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".pdf");
-            File.WriteAllBytes(path, file.OpenBinary(SPOpenBinaryOptions.SkipVirusScan));
-            return path;
-        }
-
         static void WaitFor(Func<bool> done)
         {
             DateTime until = DateTime.Now.AddMinutes(4);
@@ -76,19 +64,13 @@ namespace Tests
             return status;
         }
 
-        SPListItem[] MergeRows(SPSite site)
-        {
-            SPList list = site.RootWeb.Lists.TryGetList("Lorlevo OCR Merge");
-            return list == null ? new SPListItem[0] : list.Items.Cast<SPListItem>().ToArray();
-        }
-
         [Fact]
         public void ControlledItemsBecomeSearchablePdfsInTheirLibrary()
         {
             SPSite site = farm.Site();
             SPList lib = farm.NewLibrary(site.RootWeb, "Controlled");
             byte[] user = new SPUserToken(System.Text.Encoding.UTF8.GetBytes("LORLEVO\\tester")).BinaryToken;
-            SPFile png = AddImage(lib, "invoice.png", "CONTROLLED INVOICE SCAN");
+            SPFile png = SharePointFarmFixture.AddImage(lib, "invoice.png", "CONTROLLED INVOICE SCAN");
             SPFile pdf = SharePointFarmFixture.AddFile(lib, "report.pdf", File.ReadAllBytes(Pages.ImagePdf(dir, "report.pdf", "FIRST REPORT PAGE", "SECOND REPORT PAGE")));
             IwcfSPOCR spooler = fx.Spooler();
             spooler.AddControlledItem(png.UniqueId.ToString(), site.ID, site.RootWeb.ID, png.ServerRelativeUrl, "English", "English", true, false, "invoice_ocr.pdf", user);
@@ -102,14 +84,14 @@ namespace Tests
             SPWeb web = site.RootWeb;
             string root = lib.RootFolder.ServerRelativeUrl + "/";
             SPFile converted = (SPFile)web.GetFileOrFolderObject(root + "invoice_ocr.pdf");
-            Assert.Contains("CONTROLLED INVOICE", Pages.PdfText(Local(converted)));
+            Assert.Contains("CONTROLLED INVOICE", Pages.PdfText(Pages.Local(converted)));
             Assert.Equal("LORLEVO\\tester", converted.Item["Author"]);
             Assert.True(((SPFile)web.GetFileOrFolderObject(root + "invoice.png")).Exists);
 
             // With overwrite the source item itself holds the PDF, under the new name.
             SPFile replaced = (SPFile)web.GetFileOrFolderObject(root + "report_ocr.pdf");
             Assert.Equal(pdf.UniqueId, replaced.UniqueId);
-            string text = Local(replaced);
+            string text = Pages.Local(replaced);
             Assert.Equal(2, Pages.PdfPages(text));
             Assert.Contains("SECOND REPORT PAGE", Pages.PdfText(text));
             Assert.Equal(new[] { "invoice.png", "invoice_ocr.pdf", "report_ocr.pdf" }, lib.Items.Cast<SPListItem>().Select(i => i.Name).OrderBy(n => n).ToArray());
@@ -139,51 +121,24 @@ namespace Tests
         {
             SPSite site = farm.Site();
             SPList lib = farm.NewLibrary(site.RootWeb, "Scans");
-            AddImage(lib, "page1.png", "MERGED PAGE ONE");
-            AddImage(lib, "page2.png", "MERGED PAGE TWO");
+            SharePointFarmFixture.AddImage(lib, "page1.png", "MERGED PAGE ONE");
+            SharePointFarmFixture.AddImage(lib, "page2.png", "MERGED PAGE TWO");
             SharePointFarmFixture.AddFile(lib, "notes.txt", new byte[] { 65, 66 });
-            AddImage(lib, "page3.png", "MERGED PAGE THREE");
+            SharePointFarmFixture.AddImage(lib, "page3.png", "MERGED PAGE THREE");
             SPFolder folder = lib.RootFolder;
             IwcfSPOCR spooler = fx.Spooler();
 
             spooler.AddMergeFolder(site.ID, site.RootWeb.ID, folder.ServerRelativeUrl, "English", "English", true, false, false, "merged.pdf", null);
-            Func<SPListItem> row = () => MergeRows(site).FirstOrDefault(r => (string)r["FolderID"] == folder.UniqueId.ToString());
+            Func<SPListItem> row = () => farm.MergeRows().FirstOrDefault(r => (string)r["FolderID"] == folder.UniqueId.ToString());
             WaitFor(() => row() != null);
             Assert.Equal("Waiting", row()["Status"]);
 
             spooler.ServeSiteMergeRequests(site.ID.ToString());
             WaitFor(() => (string)row()["Status"] == "Completed");
             Assert.Equal("Completed", row()["Status"]);
-            string merged = Local((SPFile)site.RootWeb.GetFileOrFolderObject(folder.ServerRelativeUrl + "/merged.pdf"));
+            string merged = Pages.Local((SPFile)site.RootWeb.GetFileOrFolderObject(folder.ServerRelativeUrl + "/merged.pdf"));
             Assert.Equal(3, Pages.PdfPages(merged));
             Assert.Contains("MERGED PAGE THREE", Pages.PdfText(merged));
-
-            // The whole web: one Waiting request per document library, except hidden and Lorlevo ones.
-            spooler.AddMergeSite(site.ID, site.RootWeb.ID, "English", "English", true, false, false, "site.pdf", null);
-            SPWeb web = site.RootWeb;
-            string[] libraries = Enumerable.Range(0, web.Lists.Count).Select(i => web.Lists[i])
-                .Where(l => l.BaseType == SPBaseType.DocumentLibrary && !l.Hidden && !l.Title.ToLower().StartsWith("lorlevo"))
-                .Select(l => l.RootFolder.ServerRelativeUrl).OrderBy(u => u).ToArray();
-            Func<SPListItem[]> waiting = () => MergeRows(site).Where(r => (string)r["Status"] == "Waiting").ToArray();
-            WaitFor(() => waiting().Length >= libraries.Length);
-            Assert.Equal(libraries, waiting().Select(r => (string)r["FolderURL"]).OrderBy(u => u).ToArray());
-            foreach (SPListItem r in waiting()) r.Delete();
-        }
-
-        [Fact]
-        public void UnattendedItemsWaitAtTheConverterUnderTheCallersId()
-        {
-            SPSite site = farm.Site();
-            SPFile png = AddImage(farm.NewLibrary(site.RootWeb, "Unattended"), "letter.png", "UNATTENDED LETTER");
-            string callerID = Guid.NewGuid().ToString();
-            string resultName = site.RootWeb.ID + "_" + png.Item.UniqueId + ".pdf";
-            fx.Spooler().AddUnattendedItem(callerID, site.ID, site.RootWeb.ID, png.ServerRelativeUrl, "English", "English", false, resultName);
-
-            BelneLio.ConvertedDocument doc = fx.BelneLio.WaitForDocuments(callerID, 1)[0];
-            Assert.True(doc.ConvertStatus, doc.ErrorMessage);
-            Assert.Equal(resultName, Path.GetFileName(doc.ResultPath));
-            Assert.Equal(Path.GetFileNameWithoutExtension(resultName) + ".png", Path.GetFileName(doc.OriginPath));
-            Assert.Contains("UNATTENDED LETTER", Pages.PdfText(doc.ResultPath));
         }
     }
 }

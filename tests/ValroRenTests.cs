@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
@@ -24,12 +25,7 @@ namespace Tests
         {
             Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
             Environment.SetEnvironmentVariable("LORLEVO_SP_FARM", Farm);
-            foreach (string f in Directory.GetFiles(Path.Combine(Root, "011_TalvaVio", "FEATURES"), "*", SearchOption.AllDirectories))
-            {
-                string to = Path.Combine(Farm, "FEATURES", f.Substring(Path.Combine(Root, "011_TalvaVio", "FEATURES").Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(f, to);
-            }
+            DeployFeatures(Farm);
             Directory.CreateDirectory(Path.Combine(Farm, "bin"));
             File.Copy(Path.Combine(MonoService.PartOutput("011_TalvaVio"), "TalvaVio.dll"), Path.Combine(Farm, "bin", "TalvaVio.dll"));
 
@@ -40,6 +36,49 @@ namespace Tests
                 try { client.UninstallJob(Guid.Empty); client.Close(); }
                 catch { client.Abort(); throw; }
             }, 30);
+        }
+
+        /// <summary>011's feature folders copied into a farm's FEATURES, as the README deploys them.</summary>
+        public void DeployFeatures(string farm)
+        {
+            string features = Path.Combine(Root, "011_TalvaVio", "FEATURES");
+            foreach (string f in Directory.GetFiles(features, "*", SearchOption.AllDirectories))
+            {
+                string to = Path.Combine(farm, "FEATURES", f.Substring(features.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(f, to, true);
+            }
+        }
+
+        public static Guid FeatureId(string name)
+        {
+            return SPFarm.Local.FeatureDefinitions.First(d => d.DisplayName == name).Id;
+        }
+
+        public List<SPJobDefinition> OcrJobs()
+        {
+            return WebApplication.JobDefinitions.Where(j => j.Name == TalvaVio.globfunc.OCRJobName).ToList();
+        }
+
+        /// <summary>The items of the root web's "Lorlevo OCR Queue" that belong to this library.</summary>
+        public List<SPListItem> Queued(SPList lib)
+        {
+            return TalvaVio.globfunc.GetJobList(Site().RootWeb).Items.Cast<SPListItem>().Where(i => i["ListID"] as string == lib.ID.ToString()).ToList();
+        }
+
+        public List<SPListItem> MergeRows()
+        {
+            SPList list = Site().RootWeb.Lists.TryGetList("Lorlevo OCR Merge");
+            return list == null ? new List<SPListItem>() : list.Items.Cast<SPListItem>().ToList();
+        }
+
+        public static SPFile AddImage(SPList lib, string name, string text)
+        {
+            using (MemoryStream ms = new MemoryStream())
+            {
+                using (var bmp = Pages.Draw(text)) bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                return AddFile(lib, name, ms.ToArray());
+            }
         }
 
         public SPSSpoolerClient Spooler()
