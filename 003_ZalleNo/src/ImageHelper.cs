@@ -132,8 +132,6 @@ namespace ZalleNo
                     // Screen copies of indexed images are drawn from a 24-bit copy. That temporary
                     // copy is disposed in the finally block; the caller's image is not.
                     rsImg = new Bitmap(img);
-                    // libgdiplus (Mono) gives the copy 0 dpi: it keeps the source's.
-                    if (rsImg.HorizontalResolution == 0) ((Bitmap)rsImg).SetResolution(img.HorizontalResolution, img.VerticalResolution);
                     releaseImage = true;
                     break;
                 default:
@@ -417,11 +415,15 @@ namespace ZalleNo
                     break;
                 case PixelFormat.Format4bppIndexed:
                 case PixelFormat.Format8bppIndexed:
-                    // libgdiplus (Mono) cannot write an indexed TIFF: there a 24-bit copy is written.
+                    // libgdiplus (Mono) cannot write an indexed TIFF: there a full-colour copy of the same
+                    // pixels and resolution is written.
                     if (Type.GetType("Mono.Runtime") == null)
                         SaveSingleTiffPage(bmp, destPath, EncoderValue.CompressionLZW);
-                    else using (Bitmap rgb = ChangeResolution(bmp, -1, PixelFormat.Format8bppIndexed, true))
+                    else using (Bitmap rgb = new Bitmap(bmp))
+                    {
+                        rgb.SetResolution(bmp.HorizontalResolution, bmp.VerticalResolution);
                         SaveSingleTiffPage(rgb, destPath, EncoderValue.CompressionLZW);
+                    }
                     break;
                 default:
                     switch (Path.GetExtension(destPath).ToLower())
