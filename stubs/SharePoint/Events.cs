@@ -89,6 +89,13 @@ namespace Microsoft.SharePoint
                 : new List<SPFeatureDefinition>();
         }
 
+        internal static SPFeatureDefinition Installed(Guid featureId)
+        {
+            SPFeatureDefinition def = All().FirstOrDefault(d => d.Id == featureId);
+            if (def == null) throw new ArgumentException("Feature " + featureId + " is not installed in this farm.");
+            return def;
+        }
+
         internal SPFeatureReceiver Receiver()
         {
             string cls = Store.Attr(x, "ReceiverClass");
@@ -145,8 +152,7 @@ namespace Microsoft.SharePoint
 
         public SPFeature Add(Guid featureId)
         {
-            SPFeatureDefinition def = SPFeatureDefinition.All().FirstOrDefault(d => d.Id == featureId);
-            if (def == null) throw new ArgumentException("Feature " + featureId + " is not installed in this farm.");
+            SPFeatureDefinition def = SPFeatureDefinition.Installed(featureId);
             if (this[featureId] != null) throw new InvalidOperationException("Feature " + featureId + " is already activated.");
             SPFeature feature = new SPFeature(def, site);
             SPFeatureReceiver receiver = def.Receiver();
@@ -177,8 +183,7 @@ namespace Microsoft.SharePoint
 
         public void Remove(Guid featureId)
         {
-            SPFeatureDefinition def = this.FirstOrDefault(d => d.Id == featureId);
-            if (def == null) throw new ArgumentException("Feature " + featureId + " is not installed in this farm.");
+            SPFeatureDefinition def = SPFeatureDefinition.Installed(featureId);
             SPFeatureReceiver receiver = def.Receiver();
             XElement site = Store.Farm.Descendants("Site").OrderBy(s => s.Elements("Feature").Any(e => Store.Id(e) == featureId) ? 0 : 1).First();
             if (receiver != null) receiver.FeatureUninstalling(new SPFeatureReceiverProperties { Feature = new SPFeature(def, new SPSite(Store.Id(site))) });
