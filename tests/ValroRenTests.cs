@@ -129,7 +129,10 @@ namespace Tests
             byte[] token = site.UserToken.BinaryToken;
             SPSSpoolerClient spooler = fx.Spooler();
 
-            string path = Path.GetTempFileName();
+            // The spoolers leave their files in 004's Temporary folder, ValroRen's UploadFolder.
+            string upload = Path.Combine(MonoService.PartOutput("004_LanreNex"), "Temporary");
+            Directory.CreateDirectory(upload);
+            string path = Path.Combine(upload, Guid.NewGuid().ToString("N") + ".pdf");
             File.WriteAllText(path, "%PDF-1.4 report");
             Assert.Equal("OK", spooler.UploadFile(path, "report.pdf", site.ID, web.ID, lib.ID, Guid.Empty, false, null, token));
             Assert.Equal("%PDF-1.4 report", System.Text.Encoding.ASCII.GetString(((SPFile)web.GetFileOrFolderObject(lib.RootFolder.ServerRelativeUrl + "/report.pdf")).OpenBinary(SPOpenBinaryOptions.None)));
@@ -137,13 +140,19 @@ namespace Tests
 
             // The converted file replaces its source item.
             SPFile source = SharePointFarmFixture.AddFile(lib, "scan.tif", new byte[] { 1, 2, 3 });
-            path = Path.GetTempFileName();
+            path = Path.Combine(upload, Guid.NewGuid().ToString("N") + ".pdf");
             File.WriteAllText(path, "%PDF-1.4 scan");
             Assert.Equal("OK", spooler.UploadFile(path, "scan.pdf", site.ID, web.ID, lib.ID, source.UniqueId, true, lib.RootFolder.ServerRelativeUrl, token));
             Assert.Equal(new[] { "report.pdf", "scan.pdf" }, lib.Items.Cast<SPListItem>().Select(i => i.Name).OrderBy(n => n).ToArray());
 
-            string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
+            string missing = Path.Combine(upload, Guid.NewGuid().ToString("N") + ".pdf");
             Assert.Equal("File not found: " + missing, spooler.UploadFile(missing, "missing.pdf", site.ID, web.ID, lib.ID, Guid.Empty, false, null, token));
+
+            // A file outside that folder is neither read into the library nor deleted.
+            string outside = Path.GetTempFileName();
+            Assert.Equal("File not in the upload folder: " + outside, spooler.UploadFile(outside, "outside.pdf", site.ID, web.ID, lib.ID, Guid.Empty, false, null, token));
+            Assert.True(File.Exists(outside));
+            File.Delete(outside);
             spooler.Close();
         }
     }

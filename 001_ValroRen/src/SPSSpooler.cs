@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.ServiceModel;
 using Microsoft.SharePoint;
@@ -12,6 +13,7 @@ namespace ValroRen
     {
         public string UploadFile(string filePath, string fileName, System.Guid siteID, System.Guid webID, System.Guid listID, System.Guid itemID, bool deleteSourceItem, string rootFolder, byte[] token)
         {
+            string result = "OK";
             try
             {
                 SPUserToken usertoken = new SPUserToken(token);
@@ -38,6 +40,11 @@ namespace ValroRen
 
                         FileStream fs = null;
 
+                        // Only files that the spoolers leave in the upload folder (AppSettings UploadFolder) are taken.
+                        string uploadFolder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["UploadFolder"])) + Path.DirectorySeparatorChar;
+                        if (!Path.GetFullPath(filePath).StartsWith(uploadFolder, StringComparison.Ordinal))
+                            return "File not in the upload folder: " + filePath;
+
                         if (!System.IO.File.Exists(filePath))
                             return "File not found: " + filePath;
 
@@ -56,6 +63,7 @@ namespace ValroRen
                             catch (Exception ex)
                             {
                                 error = ex.Message;
+                                System.Threading.Thread.Sleep(1000);
                             }
                             cnt++;
                         }
@@ -98,7 +106,7 @@ namespace ValroRen
                                 {
                                     newfile.CheckIn("OCR Conversion");
                                 }
-                                catch { };
+                                catch (Exception ex) { result = ex.Message; };
                             }
 
                             if (deleteSourceItem && newfile.Item.UniqueId != itemID)
@@ -117,8 +125,9 @@ namespace ValroRen
                                     {
                                         delitem.Delete();
                                     }
-                                    catch
+                                    catch (Exception ex)
                                     {
+                                        result = ex.Message;
                                     };
                                 }
                             }
@@ -142,7 +151,7 @@ namespace ValroRen
             catch
             {
             }
-            return "OK";
+            return result;
         }
 
 
