@@ -18,6 +18,11 @@ namespace Tests
                 Assert.Equal(OCR.StringToLanguage(name), GarraLix.OCR.StringToLanguage(name));
                 Assert.Equal(name, GarraLix.OCR.FileNameToLanguage(GarraLix.OCR.GetLanguageName(lang)));
             }
+            // The names offered to users in the supported languages lists are the ones the mappings take.
+            foreach (string name in OCR.supportedLanguages)
+                Assert.Equal(name, OCR.LanguageToString(OCR.StringToLanguage(name)));
+            foreach (string name in GarraLix.OCR.supportedLanguages)
+                Assert.Equal(name, OCR.LanguageToString(GarraLix.OCR.StringToLanguage(name)));
         }
 
         [Fact]

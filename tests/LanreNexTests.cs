@@ -143,8 +143,21 @@ namespace Tests
         public void LanguageNotInstalledEndsWithTalriRiosMessage()
         {
             IScanSpooler spooler = fx.Spooler();
-            string requestID = Queue(spooler, "png", "maltese.pdf", "MALTESE");
+            string name = Input(spooler, "png");
+            string requestID = Guid.NewGuid().ToString();
+            spooler.Convert(name, "maltese.pdf", "MALTESE", requestID, "LanreNexTests");
             Assert.StartsWith("wl_MALTESE Language Pack is not installed.", WaitResult(spooler, requestID));
+            // Nothing was produced, so the input is kept.
+            Assert.True(File.Exists(Path.Combine(spooler.GetTemporaryDirectory(), name)));
+        }
+
+        [Fact]
+        public void OutputNameAlreadyTakenIsNotReportedOK()
+        {
+            IScanSpooler spooler = fx.Spooler();
+            string outFile = Path.Combine(spooler.GetTemporaryDirectory(), "taken-" + Guid.NewGuid().ToString("N") + ".pdf");
+            File.WriteAllText(outFile, "earlier");
+            Assert.NotEqual("OK", WaitResult(spooler, Queue(spooler, "png", Path.GetFileName(outFile), "ENGLISH")));
         }
     }
 }

@@ -367,7 +367,7 @@ namespace eDocDefinitions
         /// </summary>
         public static string[] supportedLanguages = new string[]
         {
-            "ENGLISH", "AFRIKAANS", "ALBANIAN", "ARABIC", "AZERBAIJANI", "BASQUE", "BELARUSIAN",
+            "ENGLISH", "AFRICAANS", "ALBANIAN", "ARABIC", "AZERBAIJANI", "BASQUE", "BELARUSIAN",
             "BENGALI", "BULGARIAN", "CATALAN", "CHEROKEE", "CHINESE_SIMPLIFIED",
             "CHINESE_TRADITIONAL", "CROATIAN", "CZECH", "DANISH", "DUTCH", "ESPERANTO",
             "ESTONIAN", "FINNISH", "FRANKISH", "FRENCH", "GALICIAN", "GERMAN", "GREEK",

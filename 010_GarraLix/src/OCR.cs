@@ -29,7 +29,7 @@ namespace GarraLix
         /// <summary>
         /// list of supported languages is passed to user by this array
         /// </summary>
-        public static String[] supportedLanguages = { "ENGLISH", "AFRIKAANS", "ALBANIAN", "ARABIC", "AZERBAIJANI", "BASQUE", "BELARUSIAN", "BENGALI", "BULGARIAN",
+        public static String[] supportedLanguages = { "ENGLISH", "AFRICAANS", "ALBANIAN", "ARABIC", "AZERBAIJANI", "BASQUE", "BELARUSIAN", "BENGALI", "BULGARIAN",
             "CATALAN", "CHEROKEE", "CHINESE_SIMPLIFIED", "CHINESE_TRADITIONAL", "CROATIAN", "CZECH", "DANISH", "DUTCH", "ESPERANTO",
             "ESTONIAN", "FINNISH", "FRANKISH", "FRENCH", "GALICIAN", "GERMAN", "GREEK", "HEBREW", "HINDI", "HUNGARIAN", "ICELANDIC",
             "INDONESIAN", "ITALIAN", "JAPANESE", "KANNADA", "KOREAN", "LATVIAN", "LITHUANIAN", "MACEDONIAN", "MALAY", "MALAYALAM",
@@ -489,48 +489,53 @@ namespace GarraLix
             string sOCRFolder = Path.Combine(currAsmbl, "ocr");
             string sTempFolder = Path.Combine(currAsmbl, "Temporary");
 
-            Process ocrProc = new Process();
-            ocrProc.StartInfo.FileName = Path.Combine(sOCRFolder, "tesseract.exe");
-            // One code gives "-l eng"; two different codes give "-l eng+deu", so the engine uses
-            // both. The hocr config makes the engine emit hOCR, which is read below as
-            // result.html.
-            if (sLang1 == sLang2)
-                ocrProc.StartInfo.Arguments = "\"" + filePath + "\" \"" + Path.Combine(sTempFolder, "result") + "\" -l " + sLang1 + " nobatch hocr";
-            else
-                ocrProc.StartInfo.Arguments = "\"" + filePath + "\" \"" + Path.Combine(sTempFolder, "result") + "\" -l " + sLang1 + "+" + sLang2 + " nobatch hocr";
-
-            // StringDictionary.Add throws on an existing key, so an inherited TESSDATA_PREFIX is
-            // overwritten instead. The trailing separator is part of the value.
-            if (ocrProc.StartInfo.EnvironmentVariables.ContainsKey("TESSDATA_PREFIX"))
-                ocrProc.StartInfo.EnvironmentVariables["TESSDATA_PREFIX"] = sOCRFolder + Path.DirectorySeparatorChar;
-            else
-                ocrProc.StartInfo.EnvironmentVariables.Add("TESSDATA_PREFIX", sOCRFolder + Path.DirectorySeparatorChar);
-
-            // UseShellExecute must be false for the stream redirection and for the environment
-            // variables above to take effect.
-            ocrProc.StartInfo.UseShellExecute = false;
-            ocrProc.StartInfo.CreateNoWindow = true;
-            ocrProc.StartInfo.ErrorDialog = true;
-            ocrProc.StartInfo.RedirectStandardOutput = true;
-            ocrProc.StartInfo.RedirectStandardError = true;
-
-            ocrProc.Start();
-            // Waits at most 120000 ms, which is two minutes.
-            ocrProc.WaitForExit(120000);
-            if (!ocrProc.HasExited)
+            using (Process ocrProc = new Process())
             {
-                // The process can exit between the check and Kill, which would throw. That
-                // exception is swallowed and the time-out is still reported.
-                try { ocrProc.Kill(); }
-                catch { }
-                return "ERROR: OCR Time-out";
-            }
-            string sOCROutput = ocrProc.StandardOutput.ReadToEnd();
-            string sError = ocrProc.StandardError.ReadToEnd();
-            // A non-zero exit code returns the standard error text, which may be empty.
-            if (ocrProc.ExitCode != 0)
-            {
-                return sError;
+                ocrProc.StartInfo.FileName = Path.Combine(sOCRFolder, "tesseract.exe");
+                // One code gives "-l eng"; two different codes give "-l eng+deu", so the engine uses
+                // both. The hocr config makes the engine emit hOCR, which is read below as
+                // result.html.
+                if (sLang1 == sLang2)
+                    ocrProc.StartInfo.Arguments = "\"" + filePath + "\" \"" + Path.Combine(sTempFolder, "result") + "\" -l " + sLang1 + " nobatch hocr";
+                else
+                    ocrProc.StartInfo.Arguments = "\"" + filePath + "\" \"" + Path.Combine(sTempFolder, "result") + "\" -l " + sLang1 + "+" + sLang2 + " nobatch hocr";
+
+                // StringDictionary.Add throws on an existing key, so an inherited TESSDATA_PREFIX is
+                // overwritten instead. The trailing separator is part of the value.
+                if (ocrProc.StartInfo.EnvironmentVariables.ContainsKey("TESSDATA_PREFIX"))
+                    ocrProc.StartInfo.EnvironmentVariables["TESSDATA_PREFIX"] = sOCRFolder + Path.DirectorySeparatorChar;
+                else
+                    ocrProc.StartInfo.EnvironmentVariables.Add("TESSDATA_PREFIX", sOCRFolder + Path.DirectorySeparatorChar);
+
+                // UseShellExecute must be false for the stream redirection and for the environment
+                // variables above to take effect.
+                ocrProc.StartInfo.UseShellExecute = false;
+                ocrProc.StartInfo.CreateNoWindow = true;
+                ocrProc.StartInfo.ErrorDialog = true;
+                ocrProc.StartInfo.RedirectStandardOutput = true;
+                ocrProc.StartInfo.RedirectStandardError = true;
+
+                ocrProc.Start();
+                // Both pipes are read while the engine runs, so a full pipe cannot block it.
+                System.Threading.Tasks.Task<string> outRead = ocrProc.StandardOutput.ReadToEndAsync();
+                System.Threading.Tasks.Task<string> errRead = ocrProc.StandardError.ReadToEndAsync();
+                // Waits at most 120000 ms, which is two minutes.
+                ocrProc.WaitForExit(120000);
+                if (!ocrProc.HasExited)
+                {
+                    // The process can exit between the check and Kill, which would throw. That
+                    // exception is swallowed and the time-out is still reported.
+                    try { ocrProc.Kill(); }
+                    catch { }
+                    return "ERROR: OCR Time-out";
+                }
+                string sOCROutput = outRead.Result;
+                string sError = errRead.Result;
+                // A non-zero exit code returns the standard error text, which may be empty.
+                if (ocrProc.ExitCode != 0)
+                {
+                    return sError;
+                }
             }
             try
             {

@@ -46,20 +46,20 @@ namespace GarraLix
         private bool CheckSeparator(Bitmap bitmap, int pxlX, int pxlY)
         {
             Color px;
-            // Looks up to 50 rows below for a light pixel; if one is found, the row moves up by
-            // 40.
+            // Looks up to 50 rows below for a light pixel; if one is found within 40 rows, the row
+            // moves up by 40.
             for (int i = pxlY; i < pxlY + 50; i++)
             {
                 px = bitmap.GetPixel(pxlX, i);
                 if (px.R > 190 && px.G > 190 && px.B > 190)
                 {
-                    if (pxlY - i < 40)
+                    if (i - pxlY < 40)
                         pxlY -= 40;
                     break;
                 }
             }
-            // Looks up to 50 rows above; at a light pixel or at the top edge, the row moves back
-            // down by 40.
+            // Looks up to 50 rows above; at a light pixel within 40 rows or at the top edge, the row
+            // moves back down by 40.
             for (int i = pxlY; i > pxlY - 50; i--)
             {
                 if (i < 0)
@@ -70,7 +70,7 @@ namespace GarraLix
                 px = bitmap.GetPixel(pxlX, i);
                 if (px.R > 190 && px.G > 190 && px.B > 190)
                 {
-                    if (i - pxlY < 40)
+                    if (pxlY - i < 40)
                         pxlY += 40;
                     break;
                 }

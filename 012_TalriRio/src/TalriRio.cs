@@ -79,18 +79,6 @@ namespace TalriRio
                 return "Convert to image error";
             }
 
-            // The source is deleted once the images exist, even when the format turns out to be
-            // unsupported or a language check fails further down.
-            if (item.deleteSourceFile)
-            {
-                try
-                {
-                    this.WriteToLog("TalriRio.Convert. Item settings requires delete source file. Deleting.", wsLogLevel.wsLogMessage);
-                    File.Delete(item.InputDir + item.inputFile);
-                }
-                catch { }
-            }
-
             // PrepareImages adds nothing for an unknown extension, so an empty list means the
             // input could not be read as pages.
             if (imagesList.Count == 0)
@@ -101,13 +89,19 @@ namespace TalriRio
             string[] langs = item.languages.Split(';');
             LorlevoLanguage wl = OCR.StringToLanguage(langs[0]);
             if (LanguageInstalled(wl) == false)
+            {
+                ClearFilesAfterError(item.InputDir, "*" + item.WorkName + "*.jpg");
                 return wl.ToString() + " Language Pack is not installed. Please ask your system administrator to download it from http://ocr-vendor.example/product.aspx?ID=128";
+            }
             LorlevoLanguage sl;
             if (langs.Length > 1)
             {
                 sl = OCR.StringToLanguage(langs[1]);
                 if (LanguageInstalled(sl) == false)
+                {
+                    ClearFilesAfterError(item.InputDir, "*" + item.WorkName + "*.jpg");
                     return sl.ToString() + " Language Pack is not installed. Please ask your system administrator to download it from http://ocr-vendor.example/product.aspx?ID=128";
+                }
             }
             else
                 sl = wl;
@@ -116,7 +110,10 @@ namespace TalriRio
             MultiPagePDFOCR pdfocr = new MultiPagePDFOCR(item.convertedFile, wl, sl, "", true, Path.Combine(item.InputDir, "tmp"), false, 100);
             sRes = pdfocr.BeginWrite();
             if (sRes != "OK")
+            {
+                ClearFilesAfterError(item.InputDir, "*" + item.WorkName + "*.jpg");
                 return sRes;
+            }
             try
             {
                 for (int i = 0; i < imagesList.Count; i++)
@@ -132,6 +129,7 @@ namespace TalriRio
                         else
                         {
                             this.WriteToLog("TalriRio.Convert PDF creation error (0): " + sRes, wsLogLevel.wsLogError);
+                            ClearFilesAfterError(item.InputDir, "*" + item.WorkName + "*.jpg");
                             return sRes;
                         }
                     }
@@ -140,6 +138,7 @@ namespace TalriRio
             catch (Exception x)
             {
                 error = x;
+                sRes = error.Message;
                 this.WriteToLog("TalriRio.Convert PDF creation error(1): " + error.Message, wsLogLevel.wsLogError);
             }
             finally
@@ -169,6 +168,17 @@ namespace TalriRio
                 catch { }
 
             }
+            // The source is deleted only once every page was written, and before the rename, so
+            // an output named like the input can take its place.
+            if (item.deleteSourceFile && sRes == "OK")
+            {
+                try
+                {
+                    this.WriteToLog("TalriRio.Convert. Item settings requires delete source file. Deleting.", wsLogLevel.wsLogMessage);
+                    File.Delete(item.InputDir + item.inputFile);
+                }
+                catch { }
+            }
             // rename converted pdf
             if (item.spsData == null && File.Exists(item.convertedFile))
             {
@@ -179,11 +189,11 @@ namespace TalriRio
                 catch (Exception x)
                 {
                     error = x;
+                    sRes = error.Message;
                     this.WriteToLog("Cannot rename file " + item.convertedFile + " to " + item.InputDir + item.outputDocName, wsLogLevel.wsLogError);
                 }
             }
-            // After an exception in the page loop, sRes still holds the result of the last page
-            // that was written.
+            // After an exception in the page loop or a failed rename, sRes holds that error.
             return sRes;
         }
 
@@ -373,60 +383,64 @@ namespace TalriRio
         bool ExecuteCommand(string sCommand, string sArgs, int waitTime)
         {
             this.WriteToLog("ExecuteCommand Start: " + sCommand + " " + sArgs, wsLogLevel.wsLogMessage);
-            Process p = new Process();
-            p.StartInfo.FileName = sCommand;
-            p.StartInfo.Arguments = sArgs;
-            p.StartInfo.UseShellExecute = false;
-            p.StartInfo.CreateNoWindow = true;
-            p.StartInfo.ErrorDialog = true;
-            p.StartInfo.RedirectStandardOutput = true;
-            p.StartInfo.RedirectStandardError = true;
+            using (Process p = new Process())
+            {
+                p.StartInfo.FileName = sCommand;
+                p.StartInfo.Arguments = sArgs;
+                p.StartInfo.UseShellExecute = false;
+                p.StartInfo.CreateNoWindow = true;
+                p.StartInfo.ErrorDialog = true;
+                p.StartInfo.RedirectStandardOutput = true;
+                p.StartInfo.RedirectStandardError = true;
 
-            p.Start();
-            // The wait is limited to waitTime milliseconds. Output is read only after the wait, so
-            // a process that fills the redirected pipes can hang until it is killed on timeout.
-            p.WaitForExit(waitTime);
-            try
-            {
-                if (p.HasExited == false)
-                {
-                    this.WriteToLog("ExecuteCommand TimeOut. Killing process", wsLogLevel.wsLogMessage);
-                    p.Kill();
-                    this.WriteToLog("ExecuteCommand TimeOut. Process has been killed", wsLogLevel.wsLogMessage);
-                    return false;
-                }
-            }
-            catch (Exception x)
-            {
-                this.WriteToLog("ExecuteCommand Exception: " + x.Message, wsLogLevel.wsLogError);
+                p.Start();
+                // The wait is limited to waitTime milliseconds. Both pipes are read while the process
+                // runs, so a full pipe cannot block it.
+                System.Threading.Tasks.Task<string> outRead = p.StandardOutput.ReadToEndAsync();
+                System.Threading.Tasks.Task<string> errRead = p.StandardError.ReadToEndAsync();
+                p.WaitForExit(waitTime);
                 try
                 {
-                    this.WriteToLog("ExecuteCommand TimeOut. Killing process", wsLogLevel.wsLogMessage);
-                    p.Kill();
-                    this.WriteToLog("ExecuteCommand TimeOut. Process has been killed", wsLogLevel.wsLogMessage);
-                    return false;
+                    if (p.HasExited == false)
+                    {
+                        this.WriteToLog("ExecuteCommand TimeOut. Killing process", wsLogLevel.wsLogMessage);
+                        p.Kill();
+                        this.WriteToLog("ExecuteCommand TimeOut. Process has been killed", wsLogLevel.wsLogMessage);
+                        return false;
+                    }
                 }
-                catch (Exception xx)
+                catch (Exception x)
                 {
-                    this.WriteToLog("ExecuteCommand Killing Process Exception: " + xx.Message, wsLogLevel.wsLogError);
+                    this.WriteToLog("ExecuteCommand Exception: " + x.Message, wsLogLevel.wsLogError);
+                    try
+                    {
+                        this.WriteToLog("ExecuteCommand TimeOut. Killing process", wsLogLevel.wsLogMessage);
+                        p.Kill();
+                        this.WriteToLog("ExecuteCommand TimeOut. Process has been killed", wsLogLevel.wsLogMessage);
+                        return false;
+                    }
+                    catch (Exception xx)
+                    {
+                        this.WriteToLog("ExecuteCommand Killing Process Exception: " + xx.Message, wsLogLevel.wsLogError);
+                        return false;
+                    }
+                }
+                string readOut = outRead.Result;
+                this.WriteToLog("ExecuteCommand.  StandardOutput: " + readOut, wsLogLevel.wsLogMessage);
+                string readOut1 = errRead.Result;
+                this.WriteToLog("ExecuteCommand.  StandardError: " + readOut1, wsLogLevel.wsLogMessage);
+
+                // A non-zero exit code counts as failure even when the process wrote files.
+                if (p.ExitCode != 0)
+                {
+                    this.WriteToLog("ExecuteCommand End. ExitCode != 0. Returning false", wsLogLevel.wsLogMessage);
                     return false;
                 }
-            }
-            string readOut = p.StandardOutput.ReadToEnd();
-            this.WriteToLog("ExecuteCommand.  StandardOutput: " + readOut, wsLogLevel.wsLogMessage);
-            string readOut1 = p.StandardError.ReadToEnd();
-            this.WriteToLog("ExecuteCommand.  StandardError: " + readOut1, wsLogLevel.wsLogMessage);
-
-            // A non-zero exit code counts as failure even when the process wrote files.
-            if (p.ExitCode != 0)
-            {
-                this.WriteToLog("ExecuteCommand End. ExitCode != 0. Returning false", wsLogLevel.wsLogMessage);
-                return false;
-            }
-            else
-            {
-                this.WriteToLog("ExecuteCommand End. Success.", wsLogLevel.wsLogMessage);
-                return true;
+                else
+                {
+                    this.WriteToLog("ExecuteCommand End. Success.", wsLogLevel.wsLogMessage);
+                    return true;
+                }
             }
         }
 
