@@ -66,7 +66,7 @@ namespace TalriRio
         {
             string sRes = "OK";
             List<ImageSet> imagesList = new List<ImageSet>();
-            Exception error;
+            Exception error = null;
             try
             {
                 this.WriteToLog("TalriRio.Convert. Before PrepareImages: " + item.inputFile, wsLogLevel.wsLogMessage);
@@ -170,7 +170,7 @@ namespace TalriRio
             }
             // The source is deleted only once every page was written, and before the rename, so
             // an output named like the input can take its place.
-            if (item.deleteSourceFile && sRes == "OK")
+            if (item.deleteSourceFile && error == null)
             {
                 try
                 {
