@@ -17,6 +17,7 @@ namespace Tests
         private readonly Process converter;
         private readonly MonoService service;
         public string ServiceDir { get { return service.ProgramDir; } }
+        public string TodaysLog { get { return File.ReadAllText(Path.Combine(ServiceDir, "Log", DateTime.Today.Year + "_" + DateTime.Today.Month + "_" + DateTime.Today.Day + ".log")); } }
 
         public BelneLioService()
         {
@@ -205,6 +206,14 @@ namespace Tests
             Assert.Equal(missing, doc.OriginPath);
             Assert.Contains(missing, doc.ErrorMessage);
             Assert.Equal(0, svc.Call(c => c.GetItemsInProgressCount()));
+
+            // A merge whose parts are all missing ends as one failed document, and writing it raises no error.
+            string mergeID = Guid.NewGuid().ToString();
+            for (int order = 0; order < 2; order++)
+                ConvertFile(Path.Combine(dir, "gone" + order + ".png"), Path.Combine(dir, "gone" + order + ".pdf"), true, mergeID, 2, order);
+            Assert.False(svc.WaitForDocuments(caller, 1).Single().ConvertStatus);
+            Assert.DoesNotContain("Merge " + mergeID + " failed:", svc.TodaysLog);
+            Assert.Equal(0, svc.Call(c => c.GetItemsInProgressCount()));
         }
 
         // Without detailed logging only errors reach the day's log file.
@@ -218,7 +227,7 @@ namespace Tests
             svc.Call(c => c.SetLogLevel(true));
             svc.Call(c => c.WriteToLog(detailed, false));
 
-            string log = File.ReadAllText(Path.Combine(svc.ServiceDir, "Log", DateTime.Today.Year + "_" + DateTime.Today.Month + "_" + DateTime.Today.Day + ".log"));
+            string log = svc.TodaysLog;
             Assert.DoesNotContain(info, log);
             Assert.Contains("ERROR:  " + error, log);
             Assert.Contains(detailed, log);

@@ -403,15 +403,16 @@ namespace ZalleNo
 
         /// <summary>
         /// Indexed formats are always written as single-page TIFF, whatever the extension: CCITT4
-        /// for 1 bpp and LZW for 4/8 bpp. For other formats the extension decides, and an extension
-        /// not listed here writes nothing.
+        /// for 1 bpp (LZW once the bitmap is no longer 1 bpp) and LZW for 4/8 bpp. For other
+        /// formats the extension decides, and an extension not listed here writes nothing.
         /// </summary>
         public void SaveImage(Bitmap bmp, String destPath, PixelFormat pformat, bool ocrImage)
         {
             switch (pformat)
             {
                 case PixelFormat.Format1bppIndexed:
-                    SaveSingleTiffPage(bmp, destPath, EncoderValue.CompressionCCITT4);
+                    // CCITT4 takes only 1 bpp: the square-DPI copy of a bilevel page with unequal DPI is full-colour.
+                    SaveSingleTiffPage(bmp, destPath, bmp.PixelFormat == PixelFormat.Format1bppIndexed ? EncoderValue.CompressionCCITT4 : EncoderValue.CompressionLZW);
                     break;
                 case PixelFormat.Format4bppIndexed:
                 case PixelFormat.Format8bppIndexed:
@@ -655,8 +656,8 @@ namespace ZalleNo
             {
                 using (Graphics g = Graphics.FromImage(img))
                 {
-                    Pen p = new Pen(rectColor);
-                    g.DrawRectangle(p, rect);
+                    using (Pen p = new Pen(rectColor))
+                        g.DrawRectangle(p, rect);
                 }
                 img.Save(destImagePath);
             }
@@ -665,16 +666,15 @@ namespace ZalleNo
         public void SetWaterMark(Bitmap img, String sLine1, String sLine2)
         {
             // Indexed bitmaps are skipped because GDI+ cannot draw text on them.
-            if (img.PixelFormat == PixelFormat.Format1bppIndexed || img.PixelFormat == PixelFormat.Format8bppIndexed)
+            if (img.PixelFormat == PixelFormat.Format1bppIndexed || img.PixelFormat == PixelFormat.Format4bppIndexed || img.PixelFormat == PixelFormat.Format8bppIndexed)
                 return;
 
             using (Graphics g = Graphics.FromImage(img))
             {
+                Font f = new Font(FontFamily.GenericSansSerif, 8);
+                Brush fBrush = new SolidBrush(Color.Black);
                 try
                 {
-                    Font f = new Font(FontFamily.GenericSansSerif, 8);
-                    Brush fBrush = new SolidBrush(Color.Black);
-
                     SizeF tsize = g.MeasureString(sLine1, f);
                     SizeF tsize2 = g.MeasureString(sLine2, f);
                     // sLine2 is centred 5 px above the bottom edge, and sLine1 is centred 2 px
@@ -690,6 +690,8 @@ namespace ZalleNo
                 }
                 finally
                 {
+                    fBrush.Dispose();
+                    f.Dispose();
                 }
             }
         }

@@ -62,11 +62,17 @@ namespace ZalleNo
                     case PixelFormat.Format1bppIndexed:
                     case PixelFormat.Format4bppIndexed:
                     case PixelFormat.Format8bppIndexed:
-                        // Indexed images are redrawn onto 24bpp RGB because the bilinear rotation
-                        // cannot work on indexed pixels.
+                    case PixelFormat.Format32bppArgb:
+                    case PixelFormat.Format32bppPArgb:
+                    case PixelFormat.Format32bppRgb:
+                        // Indexed and 32bpp images are redrawn onto 24bpp RGB, at their resolution,
+                        // because the bilinear rotation takes only 8bpp grayscale and 24bpp RGB.
                         source = new Bitmap(bmp.Width, bmp.Height, PixelFormat.Format24bppRgb);
+                        source.SetResolution(bmp.HorizontalResolution, bmp.VerticalResolution);
                         using (Graphics g = Graphics.FromImage(source))
                         {
+                            // Transparent pixels land on white, as a blank page.
+                            g.Clear(Color.White);
                             g.CompositingQuality = CompositingQuality.HighQuality;
                             g.SmoothingMode = SmoothingMode.HighQuality;
                             g.InterpolationMode = InterpolationMode.HighQualityBicubic;

@@ -12,6 +12,7 @@ namespace ZalleNo
     public class LorlevoOCR
     {
         private TesseractEngine engine;
+        private TesseractEngine engine2;
         private LorlevoLanguage mLang1;
         private LorlevoLanguage mLang2;
 
@@ -83,13 +84,17 @@ namespace ZalleNo
         {
             mLang1 = lang1;
             mLang2 = lang2;
+            mEngArabic = false;
             String tess_lang = OCR.GetLanguageName(lang1);
             if (lang2 != lang1)
             {
                 // Arabic is not combined with another language in one engine. The engine loads
-                // only lang1 here, and ProcessImage runs a second pass with lang2.
+                // only lang1 here, and ProcessImage runs a second pass with lang2 in engine2.
                 if(lang1 == LorlevoLanguage.wl_ARABIC || lang2 == LorlevoLanguage.wl_ARABIC)
+                {
                     mEngArabic = true;
+                    engine2 = new TesseractEngine(tessDataPath, OCR.GetLanguageName(lang2), EngineMode.Default);
+                }
                 else
                     tess_lang += "+" + OCR.GetLanguageName(lang2);
             }
@@ -102,6 +107,11 @@ namespace ZalleNo
             {
                 engine.Dispose();
                 engine = null;
+            }
+            if (engine2 != null)
+            {
+                engine2.Dispose();
+                engine2 = null;
             }
         }
 
@@ -138,11 +148,10 @@ namespace ZalleNo
                     }
                 }
 
-                // Reuses the same Pix for the second-language pass, in an engine of its own, so the
-                // first one keeps lang1 for later pages.
+                // Reuses the same Pix for the second-language pass, in the engine of its own that
+                // InitEngine loaded, so the first one keeps lang1 for later pages.
                 if (mEngArabic)
                 {
-                    using (var engine2 = new TesseractEngine(tessDataPath, OCR.GetLanguageName(mLang2), EngineMode.Default))
                     using (var page = engine2.Process(img))
                     {
                         retOCR.secondwords = HOCRToWords(page.GetHOCRText(0));

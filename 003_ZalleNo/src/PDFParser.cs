@@ -19,11 +19,12 @@ namespace ZalleNo
        /// <returns></returns>
        public bool ContainsText(string inFileName)
        {
+           PdfReader reader = null;
            try
            {
                // Any failure, including an unreadable or encrypted file, makes the method report
                // no text.
-               PdfReader reader = new PdfReader(inFileName);
+               reader = new PdfReader(inFileName);
 
                for (int j = 1; j <= reader.NumberOfPages; j++)
                {
@@ -33,20 +34,21 @@ namespace ZalleNo
                    if (ExtractTextFromPDFBytes(reader.GetPageContent(j)).Length > 5)
                        return true;
                }
+           }
+           catch
+           {
 
-                 
+           }
+           finally
+           {
                try
                {
-                   reader.Close();
+                   if (reader != null) reader.Close();
                }
                catch
                {
 
                }
-           }
-           catch
-           {
-
            }
 
            return false;

@@ -59,40 +59,46 @@ namespace BelneLio
             ZalleNo.LorlevoPDF p = null;
             OCRPreparator firstPreparator = null;
 
-            while (itemsQueue.Count > 0)
+            try
             {
-                int iTemp = 100000;
-                OCRPreparator op = null;
-                for (int idx = 0; idx < itemsQueue.Count; idx++)
+                while (itemsQueue.Count > 0)
                 {
-                    if (itemsQueue[idx].MergeOrderNumber < iTemp)
+                    int iTemp = 100000;
+                    OCRPreparator op = null;
+                    for (int idx = 0; idx < itemsQueue.Count; idx++)
                     {
-                        iTemp = itemsQueue[idx].MergeOrderNumber;
-                        op = itemsQueue[idx];
+                        if (itemsQueue[idx].MergeOrderNumber < iTemp)
+                        {
+                            iTemp = itemsQueue[idx].MergeOrderNumber;
+                            op = itemsQueue[idx];
+                        }
                     }
+                    if (firstPreparator == null)
+                    {
+                        firstPreparator = op;
+                        OutputFileName = firstPreparator.OutputFileName;
+                        FriendlyNameForLog = firstPreparator.FriendlyNameForLog;
+                        InputFileName = firstPreparator.InputFileName;
+
+                        Log("MergeItem.Execute. Start write PDF. MergeID " + MergeID + " FriendlyName  " + FriendlyNameForLog +" output: " + OutputFileName, false);
+                        p = new LorlevoPDF(firstPreparator.OutputFileName);
+                        p.BeginWrite();
+                    }
+
+                    Log("MergeItem.Execute. MergeID " + MergeID + " FriendlyName  " + FriendlyNameForLog + " writing item with friendly name: " + op.FriendlyNameForLog, false);
+                    op.ExecuteMerge(p);
+
+                    System.Threading.Thread.Sleep(500);
+
+                    if (op.SourceWasPDF) op.DeletePages();
+                    itemsQueue.Remove(op);
                 }
-                if (firstPreparator == null)
-                {
-                    firstPreparator = op;
-                    OutputFileName = firstPreparator.OutputFileName;
-                    FriendlyNameForLog = firstPreparator.FriendlyNameForLog;
-                    InputFileName = firstPreparator.InputFileName;
-
-                    Log("MergeItem.Execute. Start write PDF. MergeID " + MergeID + " FriendlyName  " + FriendlyNameForLog +" output: " + OutputFileName, false);
-                    p = new LorlevoPDF(firstPreparator.OutputFileName);
-                    p.BeginWrite();
-                }
-
-                Log("MergeItem.Execute. MergeID " + MergeID + " FriendlyName  " + FriendlyNameForLog + " writing item with friendly name: " + op.FriendlyNameForLog, false);
-                op.ExecuteMerge(p);
-
-                System.Threading.Thread.Sleep(500);
-
-                if (op.SourceWasPDF) op.DeletePages();
-                itemsQueue.Remove(op);
             }
-
-            p.EndWrite();
+            finally
+            {
+                // Nothing was written when every document of the merge failed.
+                if (p != null) p.EndWrite();
+            }
 
 
             return firstPreparator;

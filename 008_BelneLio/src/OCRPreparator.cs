@@ -313,12 +313,8 @@ namespace BelneLio
                                 catch (Exception e)
                                 {
                                     Log("OCRPreparator. ExecuteTif. Item " + FriendlyNameForLog + " OCR failed. " + e.Message, true);
-                                    if (images.Count == 1)
-                                    {
-                                        ConvertStatus = false;                                        
-                                        ErrorMessage = e.Message;
-                                        return;
-                                    }
+                                    if (pages.Count == 1 && images.Count == 1)
+                                        throw new ApplicationException(e.Message);
                                 }
 
                                 //write output
@@ -329,12 +325,8 @@ namespace BelneLio
                                 catch (Exception e)
                                 {
                                     Log("OCRPreparator. ExecuteTif. Item " + FriendlyNameForLog + " write page failed. " + e.Message, true);
-                                    if (images.Count == 1)
-                                    {
-                                        ConvertStatus = false;
-                                        ErrorMessage = e.Message;
-                                        return;
-                                    }
+                                    if (pages.Count == 1 && images.Count == 1)
+                                        throw new ApplicationException(e.Message);
                                 }
                             }
 

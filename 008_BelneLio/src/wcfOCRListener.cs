@@ -47,14 +47,14 @@ namespace BelneLio
 
         public List<ConvertedDocument> ReadyItems(string callerID)
         {
-            OnLog("Request for ready items", false);
+            if (OnLog != null) OnLog("Request for ready items", false);
             List<ConvertedDocument> result = new List<ConvertedDocument>(); ;
 
             if (OnGetReadyItems != null)
             {
                 OnGetReadyItems(callerID, result);
             }
-            else OnLog("OnGetReadyItems is not assigned", true);
+            else if (OnLog != null) OnLog("OnGetReadyItems is not assigned", true);
 
             return result;
         }
@@ -62,7 +62,7 @@ namespace BelneLio
         public ConvertedDocument NextReadyItem(string callerID)
         {
             if (OnNextReadyItem != null) return OnNextReadyItem(callerID);
-            else OnLog("OnGetReadyItems is not assigned", true);
+            else if (OnLog != null) OnLog("OnGetReadyItems is not assigned", true);
 
             return null;
         }
