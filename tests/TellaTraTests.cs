@@ -98,6 +98,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ControlledItemsInALibraryThatForcesCheckoutAreLeftCheckedIn()
+        {
+            SPSite site = farm.Site();
+            SPList lib = farm.NewLibrary(site.RootWeb, "Checkout");
+            lib.ForceCheckout = true;
+            lib.Update();
+            SPFile png = SharePointFarmFixture.AddImage(lib, "receipt.png", "CHECKOUT RECEIPT SCAN");
+            fx.Spooler().AddControlledItem(png.UniqueId.ToString(), site.ID, site.RootWeb.ID, png.ServerRelativeUrl, "English", "English", true, false, "receipt_ocr.pdf", null);
+
+            ConvertStatus status = WaitReady(png.UniqueId.ToString());
+            Assert.True(status.Completed && status.Status, status.ErrorMessage);
+            // Neither the source nor the PDF added beside it stays checked out.
+            string root = lib.RootFolder.ServerRelativeUrl + "/";
+            Assert.Null(((SPFile)site.RootWeb.GetFileOrFolderObject(root + "receipt.png")).CheckedOutByUser);
+            Assert.Null(((SPFile)site.RootWeb.GetFileOrFolderObject(root + "receipt_ocr.pdf")).CheckedOutByUser);
+        }
+
+        [Fact]
         public void ControlledItemReadyReportsUnknownAndFailedRequests()
         {
             IwcfSPOCR spooler = fx.Spooler();

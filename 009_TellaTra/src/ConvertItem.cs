@@ -177,9 +177,9 @@ namespace TellaTra
                         }
                     }
                 }
+                TellaTra.wcfOCR.IwcfOCRListenerClient wcfS = new IwcfOCRListenerClient(Binding, Endpoint);
                 try
                 {
-                    TellaTra.wcfOCR.IwcfOCRListenerClient wcfS = new IwcfOCRListenerClient(Binding, Endpoint);
                     // The last argument order matters: mergeTotal comes before mergeOrder in the
                     // service contract.
                     wcfS.ConvertFile(callerID, innerSrcFileName, innerDestFileName, FriendlyNameForLog, OCRLanguage1, OCRLanguage2, ConvertIfContainsText, isForceReplace, MergeID, MergeTotal, MergeOrderNumber);
@@ -191,6 +191,7 @@ namespace TellaTra
                 }
                 catch (System.Exception ee)
                 {
+                    wcfS.Abort();
                     WriteToLog("Cannot send item " + FriendlyNameForLog + " to OCR Converter", true);
                     // The converter never received the input, so the local copy is removed at once
                     // rather than left for the service.
@@ -383,11 +384,10 @@ namespace TellaTra
 
                                 // The add always overwrites an existing file of the same name.
                                 newFile = parentFolder.Files.Add(this.DestinationFileName, fs, true);
-                                if (checkoutNeeded) try
-                                    {
-                                        newFile.CheckIn("OCR Conversion");
-                                    }
-                                    catch { }
+                                // A source that the add did not replace keeps its old content,
+                                // so its checkout is undone; a failed check-in fails the item.
+                                if (checkoutNeeded && newFile.UniqueId != fileUniqueID) sourceFile.UndoCheckOut();
+                                if (checkoutNeeded) newFile.CheckIn("OCR Conversion");
                             }
                             finally
                             {

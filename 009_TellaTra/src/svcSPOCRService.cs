@@ -215,10 +215,13 @@ namespace TellaTra
                                         // running, this item goes to the front of uploadQueue.
                                         // StartUpload always takes index 0 next, so the newest
                                         // ready item is uploaded first.
-                                        if (uploadWorkQueue.Count < 1)
-                                            AddItemToUploadWorkQueue(cvtItem);
-                                        else
-                                            uploadQueue.Insert(0, cvtItem);
+                                        lock (_uploadqueuelocker)
+                                        {
+                                            if (uploadWorkQueue.Count < 1)
+                                                AddItemToUploadWorkQueue(cvtItem);
+                                            else
+                                                uploadQueue.Insert(0, cvtItem);
+                                        }
                                     }
                                     // Merge parts are dropped from the controlled queue as soon as
                                     // the remote service reports on them. Plain controlled items
@@ -293,8 +296,11 @@ namespace TellaTra
             WriteToLog("OnAddUnattendedItem. Input: " + item.FriendlyNameForLog + "; output: " + newFileName, false);
             // Unattended items are never added to controlledQueue, so they are neither polled for
             // status nor reported through OnControlledItemReady.
-            if (workQueue.Count < 1) AddItemToWorkQueue(item); 
-                else incomeQueue.Insert(0,item);
+            lock (_queuelocker)
+            {
+                if (workQueue.Count < 1) AddItemToWorkQueue(item); 
+                    else incomeQueue.Insert(0,item);
+            }
         }
 
         ConvertStatus spooler_OnControlledItemReady(string requestID)
@@ -382,9 +388,9 @@ namespace TellaTra
             lock (_queuelocker)
             {
                 controlledQueue.Add(item);
+                if (workQueue.Count < 1) AddItemToWorkQueue(item);
+                    else incomeQueue.Insert(0, item);
             }
-            if (workQueue.Count < 1) AddItemToWorkQueue(item);
-                else incomeQueue.Insert(0, item);
         }
 
         void spooler_OnAddMergeFolder(Guid siteID, Guid webID, string folderRelativeURL, string ocrLang1, string ocrLang2, bool convertIfContainsText, bool overwrite, bool recursive, string convertedFileName, byte[] userToken)
@@ -451,6 +457,7 @@ namespace TellaTra
                     foreach (SPWeb childWeb in web.Webs)
                     {
                         RealMergeWeb(childWeb,ocrLang1, ocrLang2, convertIfContainsText, overwrite, recursive, convertedFileName, userToken);
+                        childWeb.Dispose();
                     }
                 }
                 catch (System.Exception ex)
@@ -609,7 +616,7 @@ namespace TellaTra
                 SPQuery q = new SPQuery();
 
                 q.Query = "<Where><And><Eq><FieldRef Name=\"Status\" /><Value Type=\"Text\">InProgress</Value></Eq>" +
-                "<Geq><FieldRef Name=\"StartTime\" /><Value Type=\"DateTime\">" + SPUtility.CreateISO8601DateTimeFromSystemDateTime(staleTime) + "</Value></Geq></And></Where>";
+                "<Geq><FieldRef Name=\"StartTime\" /><Value Type=\"DateTime\" IncludeTimeValue=\"TRUE\">" + SPUtility.CreateISO8601DateTimeFromSystemDateTime(staleTime) + "</Value></Geq></And></Where>";
 
                 // At most 10 folders may be merging at once. Only InProgress entries started
                 // within the last 3 hours count toward that limit. For example, 7 recent
@@ -903,11 +910,11 @@ namespace TellaTra
                     catch { }
                 }
                 if (!bAssigned) controlledQueue.Add(item);
+                // Parts are still converted one by one, whether or not they were attached to a parent
+                // entry.
+                if (workQueue.Count < 1) AddItemToWorkQueue(item);
+                    else incomeQueue.Insert(0, item);
             }
-            // Parts are still converted one by one, whether or not they were attached to a parent
-            // entry.
-            if (workQueue.Count < 1) AddItemToWorkQueue(item);
-                else incomeQueue.Insert(0, item);
             return true;
         }
 
@@ -986,6 +993,7 @@ namespace TellaTra
             {
                 this.clearTimer.Enabled = false;
                 this.ocrTimer.Enabled = false;
+                this.shost.Close();
             }
             catch { }
         }

@@ -434,6 +434,7 @@ namespace Microsoft.SharePoint
         public Guid UniqueId { get { return item.UniqueId; } }
         public SPListItem Item { get { return item; } }
         public SPFolder ParentFolder { get { return item.ParentList.RootFolder; } }
+        public SPUser CheckedOutByUser { get { string login = item.Raw("CheckoutUser"); return login == null ? null : new SPUser(login); } }
 
         public byte[] OpenBinary(SPOpenBinaryOptions openOptions)
         {
@@ -450,6 +451,13 @@ namespace Microsoft.SharePoint
         {
             item.SetRaw("CheckoutUser", null);
             item.Update();
+        }
+
+        /// <summary>Releases the checkout and keeps the file as it was.</summary>
+        public void UndoCheckOut()
+        {
+            item.SetRaw("CheckoutUser", null);
+            item.UpdateOverwriteVersion();
         }
 
         /// <summary>Renames the file within its folder (the stand-in's libraries have no subfolders).</summary>
