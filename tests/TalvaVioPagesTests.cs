@@ -227,6 +227,11 @@ namespace Tests
             Assert.Equal("CLOSE", edit.Post("ucConfig1$bOk", f => f["ucConfig1$target"] = "rbOverwrite").Value("ucConfig1_tbAction"));
             row = Assert.Single(ConfigRows(lib));
             Assert.Equal(new[] { "", "TRUE" }, new[] { (string)row["Suffix"], (string)row["Overwrite"] });
+
+            // A hidden library's record opens with that library chosen.
+            lib.Hidden = true;
+            lib.Update();
+            Assert.Equal(lib.ID.ToString(), WebPage.Get(url + "&ID=" + row.ID).Fields["ucConfig1$cbDocLibs"]);
         }
 
         [Fact]
@@ -282,15 +287,25 @@ namespace Tests
             WebPage bad = page.Post("btnOK", f => f["textNewDocName"] = "bad:name.pdf");
             Assert.Equal("invalidchars", bad.Text("lblError"));
 
-            WebPage run = bad.Post("btnOK", f => f["textNewDocName"] = "letter_ocr.pdf");
-            for (int i = 0; i < 120 && run.Value("tbAction") == "PROCESS"; i++)
+            Func<WebPage, WebPage> poll = run =>
             {
-                Assert.Equal("progressinfo", run.Text("lblInformation"));
-                Thread.Sleep(2000);
-                run = run.Post(null);
-            }
-            Assert.Equal("success", run.Text("lblInformation"));
+                for (int i = 0; i < 120 && run.Value("tbAction") == "PROCESS"; i++)
+                {
+                    Assert.Equal("progressinfo", run.Text("lblInformation"));
+                    Thread.Sleep(2000);
+                    run = run.Post(null);
+                }
+                return run;
+            };
+            WebPage done = poll(bad.Post("btnOK", f => f["textNewDocName"] = "letter_ocr.pdf"));
+            Assert.Equal("success", done.Text("lblInformation"));
             Assert.Contains("HELLO PAGES", Pages.PdfText(Pages.Local(WaitForFile(lib, "letter_ocr.pdf"))));
+
+            // Posted again, the collected request is unknown to TellaTra (NOTEXISTS): the document is sent anew.
+            Assert.Equal("success", poll(done.Post(null)).Text("lblInformation"));
+
+            // An item that cannot be read is named in the error as it was asked for.
+            if (path.StartsWith("LorlevoOCR/")) Assert.EndsWith(" /Missing/scan<2>.png", WebPage.Get(fx.Layouts + path + "?item=/Missing/scan<2>.png").Text("lblError"));
         }
 
         [Fact]

@@ -92,6 +92,22 @@ namespace Tests
             Assert.Empty(fx.Queued(other));
         }
 
+        // A library queued whole (convertlib): the timer job queues its files, passing over one without an extension.
+        [Fact]
+        public void QueuedLibraryIsExpandedIntoItsFiles()
+        {
+            SPSite site = fx.Site();
+            ActivateLibraryFeature(site);
+            SPList lib = fx.NewLibrary(site.RootWeb, "Whole");
+            SharePointFarmFixture.AddFile(lib, "readme", new byte[] { 1 });
+            SharePointFarmFixture.AddFile(lib, "scan.png", new byte[] { 1 });
+            new globfunc().AddItemToQueue("LIST", site.ID, site.RootWeb.ID, lib.ID, true);
+
+            Assert.Single(fx.OcrJobs()).RunNow();
+
+            Assert.Equal(new[] { "/" + lib.Title + "/scan.png" }, fx.Queued(lib).Select(i => (string)i["ItemURL"]));
+        }
+
         [Fact]
         public void WordDocumentsBecomePdfThroughWordAutomation()
         {
@@ -126,14 +142,20 @@ namespace Tests
             SPSite site = fx.Site();
             TalvaVioTests.ActivateLibraryFeature(site);
             SPList lib = TalvaVioTests.ConfiguredLibrary(fx, site, "_ocr");
+            lib.ForceCheckout = true;
+            lib.Update();
             string dir = Pages.TempDir();
             SharePointFarmFixture.AddImage(lib, "invoice.png", "TIMER JOB INVOICE");
             SharePointFarmFixture.AddFile(lib, "report.pdf", File.ReadAllBytes(Pages.ImagePdf(dir, "report.pdf", "TIMER JOB REPORT")));
             SPJobDefinition job = Assert.Single(fx.OcrJobs());
+            SPListItem queuedEarlier = fx.Queued(lib).First();
+            queuedEarlier["Created"] = DateTime.Now.AddHours(-3);
+            queuedEarlier.Update();
 
-            // The first run hands both items to TellaTra and marks them as sent.
+            // The first run hands both items to TellaTra and marks them as sent, once each (also the one queued hours ago).
             job.RunNow();
             Assert.All(fx.Queued(lib), i => Assert.NotNull(i["ItemGUID"]));
+            Assert.All(fx.Queued(lib), i => Assert.Equal("1", i["Attempts"]));
 
             DateTime until = DateTime.Now.AddMinutes(4);
             while (fx.Queued(lib).Count > 0 && DateTime.Now < until)
@@ -144,6 +166,9 @@ namespace Tests
             Assert.Empty(fx.Queued(lib));
             foreach (string name in new[] { "invoice", "report" })
                 Assert.Contains("TIMER JOB " + name.ToUpper(), Pages.PdfText(Pages.Local((SPFile)site.RootWeb.GetFileOrFolderObject("/" + lib.Title + "/" + name + "_ocr.pdf"))));
+            // The library forces checkout: the sources are checked in again beside their PDFs.
+            foreach (string name in new[] { "invoice.png", "report.pdf" })
+                Assert.Equal(SPFile.SPCheckOutType.None, ((SPFile)site.RootWeb.GetFileOrFolderObject("/" + lib.Title + "/" + name)).CheckOutType);
             Directory.Delete(dir, true);
         }
     }

@@ -129,7 +129,7 @@ namespace TalvaVio
         {
             if (sItemURL != "LIST")
             {
-                string ext = Path.GetExtension(sItemURL.ToLower()).Substring(1);
+                string ext = Path.GetExtension(sItemURL.ToLower()).TrimStart('.');
                 bool supportedExt = false;
 
                 foreach(string t in converterdefs.supported_formats)
@@ -289,11 +289,11 @@ namespace TalvaVio
                         // not we are running in console mode, we must set this option
                         web.AllowUnsafeUpdates = true;
 
-                        if (!String.IsNullOrEmpty(web.Properties["LORLEVO_OCR_LANGUAGE"])) web.Properties["LORLEVO_OCR_LANGUAGE"] = language;else web.Properties.Add("LORLEVO_OCR_LANGUAGE", language);
-                        if (!String.IsNullOrEmpty(web.Properties["LORLEVO_OCR_LANGUAGE_1"])) web.Properties["LORLEVO_OCR_LANGUAGE_1"] = language1; else web.Properties.Add("LORLEVO_OCR_LANGUAGE_1", language1);
+                        if (web.Properties["LORLEVO_OCR_LANGUAGE"] != null) web.Properties["LORLEVO_OCR_LANGUAGE"] = language;else web.Properties.Add("LORLEVO_OCR_LANGUAGE", language);
+                        if (web.Properties["LORLEVO_OCR_LANGUAGE_1"] != null) web.Properties["LORLEVO_OCR_LANGUAGE_1"] = language1; else web.Properties.Add("LORLEVO_OCR_LANGUAGE_1", language1);
                         if (web.Properties["LORLEVO_OCR_SUFFIX"] != null) web.Properties["LORLEVO_OCR_SUFFIX"] = suffix;else web.Properties.Add("LORLEVO_OCR_SUFFIX", suffix);
                         string del = "FALSE"; if (deleteOrigin) del = "TRUE";
-                        if (!String.IsNullOrEmpty(web.Properties["LORLEVO_OCR_DELETE"])) web.Properties["LORLEVO_OCR_DELETE"] = del; else web.Properties.Add("LORLEVO_OCR_DELETE", del);
+                        if (web.Properties["LORLEVO_OCR_DELETE"] != null) web.Properties["LORLEVO_OCR_DELETE"] = del; else web.Properties.Add("LORLEVO_OCR_DELETE", del);
                         
 
                         web.Properties.Update();
@@ -337,8 +337,8 @@ namespace TalvaVio
                         // not we are running in console mode, we must set this option
                         web.AllowUnsafeUpdates = true;
 
-                        if (!String.IsNullOrEmpty(web.Properties["LORLEVO_OCR_LANGUAGE"])) web.Properties["LORLEVO_OCR_LANGUAGE"] = language;else web.Properties.Add("LORLEVO_OCR_LANGUAGE", language);
-                        if (!String.IsNullOrEmpty(web.Properties["LORLEVO_OCR_LANGUAGE_1"])) web.Properties["LORLEVO_OCR_LANGUAGE_1"] = language1;else web.Properties.Add("LORLEVO_OCR_LANGUAGE_1", language1);
+                        if (web.Properties["LORLEVO_OCR_LANGUAGE"] != null) web.Properties["LORLEVO_OCR_LANGUAGE"] = language;else web.Properties.Add("LORLEVO_OCR_LANGUAGE", language);
+                        if (web.Properties["LORLEVO_OCR_LANGUAGE_1"] != null) web.Properties["LORLEVO_OCR_LANGUAGE_1"] = language1;else web.Properties.Add("LORLEVO_OCR_LANGUAGE_1", language1);
 
                         web.Properties.Update();
                     }

@@ -81,7 +81,7 @@ namespace TalvaVio
                     }
                 });
             }
-            catch { }
+            catch { iRes = -1; }
 
             return iRes;
         }
@@ -312,7 +312,7 @@ namespace TalvaVio
                  row["ID"] = item.ID.ToString();
                  row["ID1"] = item.ID.ToString();
                  row["DocLib"] = view.Title;
-                 string sLangs=item["Language"].ToString();
+                 string sLangs=Convert.ToString(item["Language"]);
                  string sLang2 = sLangs; 
                  try{
                  // If Language1 is absent or null, the exception keeps sLang2 equal to Language,

@@ -269,10 +269,11 @@ namespace TalvaVio
         private wcfSPOCRHelper.ConvertStatus GetStatus(string reqID)
         {
             wcfSPOCRHelper.ConvertStatus status = null;
+            wcfSPOCRHelper.IwcfSPOCRClient client = null;
             try
             {
                 ((WSHttpBinding)binding).MaxReceivedMessageSize = 2147483647;
-                wcfSPOCRHelper.IwcfSPOCRClient client = new wcfSPOCRHelper.IwcfSPOCRClient(binding, endpoint);
+                client = new wcfSPOCRHelper.IwcfSPOCRClient(binding, endpoint);
                 status = client.ControlledItemReady(reqID);
                 try
                 {
@@ -282,6 +283,7 @@ namespace TalvaVio
             }
             catch (Exception ex)
             {
+                if (client != null) client.Abort();
                 // Any call failure becomes a completed, failed status. The page then shows the
                 // message instead of polling again.
                 status = new wcfSPOCRHelper.ConvertStatus();
@@ -335,12 +337,14 @@ namespace TalvaVio
                     tbAction.Value = "PROCESS";
                     return;
                 }
+                // On a later poll the request id comes from ViewState, so the item is read here.
+                if (li == null) li = SPContext.Current.Web.GetListItem(itemUrl);
                 SPFile fSource = li.File;
                 string fileExtension = System.IO.Path.GetExtension(fSource.Name).ToLower();
                 bool isSupportedFormat = false;
                 // The extension without its dot, lower-cased, e.g. ".TIF" becomes "tif". A name
-                // with no extension makes Substring throw, and the outer catch reports that.
-                string formatItem = fileExtension.Substring(1);
+                // with no extension gives "", which is not supported.
+                string formatItem = fileExtension.TrimStart('.');
                 foreach (string item in converterdefs.supported_formats)
                 {
                     if (item == formatItem)
@@ -365,10 +369,11 @@ namespace TalvaVio
                 }
                 else leftFileName = System.IO.Path.GetFileNameWithoutExtension(fSource.Name) + ".pdf";
                 byte[] userToken = SPContext.Current.Web.CurrentUser.UserToken.BinaryToken;
+                wcfSPOCRHelper.IwcfSPOCRClient client = null;
                 try
                 {
                     ((WSHttpBinding)binding).MaxReceivedMessageSize = 2147483647;
-                    wcfSPOCRHelper.IwcfSPOCRClient client = new wcfSPOCRHelper.IwcfSPOCRClient(binding, endpoint);
+                    client = new wcfSPOCRHelper.IwcfSPOCRClient(binding, endpoint);
                     // Both language values are sent even when the second is not used. The service
                     // receives the overwrite choice together with the target name.
                     client.AddControlledItem(requestId, SPContext.Current.Site.ID, SPContext.Current.Web.ID, fSource.ServerRelativeUrl, cbLang1.SelectedValue.ToString(), cbLang2.SelectedValue.ToString(), true, rbOverwrie.Checked, leftFileName, userToken);
@@ -379,6 +384,7 @@ namespace TalvaVio
                 }
                 catch (Exception)
                 {
+                    if (client != null) client.Abort();
                     ShowError("ocrconnecterror");
                     imgWait.Visible = false;
                     return;

@@ -51,7 +51,7 @@ namespace TalvaVio
         // We take items from the queue and process them.  
         // For one to be eligible for processing, one must meet a few criteria.
         // 1: It must have a Crossreference/ItemGUID entry.  
-        // 2: It must be created before the given date.
+        // 2: It must have been last sent (modified) before the given date.
         private const string cn_query_frozen_items =
             @"
                        <Where>
@@ -60,7 +60,7 @@ namespace TalvaVio
                            <FieldRef Name=""ItemGUID"" />
                           </IsNotNull>
                           <Leq>
-                            <FieldRef Name='Created' />
+                            <FieldRef Name='Modified' />
                             <Value Type='DateTime' IncludeTimeValue='TRUE' StorageTZ='TRUE'>
                               {0}
                             </Value>
@@ -205,6 +205,10 @@ namespace TalvaVio
 
             bool bWordConversionInProcess = false;
 
+            // Sets mLogPath and mTempPath, so it must run before the allevents.txt check and the
+            // first logging that needs a folder.
+            GetTemporaryDir();
+
             // An empty name means no Word application was found. It sends Word formats to the OCR
             // spooler instead, through the check in AddItemsToConverterQueue.
             wordAppName = "";
@@ -225,10 +229,6 @@ namespace TalvaVio
             {
                 WriteToLog("Word Service not found. " + e.Message, true);
             }
-
-            // Sets mLogPath and mTempPath, so it must run before the allevents.txt check and the
-            // first logging that needs a folder.
-            GetTemporaryDir();
 
             // A file named allevents.txt in the log folder turns on non-error logging here and,
             // through SetLogLevel, in the OCR listener.
@@ -261,6 +261,7 @@ namespace TalvaVio
                     catch (Exception e)
                     {
                         WriteToLog("Cannot create spooler: " + e.Message, true);
+                        site.Dispose();
                         // This `return` ends the whole run, skipping the remaining sites and the
                         // Word job kick below.
                         return;
@@ -275,6 +276,7 @@ namespace TalvaVio
                     }
                     catch (Exception e1)
                     {
+                        spSpooler.Abort();
                         WriteToLog("spSpooler.ServeSiteMergeRequests error: " + e1.Message, true);
                     }
 
@@ -563,6 +565,7 @@ namespace TalvaVio
                     {
                         if (rootWeb != null)
                             rootWeb.Dispose();
+                        site.Dispose();
                     }
                 }
                 try
@@ -999,6 +1002,8 @@ namespace TalvaVio
                             try
                             {
                                 uploaded.CheckIn("OCR Conversion");
+                                // A differently named upload leaves the source checked out.
+                                if (uploaded.Item.UniqueId != itemGuid) itemFile.UndoCheckOut();
                             }
                             catch (Exception e)
                             {

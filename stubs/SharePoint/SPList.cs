@@ -452,6 +452,15 @@ namespace Microsoft.SharePoint
             item.Update();
         }
 
+        public void UndoCheckOut()
+        {
+            item.SetRaw("CheckoutUser", null);
+            item.UpdateOverwriteVersion();
+        }
+
+        public enum SPCheckOutType { Online, Offline, None }
+        public SPCheckOutType CheckOutType { get { return item.Raw("CheckoutUser") == null ? SPCheckOutType.None : SPCheckOutType.Online; } }
+
         /// <summary>Renames the file within its folder (the stand-in's libraries have no subfolders).</summary>
         public void MoveTo(string newUrl, bool bOverwrite)
         {

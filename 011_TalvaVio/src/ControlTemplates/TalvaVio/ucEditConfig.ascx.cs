@@ -87,6 +87,8 @@ namespace TalvaVio.ControlTemplates.TalvaVio
             SPListItem oItem = oList.GetItemById(itemID);
 
             Guid gTitle_FieldId = oList.Fields.GetFieldByInternalName("Title").Id;
+            // A hidden or deleted library is not in the list; it is added so the record keeps it.
+            if (cbDocLibs.Items.FindByValue(oItem[gTitle_FieldId].ToString()) == null) cbDocLibs.Items.Add(oItem[gTitle_FieldId].ToString());
             cbDocLibs.SelectedValue = oItem[gTitle_FieldId].ToString();
             cbLangs.SelectedValue = oItem["Language"].ToString();
 

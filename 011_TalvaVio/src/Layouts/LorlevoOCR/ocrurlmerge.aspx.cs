@@ -138,9 +138,10 @@ namespace TalvaVio.Layouts.LorlevoOCR
                 // "Report.pdf".
                 string sMergedDocName = System.IO.Path.GetFileNameWithoutExtension(tbMergedName.Text) + ".pdf";
 
+                IwcfSPOCRClient oSPOCRListener = null;
                 try
                 {
-                    IwcfSPOCRClient oSPOCRListener = new IwcfSPOCRClient(binding, endpoint);
+                    oSPOCRListener = new IwcfSPOCRClient(binding, endpoint);
 
                     if (cbMergeSite.Checked)
                         oSPOCRListener.AddMergeSite(siteID, webID, oDefinition.Lang_1, oDefinition.Lang_2, true, cbDelete.Checked, cbRecursive.Checked, sMergedDocName, userToken);
@@ -151,6 +152,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
                 }
                 catch (Exception)
                 {
+                    if (oSPOCRListener != null) oSPOCRListener.Abort();
                     lbError.Text = "Cannot communicate with SPOCR Service";
                     lbError.Visible = true;
                     return;

@@ -136,7 +136,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
                     {
                     }
 
-                    ShowError("Cannot retrieve source document (" + iTestPos.ToString() + ") " + sName + " " + sItem);
+                    ShowError("Cannot retrieve source document (" + iTestPos.ToString() + ") " + sName + " " + System.Web.HttpUtility.HtmlEncode(sItem));
                     return;
 
                 }
@@ -287,10 +287,11 @@ namespace TalvaVio.Layouts.LorlevoOCR
         private ConvertStatus GetStatus(string reqID)
         {
             ConvertStatus stat=null;
+            IwcfSPOCRClient sp = null;
             try
             {
                 ((WSHttpBinding)binding).MaxReceivedMessageSize = 2147483647;
-                IwcfSPOCRClient sp = new IwcfSPOCRClient(binding, endpoint);
+                sp = new IwcfSPOCRClient(binding, endpoint);
                 stat = sp.ControlledItemReady(reqID);
                 try
                 {
@@ -303,6 +304,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
             }
             catch(Exception ex)
             {
+                if (sp != null) sp.Abort();
                 stat = new ConvertStatus();
                 stat.Completed = true;
                 stat.Status = false;
@@ -377,13 +379,16 @@ namespace TalvaVio.Layouts.LorlevoOCR
 
                 //Check document type
 
+                // On a later poll the request id comes from ViewState, so the item is read here.
+                if (item == null) item = SPContext.Current.Web.GetListItem(itemUrl);
+
                 SPFile file = item.File;
 
                 string sExt = System.IO.Path.GetExtension(file.Name).ToLower();
 
                 bool bIsSupported = false;
-                // Removes the leading dot; an extensionless name makes Substring throw.
-                string sSupported = sExt.Substring(1);
+                // Removes the leading dot; an extensionless name gives "", which is not supported.
+                string sSupported = sExt.TrimStart('.');
                 foreach (string sFormat in converterdefs.supported_formats)
                 {
                     if (sFormat == sSupported)
@@ -415,10 +420,11 @@ namespace TalvaVio.Layouts.LorlevoOCR
                 byte[] bSPToken = SPContext.Current.Web.CurrentUser.UserToken.BinaryToken;
 
                 //Send To WCF
+                IwcfSPOCRClient sp = null;
                 try
                 {
                     ((WSHttpBinding)binding).MaxReceivedMessageSize = 2147483647;
-                    IwcfSPOCRClient sp = new IwcfSPOCRClient(binding, endpoint);
+                    sp = new IwcfSPOCRClient(binding, endpoint);
 
                     //Add request item
                     sp.AddControlledItem(sRequestID,
@@ -436,6 +442,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
                 }
                 catch (Exception)
                 {
+                    if (sp != null) sp.Abort();
                     //Error
                     ShowError("ocrconnecterror");
                     imgWait.Visible = false;

@@ -76,7 +76,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
                         // With endResponse true, Redirect ends the request by throwing
                         // ThreadAbortException, so the return below is not reached. The outer
                         // catch block also runs for it before the exception is rethrown.
-                        Response.Redirect(sSrvRelUrl + "_layouts/15/LorlevoOCR/wsConvert.aspx?item=" + li.File.ServerRelativeUrl + "&folder=" + fo.Url + "&IsDlg=1", true);
+                        Response.Redirect(sSrvRelUrl + "_layouts/15/LorlevoOCR/wsConvert.aspx?item=" + HttpUtility.UrlEncode(li.File.ServerRelativeUrl) + "&folder=" + HttpUtility.UrlEncode(fo.Url) + "&IsDlg=1", true);
                         return;
                     }
                 }
