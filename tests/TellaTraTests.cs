@@ -111,8 +111,8 @@ namespace Tests
             Assert.True(status.Completed && status.Status, status.ErrorMessage);
             // Neither the source nor the PDF added beside it stays checked out.
             string root = lib.RootFolder.ServerRelativeUrl + "/";
-            Assert.Null(((SPFile)site.RootWeb.GetFileOrFolderObject(root + "receipt.png")).CheckedOutByUser);
-            Assert.Null(((SPFile)site.RootWeb.GetFileOrFolderObject(root + "receipt_ocr.pdf")).CheckedOutByUser);
+            Assert.Equal(SPFile.SPCheckOutType.None, ((SPFile)site.RootWeb.GetFileOrFolderObject(root + "receipt.png")).CheckOutType);
+            Assert.Equal(SPFile.SPCheckOutType.None, ((SPFile)site.RootWeb.GetFileOrFolderObject(root + "receipt_ocr.pdf")).CheckOutType);
         }
 
         [Fact]

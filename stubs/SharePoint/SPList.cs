@@ -434,7 +434,6 @@ namespace Microsoft.SharePoint
         public Guid UniqueId { get { return item.UniqueId; } }
         public SPListItem Item { get { return item; } }
         public SPFolder ParentFolder { get { return item.ParentList.RootFolder; } }
-        public SPUser CheckedOutByUser { get { string login = item.Raw("CheckoutUser"); return login == null ? null : new SPUser(login); } }
 
         public byte[] OpenBinary(SPOpenBinaryOptions openOptions)
         {
@@ -459,6 +458,9 @@ namespace Microsoft.SharePoint
             item.SetRaw("CheckoutUser", null);
             item.UpdateOverwriteVersion();
         }
+
+        public enum SPCheckOutType { Online, Offline, None }
+        public SPCheckOutType CheckOutType { get { return item.Raw("CheckoutUser") == null ? SPCheckOutType.None : SPCheckOutType.Online; } }
 
         /// <summary>Renames the file within its folder (the stand-in's libraries have no subfolders).</summary>
         public void MoveTo(string newUrl, bool bOverwrite)
