@@ -105,6 +105,7 @@ namespace ConverterConfigurator
             {
                 btnEnable.Enabled = true;
                 btnDisable.Enabled = false;
+                panelFeatures.Enabled = false;
             }
 
             btnWord.Enabled = cbApplications.SelectedItem != null;
@@ -396,6 +397,7 @@ namespace ConverterConfigurator
                 catch
                 {
                 }
+                site.Dispose();
             }
 
             lblWait.Visible = false;
@@ -477,6 +479,7 @@ namespace ConverterConfigurator
 
             if (wordAppName == "")
             {
+                lblWait.Visible = false;
                 MessageBox.Show("Cannot find Word Automation Service", "Converter Configurator");
                 return;
             }
@@ -511,14 +514,15 @@ namespace ConverterConfigurator
                     source = source.Substring(0, source.LastIndexOf(Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar + "test.docx";
                     if (!File.Exists(source))
                     {
+                        lblWait.Visible = false;
                         MessageBox.Show("Test File  " + source + " not found!", "Converter Configurator");
                         return;
                     }
 
                     SPFolder folder = lst.RootFolder;
-                    FileStream fStream = new FileStream(source, FileMode.Open, FileAccess.Read);
-                    SPFile file = folder.Files.Add("test.docx", fStream);
-                    fStream.Close();
+                    SPFile file;
+                    using (FileStream fStream = new FileStream(source, FileMode.Open, FileAccess.Read))
+                        file = folder.Files.Add("test.docx", fStream);
 
                     ConversionJob job = new ConversionJob(wordAppName);
                     // The conversion runs under the site's user token.
@@ -596,8 +600,9 @@ namespace ConverterConfigurator
                                 MessageBox.Show("Word Automation Services test failed. Possible reason: Word Automation Services are not configured properly. Please configure Word Automation Services as shown in the SharePoint documentation and run this test again.", "Converter Configurator");
                             }
                         }
-                        catch
+                        catch (Exception e2)
                         {
+                            MessageBox.Show("Word Automation Services test failed. Original error: " + e2.Message, "Converter Configurator");
                         }
                     }
 

@@ -29,6 +29,7 @@ namespace InstallCompleter
             TimeSpan tWait = TimeSpan.FromMilliseconds(20000);
 
             ServiceController sc = null;
+            ServiceControllerStatus status;
 
             try
             {
@@ -45,18 +46,21 @@ namespace InstallCompleter
                         try
                         {
                             sc = new ServiceController("LorlevoOCRConverterService");//LorlevoOCRConverterService
-
+                            status = sc.Status;
                         }
-                        catch
+                        catch (InvalidOperationException)
                         {
                             Console.WriteLine("Cannot find Lorlevo OCR Service. Press any key to rollback");
                             Console.ReadKey();
                             Environment.Exit(2);
                             return;
                         }
-                        sc.Start();
+                        if (status != ServiceControllerStatus.Running)
+                        {
+                            sc.Start();
 
-                        sc.WaitForStatus(ServiceControllerStatus.Running, tWait);
+                            sc.WaitForStatus(ServiceControllerStatus.Running, tWait);
+                        }
                     }
 
                     catch
@@ -70,17 +74,17 @@ namespace InstallCompleter
                     try
                     {
                         sc = new ServiceController("SyranoPDFConverterService");//SyranoPDFConverterService
-                        
+                        status = sc.Status;
                        
                     }
-                    catch
+                    catch (InvalidOperationException)
                     {
-                        Console.WriteLine("Cannot find Lorlevo OCR Service. Press any key to rollback");
+                        Console.WriteLine("Cannot find Syrano PDF Converter Service. Press any key to rollback");
                         Console.ReadKey();
                         Environment.Exit(2);
                         return;
                     }
-                    if (sc.Status != ServiceControllerStatus.Running)
+                    if (status != ServiceControllerStatus.Running)
                     {
                         Console.WriteLine("Syrano PDF Converter Service is not running. Check service status after the install will be completed.  Press any key to continue");
                         Console.ReadKey();
@@ -94,16 +98,16 @@ namespace InstallCompleter
                         try
                         {
                             sc = new ServiceController("Lorlevo SharePoint OCR Helper");//Lorlevo SharePoint OCR Helper
-                            
+                            status = sc.Status;
                         }
-                        catch
+                        catch (InvalidOperationException)
                         {
                             Console.WriteLine("Cannot find Lorlevo SharePoint OCR Helper. Press any key to rollback");
                             Console.ReadKey();
                             Environment.Exit(2);
                             return;
                         }
-                        if (sc.Status != ServiceControllerStatus.Running)
+                        if (status != ServiceControllerStatus.Running)
                         {
                             sc.Start();
 
