@@ -188,6 +188,11 @@ namespace Tests
             new globfunc().AddItemToQueue(lib.RootFolder.ServerRelativeUrl + "/waiting.png", site.ID, web.ID, lib.ID, false);
             List<SPListItem> queue = globfunc.GetJobList(web).Items.Cast<SPListItem>().ToList();
             int inProgress = queue.Count(i => !string.IsNullOrEmpty(i["ItemGUID"] as string));
+            // A library whose settings have no language is listed too.
+            SPListItem blank;
+            SPList unset = ConfiguredLibrary("Unset", "_unset", out blank);
+            blank["Language"] = null;
+            blank.Update();
 
             string html = WebPage.Get(fx.Layouts + "LorlevoOCR/ocrconfig.aspx").Html;
 
@@ -196,6 +201,7 @@ namespace Tests
             Assert.Contains("Waiting: " + (queue.Count - inProgress) + "; In progress: " + inProgress, html);
             Assert.Matches("ws_edititem\\(" + row.ID + ",&#39;&#39;\\)[^>]*>Edit</td><td[^>]*ws_delitem\\(" + row.ID + ",&#39;&#39;\\)[^>]*>Delete</td><td>"
                 + lib.Title + "</td><td>English</td><td>_lib</td><td>false</td>", html);
+            Assert.Contains("<td>" + unset.Title + "</td>", html);
         }
 
         [Fact]
