@@ -246,7 +246,7 @@ namespace TalvaVio
                     {
                         foundList = true;
                         if (kol[0]["Suffix"] != null) def.Suffix = kol[0]["Suffix"].ToString();
-                        string lang_1 = kol[0]["Language"].ToString();
+                        string lang_1 = Convert.ToString(kol[0]["Language"]);
                         def.Lang_1 = lang_1;
                         if ((kol[0]["Language1"] != null)&&(!String.IsNullOrEmpty(kol[0]["Language1"].ToString()))) def.Lang_2 = kol[0]["Language1"].ToString(); else def.Lang_2 = lang_1;
                         

@@ -158,7 +158,7 @@ namespace TalvaVio.ConvertEventReceiver
                                 if (lic.Count > 0)
                                 {
                                     if (lic[0]["Suffix"] != null) sSuffix = lic[0]["Suffix"].ToString();
-                                    sLang = lic[0]["Language"].ToString();
+                                    sLang = Convert.ToString(lic[0]["Language"]);
                                     try
                                     {
                                         // A missing second language leaves the ENGLISH default.

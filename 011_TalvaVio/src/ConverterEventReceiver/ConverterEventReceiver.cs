@@ -113,7 +113,7 @@ namespace TalvaVio.ConverterEventReceiver
                                 {
                                     if (collListItems[0]["Suffix"] != null)
                                         s1 = collListItems[0]["Suffix"].ToString();
-                                    s2 = collListItems[0]["Language"].ToString();
+                                    s2 = Convert.ToString(collListItems[0]["Language"]);
                                     try
                                     {
                                         s3 = collListItems[0]["Language1"].ToString();
