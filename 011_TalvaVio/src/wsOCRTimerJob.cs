@@ -348,9 +348,9 @@ namespace TalvaVio
                                             // The file name is "webGuid_itemGuid". A name without
                                             // '_' throws, and the error is logged below for this
                                             // record only.
-                                            string[] ss = fname.Split('_');
-                                            string wID = ss[0];
-                                            string itemID = ss[1];
+                                            string[] nameParts = fname.Split('_');
+                                            string wID = nameParts[0];
+                                            string itemID = nameParts[1];
                                             globfunc gf = new globfunc();
                                             OCRDefinition def = gf.GetSettingsForItem(site, new Guid(wID), new Guid(defItem["ListID"].ToString()));
 
@@ -396,8 +396,7 @@ namespace TalvaVio
                                 {
                                     try
                                     {
-                                        Guid deleteGuid = id;
-                                        jobList.GetItemByUniqueId(deleteGuid).Delete();
+                                        jobList.GetItemByUniqueId(id).Delete();
                                     }
                                     catch
                                     {
@@ -407,8 +406,7 @@ namespace TalvaVio
                                 {
                                     try
                                     {
-                                        Guid deleteGuid = id;
-                                        notUploadedList.GetItemByUniqueId(deleteGuid).Delete();
+                                        notUploadedList.GetItemByUniqueId(id).Delete();
                                     }
                                     catch
                                     {
@@ -606,7 +604,7 @@ namespace TalvaVio
         private void AddItemsToConverterQueue(SPWeb rootWeb, SPList jobList, string sQuery, List<WordConversionItem> wordItems)
         {
 
-            int n = 0;
+            int sentCount = 0;
             DateTime startTime = DateTime.Now;
             TimeSpan tsp = new TimeSpan();
             List<Guid> toDelete = new List<Guid>();
@@ -663,10 +661,10 @@ namespace TalvaVio
                         try
                         {
                             sItemURL = jobItem["ItemURL"].ToString();
-                            string sss = "";
+                            string sLogName = "";
                             // Only the file name is logged for normal entries.
-                            if (sItemURL != "LIST") sss = Path.GetFileName(sItemURL); else sss = "LIST";
-                            WriteToLog("AddItemsToConverter. Item: " + sss, false);
+                            if (sItemURL != "LIST") sLogName = Path.GetFileName(sItemURL); else sLogName = "LIST";
+                            WriteToLog("AddItemsToConverter. Item: " + sLogName, false);
 
                             Guid webID = new Guid(jobItem["WebID"].ToString());
                             Guid listID = new Guid(jobItem["ListID"].ToString());
@@ -700,10 +698,10 @@ namespace TalvaVio
 
                                     do
                                     {
-                                        SPListItemCollection list = lst.GetItems(queryList);
-                                        foreach (SPListItem l in list)
+                                        SPListItemCollection listItems = lst.GetItems(queryList);
+                                        foreach (SPListItem listItem in listItems)
                                         {
-                                            SPFile file = l.File;
+                                            SPFile file = listItem.File;
                                             if (file == null) continue;
 
                                             bool bHigherPriority = false;
@@ -711,7 +709,7 @@ namespace TalvaVio
 
                                             gf.AddItemToQueue(file.ServerRelativeUrl, rootWeb.Site.ID, spw.ID, lst.ID, bHigherPriority);
                                         }
-                                        queryList.ListItemCollectionPosition = list.ListItemCollectionPosition;
+                                        queryList.ListItemCollectionPosition = listItems.ListItemCollectionPosition;
                                     } while (queryList.ListItemCollectionPosition != null);
 
                                     toDelete.Add(jobItem.UniqueId);
@@ -765,7 +763,7 @@ namespace TalvaVio
 
                                         wordItems.Add(wci);
                                         // Word items leave the queue at once, since no result
-                                        // returns to this job for them. They are not counted in n.
+                                        // returns to this job for them. They are not counted in sentCount.
                                         toDelete.Add(jobItem.UniqueId);
                                         continue;
                                     }
@@ -792,11 +790,11 @@ namespace TalvaVio
                                     // and the entry is offered again as new on the next run.
                                     jobItem["ItemGUID"] = itemFile.Item.UniqueId.ToString();
                                     jobItem.Update();
-                                    n++;
+                                    sentCount++;
                                 }
                                 catch (Exception e)
                                 {
-                                    WriteToLog("AddItemToConverterQueue: error sending item " + sss + " to spooler: " + e.Message, true);
+                                    WriteToLog("AddItemToConverterQueue: error sending item " + sLogName + " to spooler: " + e.Message, true);
                                 }
                             }
                         }
@@ -809,21 +807,20 @@ namespace TalvaVio
                         // per call, so each of the three calls in Execute gets its own 101 sends
                         // and 20 minutes.
                         tsp = DateTime.Now - startTime;
-                        if (n > maxItemsInProgress || tsp.TotalMinutes > 20)
+                        if (sentCount > maxItemsInProgress || tsp.TotalMinutes > 20)
                         {
                             WriteToLog("AddItemToConverterQueue: Max items or max time per cycle exceeded. ", false);
                             break;
                         }
                     }
-                    if (n > maxItemsInProgress || tsp.TotalMinutes > 20) break;
+                    if (sentCount > maxItemsInProgress || tsp.TotalMinutes > 20) break;
                     jobQuery.ListItemCollectionPosition = collection.ListItemCollectionPosition;
                 } while (jobQuery.ListItemCollectionPosition != null);
                 foreach (Guid id in toDelete)
                 {
                     try
                     {
-                        Guid deleteGuid = id;
-                        jobList.GetItemByUniqueId(deleteGuid).Delete();
+                        jobList.GetItemByUniqueId(id).Delete();
                     }
                     catch
                     {
@@ -901,10 +898,10 @@ namespace TalvaVio
                     // Author and Editor are read before the upload and written back with
                     // UpdateOverwriteVersion, so the PDF shows the original people without adding
                     // a version.
-                    Guid fieldId1 = itemToUpdate.ParentList.Fields.GetFieldByInternalName("Author").Id;
-                    Guid fieldId2 = itemToUpdate.ParentList.Fields.GetFieldByInternalName("Editor").Id;
-                    object Author = itemToUpdate[fieldId1];
-                    object Editor = itemToUpdate[fieldId2];
+                    Guid authorFieldId = itemToUpdate.ParentList.Fields.GetFieldByInternalName("Author").Id;
+                    Guid editorFieldId = itemToUpdate.ParentList.Fields.GetFieldByInternalName("Editor").Id;
+                    object Author = itemToUpdate[authorFieldId];
+                    object Editor = itemToUpdate[editorFieldId];
 
                     SPFile uploaded = null;
                     SPFolder folder = itemFile.ParentFolder;
@@ -986,8 +983,8 @@ namespace TalvaVio
                         try
                         {
                             SPListItem newItem = uploaded.Item;
-                            newItem[fieldId1] = Author;
-                            newItem[fieldId2] = Editor;
+                            newItem[authorFieldId] = Author;
+                            newItem[editorFieldId] = Editor;
                             newItem.UpdateOverwriteVersion();
                         }
                         catch (Exception e)
@@ -1058,29 +1055,29 @@ namespace TalvaVio
         /// </summary>
         private void AddItemToConvertedNotUploaded(SPWeb rootWeb, Guid defItemID, string originPath, string convertedPath)
         {
-            SPList nu = rootWeb.Lists.TryGetList(globfunc.ConvertedNotUploadedListName);
-            if (nu == null)
+            SPList notUploadedList = rootWeb.Lists.TryGetList(globfunc.ConvertedNotUploadedListName);
+            if (notUploadedList == null)
             {
                 Guid newListID = rootWeb.Lists.Add(globfunc.ConvertedNotUploadedListName, globfunc.ConvertedNotUploadedListName, SPListTemplateType.GenericList);
-                nu = rootWeb.Lists[newListID];
-                nu.Hidden = true;
-                SPFieldText fieldN = new SPFieldText(nu.Fields, SPFieldType.Text.ToString(), "ConvertedPath");
-                nu.Fields.Add(fieldN);
-                fieldN = new SPFieldText(nu.Fields, SPFieldType.Text.ToString(), "DefinitionItemID");
-                nu.Fields.Add(fieldN);
-                nu.Update();
+                notUploadedList = rootWeb.Lists[newListID];
+                notUploadedList.Hidden = true;
+                SPFieldText fieldN = new SPFieldText(notUploadedList.Fields, SPFieldType.Text.ToString(), "ConvertedPath");
+                notUploadedList.Fields.Add(fieldN);
+                fieldN = new SPFieldText(notUploadedList.Fields, SPFieldType.Text.ToString(), "DefinitionItemID");
+                notUploadedList.Fields.Add(fieldN);
+                notUploadedList.Update();
                 // The list is fetched again after Update so that its default view includes the new
                 // fields.
-                nu = rootWeb.Lists[newListID];
-                SPView view = nu.DefaultView;
+                notUploadedList = rootWeb.Lists[newListID];
+                SPView view = notUploadedList.DefaultView;
                 SPViewFieldCollection coll = view.ViewFields;
                 coll.Add("ConvertedPath");
                 coll.Add("DefinitionItemID");
                 view.Update();
             }
             WriteToLog("AddItemToConvertedNotUploaded. added item " + originPath, false);
-            SPListItem newItem = nu.Items.Add();
-            SPField fTitle = nu.Fields.GetFieldByInternalName("Title");
+            SPListItem newItem = notUploadedList.Items.Add();
+            SPField fTitle = notUploadedList.Fields.GetFieldByInternalName("Title");
             fTitle.ParseAndSetValue(newItem, originPath);
             newItem["ConvertedPath"] = convertedPath;
             newItem["DefinitionItemID"] = defItemID.ToString();
@@ -1165,8 +1162,8 @@ namespace TalvaVio
                 {
                     while (!r.EndOfStream)
                     {
-                        string ss = r.ReadLine();
-                        string[] arr = ss.Split("=".ToCharArray());
+                        string line = r.ReadLine();
+                        string[] arr = line.Split("=".ToCharArray());
                         if (arr.Length > 1 && arr[0].ToUpper() == "PATH")
                         {
                             if (!string.IsNullOrEmpty(arr[1]))
