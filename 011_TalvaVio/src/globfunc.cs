@@ -52,11 +52,11 @@ namespace TalvaVio
                 SPFieldText fielItemGUID = new SPFieldText(jobList.Fields, SPFieldType.Text.ToString(), "ItemGUID");
                 jobList.Fields.Add(fielItemGUID);
 
-                SPFieldText fieldPriority = new SPFieldText(jobList.Fields, SPFieldType.Text.ToString(), "Attempts");
-                jobList.Fields.Add(fieldPriority);
+                SPFieldText fieldAttempts = new SPFieldText(jobList.Fields, SPFieldType.Text.ToString(), "Attempts");
+                jobList.Fields.Add(fieldAttempts);
 
-                SPFieldText fieldPriority1 = new SPFieldText(jobList.Fields, SPFieldType.Text.ToString(), "Priority");
-                jobList.Fields.Add(fieldPriority1);
+                SPFieldText fieldPriority = new SPFieldText(jobList.Fields, SPFieldType.Text.ToString(), "Priority");
+                jobList.Fields.Add(fieldPriority);
 
                 jobList.Update();
 
@@ -96,8 +96,8 @@ namespace TalvaVio
 
             if (!jobList.Fields.ContainsField("Attempts"))
             {
-                SPFieldText fieldPriority = new SPFieldText(jobList.Fields, SPFieldType.Text.ToString(), "Attempts");
-                jobList.Fields.Add(fieldPriority);
+                SPFieldText fieldAttempts = new SPFieldText(jobList.Fields, SPFieldType.Text.ToString(), "Attempts");
+                jobList.Fields.Add(fieldAttempts);
 
                 SPView theView = jobList.DefaultView;
 
@@ -110,8 +110,8 @@ namespace TalvaVio
 
             if (!jobList.Fields.ContainsField("Priority"))
             {
-                SPFieldText fieldPriority1 = new SPFieldText(jobList.Fields, SPFieldType.Text.ToString(), "Priority");
-                jobList.Fields.Add(fieldPriority1);
+                SPFieldText fieldPriority = new SPFieldText(jobList.Fields, SPFieldType.Text.ToString(), "Priority");
+                jobList.Fields.Add(fieldPriority);
 
                 SPView theView = jobList.DefaultView;
 
@@ -173,9 +173,9 @@ namespace TalvaVio
                            </Where>";
                             SPQuery q = new SPQuery();
                             q.Query = string.Format(sQuery, System.Security.SecurityElement.Escape(sItemURL));
-                            SPListItemCollection kol = jobList.GetItems(q);
+                            SPListItemCollection items = jobList.GetItems(q);
 
-                            if (kol.Count == 0)
+                            if (items.Count == 0)
                             {
                                 RealAddItemToQueue(jobList, sItemURL, itemWebID.ToString(), itemListID.ToString(), sPriority);
                             }
@@ -236,28 +236,28 @@ namespace TalvaVio
             bool foundList = false;
             using (SPWeb web = site.OpenWeb(webID))
             {
-                SPList jl = web.Lists.TryGetList(converterdefs.SYS_LIST_NAME);
-                if (jl != null)
+                SPList settingsList = web.Lists.TryGetList(converterdefs.SYS_LIST_NAME);
+                if (settingsList != null)
                 {
                     SPQuery q = new SPQuery();
                     q.Query = "<Where><Eq><FieldRef Name=\"Title\" /><Value Type=\"Text\">" + listID.ToString() + "</Value></Eq></Where>";
-                    SPListItemCollection kol = jl.GetItems(q);
-                    if (kol.Count > 0)
+                    SPListItemCollection items = settingsList.GetItems(q);
+                    if (items.Count > 0)
                     {
                         foundList = true;
-                        if (kol[0]["Suffix"] != null) def.Suffix = kol[0]["Suffix"].ToString();
-                        string lang_1 = Convert.ToString(kol[0]["Language"]);
+                        if (items[0]["Suffix"] != null) def.Suffix = items[0]["Suffix"].ToString();
+                        string lang_1 = Convert.ToString(items[0]["Language"]);
                         def.Lang_1 = lang_1;
-                        if ((kol[0]["Language1"] != null)&&(!String.IsNullOrEmpty(kol[0]["Language1"].ToString()))) def.Lang_2 = kol[0]["Language1"].ToString(); else def.Lang_2 = lang_1;
+                        if ((items[0]["Language1"] != null)&&(!String.IsNullOrEmpty(items[0]["Language1"].ToString()))) def.Lang_2 = items[0]["Language1"].ToString(); else def.Lang_2 = lang_1;
                         
                         try
                         {
-                            lang_1 = lang_1 + ";" + kol[0]["Language1"].ToString();
+                            lang_1 = lang_1 + ";" + items[0]["Language1"].ToString();
                         } catch { }
 
                         try
                         {
-                            def.deleteSource = (kol[0]["Overwrite"].ToString() == "TRUE");
+                            def.deleteSource = (items[0]["Overwrite"].ToString() == "TRUE");
                         } catch { }
 
                         def.Languages = lang_1;
