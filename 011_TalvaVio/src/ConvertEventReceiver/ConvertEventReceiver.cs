@@ -32,7 +32,7 @@ namespace TalvaVio.ConvertEventReceiver
             base.ItemAdding(properties);
 
 
-            mLog = ((SPEventPropertiesBase)(properties)).ReceiverData =="LOG";
+            mLog = properties.ReceiverData =="LOG";
 
             try
             {
@@ -88,16 +88,16 @@ namespace TalvaVio.ConvertEventReceiver
                 //Send to SPOCREXE
                 globfunc gf = new globfunc();
 
-                string sW = properties.Web.ServerRelativeUrl;
+                string sWebURL = properties.Web.ServerRelativeUrl;
 
                 // make sure correct path
                 string newFileURL;
                 // Joins with exactly one slash, for example "/sites/a" and "Docs/x.tif" give
                 // "/sites/a/Docs/x.tif".
-                if (!sW.EndsWith("/") && !properties.AfterUrl.StartsWith("/"))
-                    newFileURL = sW + "/" + properties.AfterUrl;
+                if (!sWebURL.EndsWith("/") && !properties.AfterUrl.StartsWith("/"))
+                    newFileURL = sWebURL + "/" + properties.AfterUrl;
                 else
-                    newFileURL = sW + properties.AfterUrl;
+                    newFileURL = sWebURL + properties.AfterUrl;
 
 
                 // Event firing is turned off while queuing so that writes made during queuing do

@@ -93,8 +93,8 @@ namespace TalvaVio.ConverterEventReceiver
         private bool IsDocLibConfigured(String lstID, String wURL, out String suffix, out String lang)
         {
             bool bResult = false;
-            String s1 = "", s2 = "";
-            String s3 = "ENGLISH";
+            String sSuffix = "", sLang = "";
+            String sLang2 = "ENGLISH";
             try
             {
                 SPSecurity.RunWithElevatedPrivileges(delegate()
@@ -112,11 +112,11 @@ namespace TalvaVio.ConverterEventReceiver
                                 if (collListItems.Count > 0)
                                 {
                                     if (collListItems[0]["Suffix"] != null)
-                                        s1 = collListItems[0]["Suffix"].ToString();
-                                    s2 = Convert.ToString(collListItems[0]["Language"]);
+                                        sSuffix = collListItems[0]["Suffix"].ToString();
+                                    sLang = Convert.ToString(collListItems[0]["Language"]);
                                     try
                                     {
-                                        s3 = collListItems[0]["Language1"].ToString();
+                                        sLang2 = collListItems[0]["Language1"].ToString();
                                     }
                                     catch
                                     {
@@ -134,8 +134,8 @@ namespace TalvaVio.ConverterEventReceiver
             {
                 WriteToLog("ERROR: IsDocLibConfigured: " + exc.Message);
             }
-            suffix = s1;
-            lang = s2+";"+s3;
+            suffix = sSuffix;
+            lang = sLang+";"+sLang2;
             return bResult;
         }
 
