@@ -296,12 +296,12 @@ namespace TalvaVio
             List<int> arrBad = new List<int>();
             foreach (SPListItem item in list.Items)
             {
-                 SPList view=null;
+                 SPList docLib=null;
                 try
                 {
                 // A missing value, an unparsable GUID or a deleted library all land in the catch.
                 // The entry is then marked for removal and skipped.
-                view = SPContext.Current.Web.Lists[new Guid(item[gDocLibId].ToString())];
+                docLib = SPContext.Current.Web.Lists[new Guid(item[gDocLibId].ToString())];
                 }
                 catch
                 {
@@ -311,7 +311,7 @@ namespace TalvaVio
                  DataRow row=dt.NewRow();
                  row["ID"] = item.ID.ToString();
                  row["ID1"] = item.ID.ToString();
-                 row["DocLib"] = view.Title;
+                 row["DocLib"] = docLib.Title;
                  string sLangs=Convert.ToString(item["Language"]);
                  string sLang2 = sLangs; 
                  try{
@@ -423,9 +423,8 @@ namespace TalvaVio
                         }
                         catch (Exception ex)
                         {
-                            string sMess = ex.Message;
                             // The outer catch still turns this exception into Guid.Empty.
-                            throw new ApplicationException(sMess);
+                            throw new ApplicationException(ex.Message);
                         }
 
                         lst = web.Lists[newId];
@@ -456,9 +455,8 @@ namespace TalvaVio
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string sMess = ex.Message;
                 return Guid.Empty;
             }
         }
