@@ -311,7 +311,6 @@ namespace TalvaVio
                     requestId = li.UniqueId.ToString();
                     ViewState.Add("REQUESTID", requestId);
                 }
-                globfunc gl = new globfunc();
                 wcfSPOCRHelper.ConvertStatus conStatus = GetStatus(requestId);
                 // Three outcomes. Completed with success shows success. Completed with NOTEXISTS
                 // means no job exists yet, so it falls through to submit one. Any other failure is
@@ -345,9 +344,9 @@ namespace TalvaVio
                 // The extension without its dot, lower-cased, e.g. ".TIF" becomes "tif". A name
                 // with no extension gives "", which is not supported.
                 string formatItem = fileExtension.TrimStart('.');
-                foreach (string item in converterdefs.supported_formats)
+                foreach (string format in converterdefs.supported_formats)
                 {
-                    if (item == formatItem)
+                    if (format == formatItem)
                     {
                         isSupportedFormat = true;
                         break;
@@ -376,7 +375,7 @@ namespace TalvaVio
                     client = new wcfSPOCRHelper.IwcfSPOCRClient(binding, endpoint);
                     // Both language values are sent even when the second is not used. The service
                     // receives the overwrite choice together with the target name.
-                    client.AddControlledItem(requestId, SPContext.Current.Site.ID, SPContext.Current.Web.ID, fSource.ServerRelativeUrl, cbLang1.SelectedValue.ToString(), cbLang2.SelectedValue.ToString(), true, rbOverwrie.Checked, leftFileName, userToken);
+                    client.AddControlledItem(requestId, SPContext.Current.Site.ID, SPContext.Current.Web.ID, fSource.ServerRelativeUrl, cbLang1.SelectedValue, cbLang2.SelectedValue, true, rbOverwrie.Checked, leftFileName, userToken);
                     try
                     {
                         client.Close();

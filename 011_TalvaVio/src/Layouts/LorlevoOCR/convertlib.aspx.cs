@@ -26,7 +26,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
             btnOk.ID = "btnOK";
             btnOk.CssClass = "cs_translate";
             btnOk.Click += new System.EventHandler(this.btnOk_Click);
-            divBtnOk.Controls.Add((Control)btnOk);
+            divBtnOk.Controls.Add(btnOk);
 
             if (!IsPostBack)
             {
@@ -36,8 +36,8 @@ namespace TalvaVio.Layouts.LorlevoOCR
 
         private void btnOk_Click(object sender, System.EventArgs e)
         {
-            globfunc gg = new globfunc();
-            gg.AddItemToQueue("LIST", SPContext.Current.Site.ID, SPContext.Current.Web.ID, new Guid(Request.QueryString["ListID"]), true);
+            globfunc gf = new globfunc();
+            gf.AddItemToQueue("LIST", SPContext.Current.Site.ID, SPContext.Current.Web.ID, new Guid(Request.QueryString["ListID"]), true);
             fldClose.Value = "CLOSE";
         }
     }

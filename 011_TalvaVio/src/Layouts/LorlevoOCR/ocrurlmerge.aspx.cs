@@ -59,7 +59,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
                 Guid webID = Guid.Empty;
                 string folderURL = "";
                 byte[] userToken = null;
-                string sError = "";
+                string sStep = "";
                 // Captured before elevation, because inside the elevated block the context user
                 // would be the elevated account.
                 SPUserToken currentUserToken = SPContext.Current.Web.CurrentUser.UserToken;
@@ -70,11 +70,11 @@ namespace TalvaVio.Layouts.LorlevoOCR
                 {
                     try
                     {
-                        // sError names the current step so the catch can report where it failed.
-                        sError = "Open site";
+                        // sStep names the current step so the catch can report where it failed.
+                        sStep = "Open site";
                         using (SPSite oSite = new SPSite(tbURL.Text, currentUserToken))
                         {
-                            sError = "Open web";
+                            sStep = "Open web";
                             using (SPWeb oWeb = oSite.OpenWeb())
                             {
                                 if (cbMergeSite.Checked == false)
@@ -82,7 +82,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
                                     string url = tbURL.Text;
                                     int pos = url.IndexOf('/', 9);
                                     url = url.Substring(pos);
-                                    sError = "Get folder";
+                                    sStep = "Get folder";
                                     SPFolder oFolder = null;
                                     try
                                     {
@@ -92,7 +92,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
                                     }
                                     catch { }
 
-                                    sError = "Check folder status";
+                                    sStep = "Check folder status";
                                     if (oFolder == null || oFolder.Exists == false || oFolder.DocumentLibrary == null)
                                     {
                                         // Returning here leaves folderURL empty, which stops the
@@ -100,7 +100,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
                                         lbError.Text = "Folder does not exist or it does not belong to document library "; lbError.Visible = true; return;
                                     }
 
-                                    sError = "Get parameters";
+                                    sStep = "Get parameters";
                                     folderURL = oFolder.ServerRelativeUrl;
                                 }
                                 else
@@ -108,7 +108,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
 
                                 siteID = oSite.ID;
                                 webID = oWeb.ID;
-                                sError = "Get token";
+                                sStep = "Get token";
                                 // Binary token is sent so the service can act as this user.
                                 userToken = oWeb.CurrentUser.UserToken.BinaryToken;
                             }
@@ -116,7 +116,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
                     }
                     catch (Exception ex)
                     {
-                        lbError.Text = sError + " : " + ex.Message;
+                        lbError.Text = sStep + " : " + ex.Message;
                         lbError.Visible = true;
                     }
                 }

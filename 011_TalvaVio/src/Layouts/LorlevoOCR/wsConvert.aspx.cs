@@ -339,8 +339,6 @@ namespace TalvaVio.Layouts.LorlevoOCR
 
 
                 //Connect to service
-                globfunc gf = new globfunc();
-
                 // Status is queried before any submit; only a completed result with the error
                 // NOTEXISTS goes on to submit a new request.
                 ConvertStatus stat = GetStatus(sRequestID);
@@ -429,7 +427,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
                     //Add request item
                     sp.AddControlledItem(sRequestID,
                         SPContext.Current.Site.ID, SPContext.Current.Web.ID, file.ServerRelativeUrl,
-                        cbLang1.SelectedValue.ToString(), cbLang2.SelectedValue.ToString(),
+                        cbLang1.SelectedValue, cbLang2.SelectedValue,
                         true, rbOverwrie.Checked, sDocFile, bSPToken);
 
                     try

@@ -51,13 +51,13 @@ namespace TalvaVio.Layouts.LorlevoOCR
                 Guid gList = new Guid(Request.QueryString["list"]);
                 WriteToLog("List ID: " + gList.ToString());
                 WriteToLog("Requesting list");
-                SPList splz = SPContext.Current.Web.Lists[gList];
+                SPList list = SPContext.Current.Web.Lists[gList];
                 WriteToLog("List retrieved");
                 //if only 1 item was selected - redirect to the wsConvert.aspx page
                 if (aItems.Length == 1)
                 {
                     WriteToLog("Items count = 1. Requesting SPListItem");
-                    SPListItem li = splz.GetItemById(int.Parse(aItems[0]));
+                    SPListItem li = list.GetItemById(int.Parse(aItems[0]));
                     WriteToLog("Requesting SPFile");
                     SPFile f = li.File;
                     // Lower-casing makes the prefix tests case-insensitive. Because they test
@@ -134,7 +134,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
         {
             string[] aItems = Request.QueryString["items"].ToString().Split(';');
 
-            SPList splz = SPContext.Current.Web.Lists[new Guid(Page.Request.QueryString["list"])];
+            SPList list = SPContext.Current.Web.Lists[new Guid(Page.Request.QueryString["list"])];
             globfunc gf = new globfunc();
             foreach (string itemID in aItems)
             {
@@ -142,7 +142,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
                 // reaches the user, and the dialog closes anyway.
                 try
                 {
-                    SPListItem li = splz.GetItemById(int.Parse(itemID));
+                    SPListItem li = list.GetItemById(int.Parse(itemID));
                     //queue the item
                     gf.AddItemToQueue(li.File.ServerRelativeUrl, SPContext.Current.Site.ID, SPContext.Current.Web.ID, li.ParentList.ID, true);
                 }
