@@ -272,7 +272,7 @@ namespace TalvaVio
             wcfSPOCRHelper.IwcfSPOCRClient client = null;
             try
             {
-                ((WSHttpBinding)binding).MaxReceivedMessageSize = 2147483647;
+                ((WSHttpBinding)binding).MaxReceivedMessageSize = int.MaxValue;
                 client = new wcfSPOCRHelper.IwcfSPOCRClient(binding, endpoint);
                 status = client.ControlledItemReady(reqID);
                 try
@@ -371,7 +371,7 @@ namespace TalvaVio
                 wcfSPOCRHelper.IwcfSPOCRClient client = null;
                 try
                 {
-                    ((WSHttpBinding)binding).MaxReceivedMessageSize = 2147483647;
+                    ((WSHttpBinding)binding).MaxReceivedMessageSize = int.MaxValue;
                     client = new wcfSPOCRHelper.IwcfSPOCRClient(binding, endpoint);
                     // Both language values are sent even when the second is not used. The service
                     // receives the overwrite choice together with the target name.

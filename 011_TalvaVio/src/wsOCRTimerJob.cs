@@ -235,7 +235,7 @@ namespace TalvaVio
             bLogAllEvents = File.Exists(mLogPath + "allevents.txt");
             try
             {
-                (binding as WSHttpBinding).MaxReceivedMessageSize = 2147483647;
+                (binding as WSHttpBinding).MaxReceivedMessageSize = int.MaxValue;
                 wcfOCR.IwcfOCRListenerClient lstnr = new IwcfOCRListenerClient(binding, endpoint);
                 lstnr.SetLogLevel(bLogAllEvents);
                 lstnr.Close();
@@ -255,7 +255,7 @@ namespace TalvaVio
                     wcfSPOCRHelper.IwcfSPOCRClient spSpooler = null;
                     try
                     {
-                        (bindingsp as WSHttpBinding).MaxReceivedMessageSize = 2147483647;
+                        (bindingsp as WSHttpBinding).MaxReceivedMessageSize = int.MaxValue;
                         spSpooler = new IwcfSPOCRClient(bindingsp, endpointsp);
                     }
                     catch (Exception e)
@@ -612,7 +612,7 @@ namespace TalvaVio
             wcfSPOCRHelper.IwcfSPOCRClient spSpooler = null;
             try
             {
-                (bindingsp as WSHttpBinding).MaxReceivedMessageSize = 2147483647;
+                (bindingsp as WSHttpBinding).MaxReceivedMessageSize = int.MaxValue;
                 spSpooler = new IwcfSPOCRClient(bindingsp, endpointsp);
             }
             catch (Exception e)
@@ -1093,7 +1093,7 @@ namespace TalvaVio
             int count = 0;
             try
             {
-                (binding as WSHttpBinding).MaxReceivedMessageSize = 2147483647;
+                (binding as WSHttpBinding).MaxReceivedMessageSize = int.MaxValue;
                 wcfOCR.IwcfOCRListenerClient lstnr = new IwcfOCRListenerClient(binding, endpoint);
                 try
                 {
@@ -1120,7 +1120,7 @@ namespace TalvaVio
             wcfOCR.ConvertedDocument res = null;
             try
             {
-                (binding as WSHttpBinding).MaxReceivedMessageSize = 2147483647;
+                (binding as WSHttpBinding).MaxReceivedMessageSize = int.MaxValue;
                 wcfOCR.IwcfOCRListenerClient lstnr = new IwcfOCRListenerClient(binding, endpoint);
                 try
                 {
@@ -1187,7 +1187,7 @@ namespace TalvaVio
             mConverterTempDir = mTempPath + "converter" + Path.DirectorySeparatorChar;
             try
             {
-                (binding as WSHttpBinding).MaxReceivedMessageSize = 2147483647;
+                (binding as WSHttpBinding).MaxReceivedMessageSize = int.MaxValue;
                 wcfOCR.IwcfOCRListenerClient lstnr = new IwcfOCRListenerClient(binding, endpoint);
                 // The converter is told to use a "converter" subfolder of the same temp path.
                 lstnr.SetTemporaryPath(mConverterTempDir);

@@ -132,7 +132,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
                 EndpointAddress endpoint = new EndpointAddress(new Uri(globfunc.SPOCRURL));
 
                 System.ServiceModel.Channels.Binding binding = new WSHttpBinding(SecurityMode.None);
-                ((WSHttpBinding)binding).MaxReceivedMessageSize = 2147483647;
+                ((WSHttpBinding)binding).MaxReceivedMessageSize = int.MaxValue;
 
                 // Any extension typed by the user is replaced, e.g. "Report.docx" becomes
                 // "Report.pdf".

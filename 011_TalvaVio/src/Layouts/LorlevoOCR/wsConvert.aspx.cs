@@ -290,7 +290,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
             IwcfSPOCRClient sp = null;
             try
             {
-                ((WSHttpBinding)binding).MaxReceivedMessageSize = 2147483647;
+                ((WSHttpBinding)binding).MaxReceivedMessageSize = int.MaxValue;
                 sp = new IwcfSPOCRClient(binding, endpoint);
                 stat = sp.ControlledItemReady(reqID);
                 try
@@ -421,7 +421,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
                 IwcfSPOCRClient sp = null;
                 try
                 {
-                    ((WSHttpBinding)binding).MaxReceivedMessageSize = 2147483647;
+                    ((WSHttpBinding)binding).MaxReceivedMessageSize = int.MaxValue;
                     sp = new IwcfSPOCRClient(binding, endpoint);
 
                     //Add request item
