@@ -63,13 +63,13 @@ namespace TalvaVio.Layouts.LorlevoOCR {
                         cbLang2.Items.Add(li);
                     }
 
-                    OCRDefinition d = gf.GetDefaultSiteSettings(SPContext.Current.Site.ID);
-                    cbLang.SelectedValue = d.Lang_1;
-                    cbLang2.SelectedValue = d.Lang_2;
+                    OCRDefinition def = gf.GetDefaultSiteSettings(SPContext.Current.Site.ID);
+                    cbLang.SelectedValue = def.Lang_1;
+                    cbLang2.SelectedValue = def.Lang_2;
 
-                    tbSuffix.Text = d.Suffix;
-                    rbOverwrite.Checked = d.deleteSource;
-                    rbSuffix.Checked = !d.deleteSource;
+                    tbSuffix.Text = def.Suffix;
+                    rbOverwrite.Checked = def.deleteSource;
+                    rbSuffix.Checked = !def.deleteSource;
                 }
             }
         }

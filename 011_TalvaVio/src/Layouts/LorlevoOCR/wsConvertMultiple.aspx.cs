@@ -59,16 +59,16 @@ namespace TalvaVio.Layouts.LorlevoOCR
                     WriteToLog("Items count = 1. Requesting SPListItem");
                     SPListItem li = list.GetItemById(int.Parse(aItems[0]));
                     WriteToLog("Requesting SPFile");
-                    SPFile f = li.File;
+                    SPFile file = li.File;
                     // Lower-casing makes the prefix tests case-insensitive. Because they test
                     // prefixes, ".docx", ".dotm" and ".mhtml" also stay on this page.
-                    string ext = System.IO.Path.GetExtension(f.Name).ToLower();
+                    string ext = System.IO.Path.GetExtension(file.Name).ToLower();
                     WriteToLog("File extension: " + ext);
                     //if it's not a Word doc - redirect
                     if (!ext.StartsWith(".doc") && !ext.StartsWith(".dot") && !ext.StartsWith(".mht") && ext != ".rtf")
                     {
                         WriteToLog("Requesting parent folder");
-                        SPFolder fo = f.ParentFolder;
+                        SPFolder folder = file.ParentFolder;
                         string sSrvRelUrl = SPContext.Current.Web.ServerRelativeUrl;
                         WriteToLog("ServerRelativeUrl: " + sSrvRelUrl);
                         if (!sSrvRelUrl.EndsWith("/")) sSrvRelUrl += "/";
@@ -76,7 +76,7 @@ namespace TalvaVio.Layouts.LorlevoOCR
                         // With endResponse true, Redirect ends the request by throwing
                         // ThreadAbortException, so the return below is not reached. The outer
                         // catch block also runs for it before the exception is rethrown.
-                        Response.Redirect(sSrvRelUrl + "_layouts/15/LorlevoOCR/wsConvert.aspx?item=" + HttpUtility.UrlEncode(li.File.ServerRelativeUrl) + "&folder=" + HttpUtility.UrlEncode(fo.Url) + "&IsDlg=1", true);
+                        Response.Redirect(sSrvRelUrl + "_layouts/15/LorlevoOCR/wsConvert.aspx?item=" + HttpUtility.UrlEncode(li.File.ServerRelativeUrl) + "&folder=" + HttpUtility.UrlEncode(folder.Url) + "&IsDlg=1", true);
                         return;
                     }
                 }
