@@ -37,7 +37,7 @@ namespace GarraLix
             "SWAHILI", "SWEDISH", "TAGALOG", "TAMIL", "TELUGU", "THAI", "TURKISH", "UKRAINIAN", "VIETNAMESE" };
 
         /// <summary>
-        /// converts the language string to LorlevoOCR enum type
+        /// converts the language string to LorlevoLanguage enum type
         /// </summary>
         /// <param name="langName">language name</param>
         /// <returns></returns>
@@ -568,12 +568,12 @@ namespace GarraLix
                     // token 0 is the "bbox" keyword. A missing title, too few tokens or a
                     // non-numeric token throws and ends the whole loop.
                     String title = item.Attributes["title"].InnerText;
-                    String[] coord2 = title.Split(' ');
+                    String[] coords = title.Split(' ');
 
-                    ocr.Left = Convert.ToInt32(coord2[1]);
-                    ocr.Top = Convert.ToInt32(coord2[2]);
-                    ocr.Right = Convert.ToInt32(coord2[3]);
-                    ocr.Bottom = Convert.ToInt32(coord2[4]);
+                    ocr.Left = Convert.ToInt32(coords[1]);
+                    ocr.Top = Convert.ToInt32(coords[2]);
+                    ocr.Right = Convert.ToInt32(coords[3]);
+                    ocr.Bottom = Convert.ToInt32(coords[4]);
                     // The XmlNodeList indexer returns null for an empty list, so a span with no
                     // children yields "". Only the first child's text is used.
                     if (item.ChildNodes[0] != null)
