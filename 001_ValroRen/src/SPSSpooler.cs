@@ -83,7 +83,7 @@ namespace ValroRen
                             try
                             {
                                 oldfile = rfolder.Files[fileName];
-                                if (oldfile.Exists && ((SPList)rfolder.DocumentLibrary).ForceCheckout)
+                                if (oldfile.Exists && rfolder.DocumentLibrary.ForceCheckout)
                                 {
                                     checkedout = true;
                                     oldfile.CheckOut();
