@@ -33,8 +33,8 @@ namespace BaseOCRLib
                     // Lazily assigned on first read: a 32-hex-digit GUID without dashes, trimmed
                     // by one character at each end to 30 characters. Setting "" makes the next
                     // read generate a new name.
-                    string xg = Guid.NewGuid().ToString().Replace("-", "");
-                    mWorkName = xg.Substring(1, xg.Length - 2);
+                    string guid = Guid.NewGuid().ToString().Replace("-", "");
+                    mWorkName = guid.Substring(1, guid.Length - 2);
                 }
                 return mWorkName;
             }
