@@ -339,13 +339,13 @@ namespace TalriRio
                     iCase = 1;
                     // This is the number of pages in the TIFF. The set for frame 0 is made before
                     // the loop, and every later frame gets a set with an _f suffix.
-                    int FrameDimensions = image.GetFrameCount(System.Drawing.Imaging.FrameDimension.Page);
+                    int frameCount = image.GetFrameCount(System.Drawing.Imaging.FrameDimension.Page);
                     ImageSet imageSet = new ImageSet();
                     imageSet.OriginalImage = currentItem.InputDir + "c_" + currentItem.WorkName + "_0.jpg";
                     imageSet.OcrImage = currentItem.InputDir + "o_" + currentItem.WorkName + "_0.jpg";
                     imagesList.Add(imageSet);
 
-                    for (int f = 0; f < FrameDimensions; f++)
+                    for (int f = 0; f < frameCount; f++)
                     {
                         if (f > 0)
                         {
@@ -427,8 +427,8 @@ namespace TalriRio
                 }
                 string readOut = outRead.Result;
                 this.WriteToLog("ExecuteCommand.  StandardOutput: " + readOut, wsLogLevel.wsLogMessage);
-                string readOut1 = errRead.Result;
-                this.WriteToLog("ExecuteCommand.  StandardError: " + readOut1, wsLogLevel.wsLogMessage);
+                string readErr = errRead.Result;
+                this.WriteToLog("ExecuteCommand.  StandardError: " + readErr, wsLogLevel.wsLogMessage);
 
                 // A non-zero exit code counts as failure even when the process wrote files.
                 if (p.ExitCode != 0)
