@@ -87,27 +87,27 @@ namespace TalriRio
             // The first entry is the main language. A second entry, when present, is passed as the
             // other language; otherwise the main language is used for both.
             string[] langs = item.languages.Split(';');
-            LorlevoLanguage wl = OCR.StringToLanguage(langs[0]);
-            if (LanguageInstalled(wl) == false)
+            LorlevoLanguage mainLanguage = OCR.StringToLanguage(langs[0]);
+            if (LanguageInstalled(mainLanguage) == false)
             {
                 ClearFilesAfterError(item.InputDir, "*" + item.WorkName + "*.jpg");
-                return wl.ToString() + " Language Pack is not installed. Please ask your system administrator to download it from http://ocr-vendor.example/product.aspx?ID=128";
+                return mainLanguage.ToString() + " Language Pack is not installed. Please ask your system administrator to download it from http://ocr-vendor.example/product.aspx?ID=128";
             }
-            LorlevoLanguage sl;
+            LorlevoLanguage secondLanguage;
             if (langs.Length > 1)
             {
-                sl = OCR.StringToLanguage(langs[1]);
-                if (LanguageInstalled(sl) == false)
+                secondLanguage = OCR.StringToLanguage(langs[1]);
+                if (LanguageInstalled(secondLanguage) == false)
                 {
                     ClearFilesAfterError(item.InputDir, "*" + item.WorkName + "*.jpg");
-                    return sl.ToString() + " Language Pack is not installed. Please ask your system administrator to download it from http://ocr-vendor.example/product.aspx?ID=128";
+                    return secondLanguage.ToString() + " Language Pack is not installed. Please ask your system administrator to download it from http://ocr-vendor.example/product.aspx?ID=128";
                 }
             }
             else
-                sl = wl;
+                secondLanguage = mainLanguage;
 
             // Temporary files for the writer go into a tmp folder under the input directory.
-            MultiPagePDFOCR pdfocr = new MultiPagePDFOCR(item.convertedFile, wl, sl, "", true, Path.Combine(item.InputDir, "tmp"), false, 100);
+            MultiPagePDFOCR pdfocr = new MultiPagePDFOCR(item.convertedFile, mainLanguage, secondLanguage, "", true, Path.Combine(item.InputDir, "tmp"), false, 100);
             sRes = pdfocr.BeginWrite();
             if (sRes != "OK")
             {
