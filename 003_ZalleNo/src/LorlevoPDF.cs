@@ -120,7 +120,7 @@ namespace ZalleNo
                  
                 float outWidthPage = 0;
                 float outHeightPage = 0;
-                float navarotScale;
+                float ocrPixelsPerPoint;
 
                 // Printable height in points (A4 is 595 by 842 points); printedFootSize stays 0
                 // here, so this is the full height.
@@ -264,7 +264,7 @@ namespace ZalleNo
 
                     // OCR pixels per point on the page. For example, 2480 pixels over 595 points
                     // gives about 4.17, and every word box is divided by it.
-                    navarotScale = WidthOCRImage / img.ScaledWidth;
+                    ocrPixelsPerPoint = WidthOCRImage / img.ScaledWidth;
 
                     iTextSharp.text.pdf.PdfContentByte cb = writer.DirectContent;
 
@@ -273,52 +273,52 @@ namespace ZalleNo
                     float xmarg = (iTextSharp.text.PageSize.A4.Width - img.ScaledWidth - document.LeftMargin) / 2;
 
                     
-                    string fisFolder = GetFontFolderPath();  
+                    string fontFolder = GetFontFolderPath();  
 
                     // A wide-coverage Unicode font is preferred when installed. Otherwise a
                     // language-specific font is looked up in the tessdata folder next to the
                     // assembly, and Arial is the last fallback.
-                    string fisPath = Path.Combine(fisFolder, "arialuni.ttf");
+                    string fontPath = Path.Combine(fontFolder, "arialuni.ttf");
                     
-                    if (!File.Exists(fisPath))
+                    if (!File.Exists(fontPath))
                     {
                         string path = System.Reflection.Assembly.GetExecutingAssembly().Location;
                         path = Path.GetDirectoryName(path);
                          
-                        fisPath = Path.Combine(path, "tessdata") + Path.DirectorySeparatorChar;
+                        fontPath = Path.Combine(path, "tessdata") + Path.DirectorySeparatorChar;
                         if (!ocrDataExist)
-                            fisPath = Path.Combine(fisFolder, "arial.ttf");
+                            fontPath = Path.Combine(fontFolder, "arial.ttf");
                         else
                         {
                             if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_TRADITIONAL || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_TRADITIONAL)
                             {
-                                fisPath += "mingliu.ttf";
+                                fontPath += "mingliu.ttf";
                             }
                             else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_SIMPLIFIED || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_SIMPLIFIED)
                             {
-                                fisPath += "simsun.ttf";
+                                fontPath += "simsun.ttf";
                             }
                             else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_BURMESE || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_BURMESE)
                             {
-                                fisPath += "unbom.ttf";
+                                fontPath += "unbom.ttf";
                             }
                             else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_THAI || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_THAI)
                             {
-                                fisPath += "kinnari.ttf";
+                                fontPath += "kinnari.ttf";
                             }
                                         
                             else
-                                fisPath = Path.Combine(fisFolder, "arial.ttf"); 
+                                fontPath = Path.Combine(fontFolder, "arial.ttf"); 
                         }
 
-                        if (!File.Exists(fisPath))
-                            fisPath = Path.Combine(fisFolder, "arial.ttf");
+                        if (!File.Exists(fontPath))
+                            fontPath = Path.Combine(fontFolder, "arial.ttf");
 
                     }
       
                     // IDENTITY_H with an embedded font lets any Unicode glyph that the font holds
                     // be written.
-                    iTextSharp.text.pdf.BaseFont bf = iTextSharp.text.pdf.BaseFont.CreateFont(fisPath, BaseFont.IDENTITY_H, BaseFont.EMBEDDED);
+                    iTextSharp.text.pdf.BaseFont bf = iTextSharp.text.pdf.BaseFont.CreateFont(fontPath, BaseFont.IDENTITY_H, BaseFont.EMBEDDED);
 
                     int i;
 
@@ -339,12 +339,12 @@ namespace ZalleNo
                                     // The font size comes from the box height in points; zero is
                                     // replaced because a zero-size font would break the width math
                                     // below.
-                                    float currFontSizePoint = (float)(cWord.Bottom - cWord.Top) / navarotScale;
+                                    float currFontSizePoint = (float)(cWord.Bottom - cWord.Top) / ocrPixelsPerPoint;
                                     if (currFontSizePoint == 0) currFontSizePoint = 0.1f;
 
-                                    float boxRwidth = (float)(cWord.Right) / navarotScale;
-                                    float boxLwidth = (float)(cWord.Left) / navarotScale;
-                                    float boxTop = (float)(cWord.Top) / navarotScale;
+                                    float boxRwidth = (float)(cWord.Right) / ocrPixelsPerPoint;
+                                    float boxLwidth = (float)(cWord.Left) / ocrPixelsPerPoint;
+                                    float boxTop = (float)(cWord.Top) / ocrPixelsPerPoint;
                                     float currWidth = boxRwidth - boxLwidth;
                                     
 
@@ -410,12 +410,12 @@ namespace ZalleNo
                                 eDocDefinitions.OCRWord cWord = (eDocDefinitions.OCRWord)ocrData.secondwords[i];
                                 try
                                 {
-                                    float currFontSizePoint = (float)(cWord.Bottom - cWord.Top) / navarotScale;
+                                    float currFontSizePoint = (float)(cWord.Bottom - cWord.Top) / ocrPixelsPerPoint;
                                     if (currFontSizePoint == 0) currFontSizePoint = 0.1f;
 
-                                    float boxRwidth = (float)(cWord.Right) / navarotScale;
-                                    float boxLwidth = (float)(cWord.Left) / navarotScale;
-                                    float boxTop = (float)(cWord.Top) / navarotScale;
+                                    float boxRwidth = (float)(cWord.Right) / ocrPixelsPerPoint;
+                                    float boxLwidth = (float)(cWord.Left) / ocrPixelsPerPoint;
+                                    float boxTop = (float)(cWord.Top) / ocrPixelsPerPoint;
                                     float currWidth = boxRwidth - boxLwidth;
 
 
@@ -507,7 +507,7 @@ namespace ZalleNo
             {
                 float outWidthPage = 0;
                 float outHeightPage = 0;
-                float navarotScale;            
+                float ocrPixelsPerPoint;            
 
                 float HeightPage = iTextSharp.text.PageSize.A4.Height - document.TopMargin - document.BottomMargin - printedFootSize;
                 float WidthPage = iTextSharp.text.PageSize.A4.Width - document.LeftMargin - document.RightMargin;
@@ -585,52 +585,52 @@ namespace ZalleNo
                     float xmarg = (iTextSharp.text.PageSize.A4.Width - img.ScaledWidth - document.LeftMargin) / 2;
 
 
-                    string fisFolder = GetFontFolderPath();  
+                    string fontFolder = GetFontFolderPath();  
 
-                        string fisPath = Path.Combine(fisFolder, "arialuni.ttf");
+                        string fontPath = Path.Combine(fontFolder, "arialuni.ttf");
 
                        
-                    if (!File.Exists(fisPath))
+                    if (!File.Exists(fontPath))
                     {
                         string path = System.Reflection.Assembly.GetExecutingAssembly().Location;
                         path = Path.GetDirectoryName(path);
-                        fisPath = Path.Combine(path, "tessdata") + Path.DirectorySeparatorChar;
+                        fontPath = Path.Combine(path, "tessdata") + Path.DirectorySeparatorChar;
                         if (!ocrDataExist)
-                            fisPath = Path.Combine(fisFolder, "arial.ttf");
+                            fontPath = Path.Combine(fontFolder, "arial.ttf");
                         else
                         {
                             if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_TRADITIONAL || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_TRADITIONAL)
                             {
-                            fisPath += "mingliu.ttf";
+                            fontPath += "mingliu.ttf";
                             }
                             else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_SIMPLIFIED || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_CHINESE_SIMPLIFIED)
                             {
-                                fisPath += "simsun.ttf";
+                                fontPath += "simsun.ttf";
                             }
                             else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_BURMESE || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_BURMESE)
                             {
-                                fisPath += "unbom.ttf";
+                                fontPath += "unbom.ttf";
                             }
                             else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_THAI || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_THAI)
                             {
-                                fisPath += "kinnari.ttf";
+                                fontPath += "kinnari.ttf";
                             }
                             else
-                                fisPath = Path.Combine(fisFolder, "arial.ttf"); 
+                                fontPath = Path.Combine(fontFolder, "arial.ttf"); 
                         }
 
-                        if (!File.Exists(fisPath))
-                            fisPath = Path.Combine(fisFolder, "arial.ttf");
+                        if (!File.Exists(fontPath))
+                            fontPath = Path.Combine(fontFolder, "arial.ttf");
                     }
 
-                    iTextSharp.text.pdf.BaseFont bf = iTextSharp.text.pdf.BaseFont.CreateFont(fisPath, BaseFont.IDENTITY_H, BaseFont.EMBEDDED);
+                    iTextSharp.text.pdf.BaseFont bf = iTextSharp.text.pdf.BaseFont.CreateFont(fontPath, BaseFont.IDENTITY_H, BaseFont.EMBEDDED);
 
                     
                     if (ocrDataExist)
                     {
                         // Measured here after fitting, because img.ScaledWidth can change in
                         // ScaleToFit.
-                        navarotScale = WidthOCRImage / img.ScaledWidth;
+                        ocrPixelsPerPoint = WidthOCRImage / img.ScaledWidth;
 
                         iTextSharp.text.pdf.PdfLayer text1Layer = new PdfLayer("Text", writer);
                         text1Layer.SetPrint("Print", false);
@@ -643,12 +643,12 @@ namespace ZalleNo
                                 eDocDefinitions.OCRWord cWord = (eDocDefinitions.OCRWord)ocrData.words[i];
                                 try
                                 {
-                                    float currFontSizePoint = (float)(cWord.Bottom - cWord.Top) / navarotScale;
+                                    float currFontSizePoint = (float)(cWord.Bottom - cWord.Top) / ocrPixelsPerPoint;
                                     if (currFontSizePoint == 0) currFontSizePoint = 0.1f;
 
-                                    float boxRwidth = (float)(cWord.Right) / navarotScale;
-                                    float boxLwidth = (float)(cWord.Left) / navarotScale;
-                                    float boxTop = (float)(cWord.Top) / navarotScale;
+                                    float boxRwidth = (float)(cWord.Right) / ocrPixelsPerPoint;
+                                    float boxLwidth = (float)(cWord.Left) / ocrPixelsPerPoint;
+                                    float boxTop = (float)(cWord.Top) / ocrPixelsPerPoint;
                                     float currWidth = boxRwidth - boxLwidth;
 
 
