@@ -333,7 +333,7 @@ namespace ZalleNo
                         {
                             for (i = 0; i < ocrData.words.Count; i++)
                             {
-                                eDocDefinitions.OCRWord cWord = (eDocDefinitions.OCRWord)ocrData.words[i];
+                                eDocDefinitions.OCRWord cWord = ocrData.words[i];
                                 try
                                 {
                                     // The font size comes from the box height in points; zero is
@@ -370,18 +370,18 @@ namespace ZalleNo
                                         // PDF y runs upward, so the page height minus the box top
                                         // minus the font size puts the baseline near the box
                                         // bottom.
-                                        iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT, new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
+                                        iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT, new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
                                     }
                                     else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_HEBREW || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_HEBREW)
                                     {
                                         iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT,
-                        new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
+                        new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
 
                                     }
                                     else
                                     {
                                         iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_LEFT,
-                        new Phrase(cWord.Text, f), boxLwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0);
+                        new Phrase(cWord.Text, f), boxLwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - document.TopMargin - currFontSizePoint - printedFootSize, 0);
                                     }
 
                                 }
@@ -407,7 +407,7 @@ namespace ZalleNo
                         {
                             for (i = 0; i < ocrData.secondwords.Count; i++)
                             {
-                                eDocDefinitions.OCRWord cWord = (eDocDefinitions.OCRWord)ocrData.secondwords[i];
+                                eDocDefinitions.OCRWord cWord = ocrData.secondwords[i];
                                 try
                                 {
                                     float currFontSizePoint = (float)(cWord.Bottom - cWord.Top) / ocrPixelsPerPoint;
@@ -432,18 +432,18 @@ namespace ZalleNo
 
                                     if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_URDU || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_URDU)
                                     {
-                                        iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT, new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
+                                        iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT, new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
                                     }
                                     else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_HEBREW || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_HEBREW)
                                     {
                                         iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT,
-                        new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
+                        new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
 
                                     }
                                     else
                                     {
                                         iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_LEFT,
-                        new Phrase(cWord.Text, f), boxLwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0);
+                        new Phrase(cWord.Text, f), boxLwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - document.TopMargin - currFontSizePoint - printedFootSize, 0);
                                     }
 
                                 }
@@ -640,7 +640,7 @@ namespace ZalleNo
                             int i;
                             for (i = 0; i < ocrData.words.Count; i++)
                             {
-                                eDocDefinitions.OCRWord cWord = (eDocDefinitions.OCRWord)ocrData.words[i];
+                                eDocDefinitions.OCRWord cWord = ocrData.words[i];
                                 try
                                 {
                                     float currFontSizePoint = (float)(cWord.Bottom - cWord.Top) / ocrPixelsPerPoint;
@@ -665,18 +665,18 @@ namespace ZalleNo
 
                                     if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_URDU || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_URDU)
                                     {
-                                        iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT, new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
+                                        iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT, new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
                                     }
                                     else if (ocrData.Language1 == eDocDefinitions.LorlevoLanguage.wl_HEBREW || ocrData.Language2 == eDocDefinitions.LorlevoLanguage.wl_HEBREW)
                                     {
                                         iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_RIGHT,
-                                                new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
+                                                new Phrase(cWord.Text, f), boxRwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - document.TopMargin - currFontSizePoint - printedFootSize, 0, PdfWriter.RUN_DIRECTION_RTL, 0);
 
                                     }
                                     else
                                     {
                                         iTextSharp.text.pdf.ColumnText.ShowTextAligned(cb, iTextSharp.text.Element.ALIGN_LEFT,
-                                                new Phrase(cWord.Text, f), boxLwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - (float)document.TopMargin - currFontSizePoint - printedFootSize, 0);
+                                                new Phrase(cWord.Text, f), boxLwidth + xmarg, iTextSharp.text.PageSize.A4.Height - boxTop - document.TopMargin - currFontSizePoint - printedFootSize, 0);
                                     }
 
                                 }
