@@ -43,7 +43,7 @@ namespace ZalleNo
         public System.Drawing.Bitmap NormalizeResolution(Image img, ResolutionType res, PixelFormat pformat, bool screen)
         {
             // libgdiplus (Mono) reads JPEG and BMP files as 0 dpi: take 96 dpi, as GDI+ does.
-            if (img.HorizontalResolution == 0 || img.VerticalResolution == 0) ((Bitmap)img).SetResolution(96, 96);
+            if (img.HorizontalResolution == 0 || img.VerticalResolution == 0) ((Bitmap)img).SetResolution(screen_DPI, screen_DPI);
             switch (res)
             {
                 case ResolutionType.rtOCR:
@@ -491,7 +491,7 @@ namespace ZalleNo
         {
             ImageHelper ihelp = new ImageHelper();
 
-            if (img.HorizontalResolution == 0 || img.VerticalResolution == 0) ((Bitmap)img).SetResolution(96, 96);
+            if (img.HorizontalResolution == 0 || img.VerticalResolution == 0) ((Bitmap)img).SetResolution(screen_DPI, screen_DPI);
             iSet.HResolution = (int)Math.Round(img.HorizontalResolution);
             iSet.VResolution = (int)Math.Round(img.VerticalResolution);
 
@@ -513,7 +513,7 @@ namespace ZalleNo
                     {
                         using (System.Drawing.Bitmap bmpSrc = new Bitmap(bmp.Width, bmp.Height))
                         {
-                            bmpSrc.SetResolution(96, 96);
+                            bmpSrc.SetResolution(screen_DPI, screen_DPI);
 
                             using (Graphics g = Graphics.FromImage(bmpSrc))
                             {

@@ -561,7 +561,7 @@ namespace ZalleNo
                         }
                     }
                     // libgdiplus (Mono) writes no resolution into TIFF and JPEG files: read as 96 dpi, as GDI+ does.
-                    if (bmpOriginal.VerticalResolution == 0) bmpOriginal.SetResolution(96, 96);
+                    if (bmpOriginal.VerticalResolution == 0) bmpOriginal.SetResolution(ImageHelper.screen_DPI, ImageHelper.screen_DPI);
                     float verticalScaleImg = 72 / bmpOriginal.VerticalResolution * 100;
                     iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(ImageBytes(bmpOriginal, ifmt));
                     img.ScalePercent(verticalScaleImg);
