@@ -310,9 +310,9 @@ namespace ZalleNo
 
             if (grayscale && Math.Round(srcimg.HorizontalResolution) == Math.Round(srcimg.VerticalResolution))
             {
-                LorlevoAForge wa = new LorlevoAForge();
+                LorlevoAForge aForge = new LorlevoAForge();
                 double angle = 0.0;
-                using (Bitmap bmp_Gray = wa.ConverToGrayAndDetectSkewAngle(srcimg, out angle))
+                using (Bitmap bmp_Gray = aForge.ConverToGrayAndDetectSkewAngle(srcimg, out angle))
                 {
                     retImg = NormalizeResolution(bmp_Gray, ResolutionType.rtOCR, origPixelFormat, false);
                 }
@@ -337,24 +337,24 @@ namespace ZalleNo
                 return;
             }
 
-            LorlevoAForge wa = new LorlevoAForge();
-            double angleRAD = 0.0;
+            LorlevoAForge aForge = new LorlevoAForge();
+            double skewAngle = 0.0;
 
-            using (Bitmap bmp = wa.ConverToGrayAndDetectSkewAngle(srcimg, out angleRAD))
+            using (Bitmap bmp = aForge.ConverToGrayAndDetectSkewAngle(srcimg, out skewAngle))
             {
                 Bitmap cpySrcimg = null;
                 Bitmap rBmp = null;
                 try
                 {
-                    angleRAD = Math.Abs(angleRAD);
+                    skewAngle = Math.Abs(skewAngle);
                     // Rotation only happens for a magnitude above 0.2 and below 10. Smaller values
                     // are treated as noise and larger ones as unreliable, and those pages keep a
                     // plain clone. The original and the gray image get the same rotation so both
                     // copies line up.
-                    if (angleRAD > 0.2 && angleRAD < 10.0)
+                    if (skewAngle > 0.2 && skewAngle < 10.0)
                     {
-                        cpySrcimg = wa.RotateImage(srcimg, angleRAD);
-                        rBmp = wa.RotateImage(bmp, angleRAD);
+                        cpySrcimg = aForge.RotateImage(srcimg, skewAngle);
+                        rBmp = aForge.RotateImage(bmp, skewAngle);
                     }
                     else
                     {
