@@ -69,10 +69,10 @@ namespace ZalleNo
 
             lst.Sort();
 
-            foreach (string a in lst)
+            foreach (string filePath in lst)
             {
                 // Remove path from the file name.
-                string iName = OCR.FileNameToLanguage(Path.GetFileNameWithoutExtension(a));
+                string iName = OCR.FileNameToLanguage(Path.GetFileNameWithoutExtension(filePath));
                 if (iName != "UNKNOWN")
                     retH.Add(LanguageFriendlyName(iName), OCR.StringToLanguage(iName));
             }
