@@ -21,8 +21,8 @@ namespace ConverterConfigurator
         /// Set on the first timer tick. Guid.Empty means the feature definition was not found in
         /// the farm, and that disables both panels.
         /// </summary>
-        private Guid feature1 = Guid.Empty;
-        private Guid feature2 = Guid.Empty;
+        private Guid libraryFeatureId = Guid.Empty;
+        private Guid menuFeatureId = Guid.Empty;
 
         public Form1()
         {
@@ -41,9 +41,9 @@ namespace ConverterConfigurator
             // Lets the wait label paint before the blocking SharePoint calls.
             Application.DoEvents();
             FillWebApplications();           
-            feature1 = GetFeatureID("GarraLixLibrary");
-            feature2 = GetFeatureID("GarraLixMenu");
-            if (feature1 == Guid.Empty || feature2 == Guid.Empty)
+            libraryFeatureId = GetFeatureID("GarraLixLibrary");
+            menuFeatureId = GetFeatureID("GarraLixMenu");
+            if (libraryFeatureId == Guid.Empty || menuFeatureId == Guid.Empty)
             {
                 panelJob.Enabled = false;
                 panelFeatures.Enabled = false;
@@ -211,7 +211,7 @@ namespace ConverterConfigurator
 
             try
             {
-                return (site.Features[feature1] != null && site.Features[feature2] != null);
+                return (site.Features[libraryFeatureId] != null && site.Features[menuFeatureId] != null);
             }
             catch
             {
@@ -282,15 +282,15 @@ namespace ConverterConfigurator
 			lblWait.Visible = true;
 			Application.DoEvents();
             SPSite site = new SPSite(siteID);
-            Guid featureId;            
+            Guid libraryFeatureId;            
             using (site)
             {
-                featureId = GetFeatureID("GarraLixLibrary");
-                if (site.Features[featureId] == null)
-                    site.Features.Add(featureId);
-                Guid featureId1 = GetFeatureID("GarraLixMenu");
-                if (site.Features[featureId1] == null)
-                    site.Features.Add(featureId1);                
+                libraryFeatureId = GetFeatureID("GarraLixLibrary");
+                if (site.Features[libraryFeatureId] == null)
+                    site.Features.Add(libraryFeatureId);
+                Guid menuFeatureId = GetFeatureID("GarraLixMenu");
+                if (site.Features[menuFeatureId] == null)
+                    site.Features.Add(menuFeatureId);                
             }
 
             btnRemove.Enabled = true;
@@ -312,15 +312,15 @@ namespace ConverterConfigurator
 			lblWait.Visible = true;
 			Application.DoEvents();
             SPSite site = new SPSite(siteID);
-            Guid featureId;            
+            Guid libraryFeatureId;            
             using (site)
             {
-                featureId = GetFeatureID("GarraLixLibrary");
-                if (site.Features[featureId] != null)
-                    site.Features.Remove(featureId);
-                Guid featureId1 = GetFeatureID("GarraLixMenu");
-                if (site.Features[featureId1] != null)
-                    site.Features.Remove(featureId1);                
+                libraryFeatureId = GetFeatureID("GarraLixLibrary");
+                if (site.Features[libraryFeatureId] != null)
+                    site.Features.Remove(libraryFeatureId);
+                Guid menuFeatureId = GetFeatureID("GarraLixMenu");
+                if (site.Features[menuFeatureId] != null)
+                    site.Features.Remove(menuFeatureId);                
             }
 
             btnRemove.Enabled = false;
@@ -381,18 +381,18 @@ namespace ConverterConfigurator
             }
 			
 			Application.DoEvents();
-			Guid feature1 = GetFeatureID("GarraLixLibrary");
-			Guid feature2 = GetFeatureID("GarraLixMenu");
+			Guid libraryFeatureId = GetFeatureID("GarraLixLibrary");
+			Guid menuFeatureId = GetFeatureID("GarraLixMenu");
             
             foreach (SPSite site in wa.Sites)
             {
 				Application.DoEvents();
                 try
                 {
-                    if (site.Features[feature1] != null)
-                        site.Features.Remove(feature1);
-                    if (site.Features[feature2] != null)
-                        site.Features.Remove(feature2);
+                    if (site.Features[libraryFeatureId] != null)
+                        site.Features.Remove(libraryFeatureId);
+                    if (site.Features[menuFeatureId] != null)
+                        site.Features.Remove(menuFeatureId);
                 }
                 catch
                 {
