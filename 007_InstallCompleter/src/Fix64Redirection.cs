@@ -28,7 +28,7 @@ namespace InstallCompleter
         {
             if (!Environment.Is64BitProcess && Environment.Is64BitOperatingSystem)
             {
-                bool ret = Wow64DisableWow64FsRedirection(ref ptr);
+                Wow64DisableWow64FsRedirection(ref ptr);
             }
         }
         
