@@ -56,48 +56,48 @@ namespace BelneLio
 
         public OCRPreparator Execute()
         {
-            ZalleNo.LorlevoPDF p = null;
+            ZalleNo.LorlevoPDF mergePDF = null;
             OCRPreparator firstPreparator = null;
 
             try
             {
                 while (itemsQueue.Count > 0)
                 {
-                    int iTemp = 100000;
-                    OCRPreparator op = null;
+                    int lowestOrder = 100000;
+                    OCRPreparator nextItem = null;
                     for (int idx = 0; idx < itemsQueue.Count; idx++)
                     {
-                        if (itemsQueue[idx].MergeOrderNumber < iTemp)
+                        if (itemsQueue[idx].MergeOrderNumber < lowestOrder)
                         {
-                            iTemp = itemsQueue[idx].MergeOrderNumber;
-                            op = itemsQueue[idx];
+                            lowestOrder = itemsQueue[idx].MergeOrderNumber;
+                            nextItem = itemsQueue[idx];
                         }
                     }
                     if (firstPreparator == null)
                     {
-                        firstPreparator = op;
+                        firstPreparator = nextItem;
                         OutputFileName = firstPreparator.OutputFileName;
                         FriendlyNameForLog = firstPreparator.FriendlyNameForLog;
                         InputFileName = firstPreparator.InputFileName;
 
                         Log("MergeItem.Execute. Start write PDF. MergeID " + MergeID + " FriendlyName  " + FriendlyNameForLog +" output: " + OutputFileName, false);
-                        p = new LorlevoPDF(firstPreparator.OutputFileName);
-                        p.BeginWrite();
+                        mergePDF = new LorlevoPDF(firstPreparator.OutputFileName);
+                        mergePDF.BeginWrite();
                     }
 
-                    Log("MergeItem.Execute. MergeID " + MergeID + " FriendlyName  " + FriendlyNameForLog + " writing item with friendly name: " + op.FriendlyNameForLog, false);
-                    op.ExecuteMerge(p);
+                    Log("MergeItem.Execute. MergeID " + MergeID + " FriendlyName  " + FriendlyNameForLog + " writing item with friendly name: " + nextItem.FriendlyNameForLog, false);
+                    nextItem.ExecuteMerge(mergePDF);
 
                     System.Threading.Thread.Sleep(500);
 
-                    if (op.SourceWasPDF) op.DeletePages();
-                    itemsQueue.Remove(op);
+                    if (nextItem.SourceWasPDF) nextItem.DeletePages();
+                    itemsQueue.Remove(nextItem);
                 }
             }
             finally
             {
                 // Nothing was written when every document of the merge failed.
-                if (p != null) p.EndWrite();
+                if (mergePDF != null) mergePDF.EndWrite();
             }
 
 
