@@ -166,12 +166,12 @@ namespace BelneLio
                                 {
                                     string extension = Path.GetExtension(sFile);
                                     //prepare temp file
-                                    string tempFile2 = mTempPath + Guid.NewGuid().ToString() + extension;
-                                    imgHelper.SaveImage(srcImage, tempFile2, srcImage.PixelFormat, false);
+                                    string ocrTempFile = mTempPath + Guid.NewGuid().ToString() + extension;
+                                    imgHelper.SaveImage(srcImage, ocrTempFile, srcImage.PixelFormat, false);
                                     try
                                     {
                                         //OCR
-                                        OCRResult attrs = ocrEngine.ProcessImage(tempFile2, OcrType.otHOCR, false);
+                                        OCRResult attrs = ocrEngine.ProcessImage(ocrTempFile, OcrType.otHOCR, false);
                                         //write output
                                         try
                                         {
@@ -201,7 +201,7 @@ namespace BelneLio
                                     }
                                     finally
                                     {
-                                        try { File.Delete(tempFile2); }
+                                        try { File.Delete(ocrTempFile); }
                                         catch { }
                                     }
 
@@ -299,9 +299,8 @@ namespace BelneLio
                                 continue;
 
                             //process each page
-                            foreach (ImageSet image in images)
+                            foreach (ImageSet currentImages in images)
                             {
-                                ImageSet currentImages = image;
                                 forDeleting.Add(currentImages);
 
                                 //OCR
@@ -357,9 +356,8 @@ namespace BelneLio
             }
             finally
             {
-                foreach (ImageSet image in forDeleting)
+                foreach (ImageSet currentImages in forDeleting)
                 {
-                    ImageSet currentImages = image;
                     try
                     {
                         if (File.Exists(currentImages.OriginalImage))
@@ -424,7 +422,7 @@ namespace BelneLio
                         }
                         tiffImage.SelectActiveFrame(FrameDimension.Page, i);
 
-                        helper.SaveImageSet(image, (Image)(Bitmap)tiffImage, sFile, pf, false, false, totalPages == 1);
+                        helper.SaveImageSet(image, (Bitmap)tiffImage, sFile, pf, false, false, totalPages == 1);
 
                     }
                 }
@@ -434,7 +432,7 @@ namespace BelneLio
                 using (Image sourceImage = Image.FromFile(sFile))
                 {
                     //create modified images
-                    helper.SaveImageSet(image, (Image)(Bitmap)sourceImage, sFile, pf, false, false);
+                    helper.SaveImageSet(image, (Bitmap)sourceImage, sFile, pf, false, false);
                 }
             }
             
