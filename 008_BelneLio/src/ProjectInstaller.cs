@@ -12,13 +12,13 @@ namespace BelneLio
     /// This class installs the Windows Service. 
     /// </summary>
     [RunInstaller(true)]
-    public class wcf : Installer
+    public class ProjectInstaller : Installer
     {
         private ServiceProcessInstaller serviceProcessInstaller1;
         private ServiceInstaller serviceInstaller1;
         private System.ComponentModel.IContainer components = null;
 
-        public wcf()
+        public ProjectInstaller()
         {
             InitializeComponent();
         }
