@@ -48,7 +48,7 @@ namespace BelneLio
         public List<ConvertedDocument> ReadyItems(string callerID)
         {
             if (OnLog != null) OnLog("Request for ready items", false);
-            List<ConvertedDocument> result = new List<ConvertedDocument>(); ;
+            List<ConvertedDocument> result = new List<ConvertedDocument>();
 
             if (OnGetReadyItems != null)
             {
