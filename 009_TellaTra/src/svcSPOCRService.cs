@@ -410,25 +410,25 @@ namespace TellaTra
         /// </summary>
         void RealMergeWeb(SPWeb web, string ocrLang1, string ocrLang2, bool convertIfContainsText, bool overwrite, bool recursive, string convertedFileName, byte[] userToken)
         {
-            string x = "";
-            try { x = web.ServerRelativeUrl; }
+            string webUrl = "";
+            try { webUrl = web.ServerRelativeUrl; }
             catch { }
             try
             {
                 foreach(SPFolder myFolder in web.Folders)
                 {
-                    string y = "";
-                    try { y = myFolder.ServerRelativeUrl; }
+                    string folderUrl = "";
+                    try { folderUrl = myFolder.ServerRelativeUrl; }
                     catch
                     {
-                        WriteToLog("RealMergeWeb. Web: " + x + " cannot read folder url", false);
+                        WriteToLog("RealMergeWeb. Web: " + webUrl + " cannot read folder url", false);
                         continue;
                     }
                     // Folders that do not exist or do not belong to a document library are
                     // skipped.
                     if ((!myFolder.Exists) || (myFolder.DocumentLibrary == null))
                     {
-                        WriteToLog("RealMergeWeb. Web: " + x + " cannot read folder url", false);
+                        WriteToLog("RealMergeWeb. Web: " + webUrl + " cannot read folder url", false);
                     }
                     else
                     {
@@ -437,18 +437,18 @@ namespace TellaTra
                             // Folders found through a web are always queued with their subfolders
                             // included. The recursive flag here only controls whether child webs
                             // are walked.
-                            AddMergeFolderToQueue(web, y, ocrLang1, ocrLang2, convertIfContainsText, overwrite, true, convertedFileName, userToken);
+                            AddMergeFolderToQueue(web, folderUrl, ocrLang1, ocrLang2, convertIfContainsText, overwrite, true, convertedFileName, userToken);
                         }
                         catch (System.Exception ex)
                         {
-                            WriteToLog("RealMergeWeb. Web: " + x + " RealAddMergeFolder call failed. Folder: " + y + ": error: "+ex.Message, false);
+                            WriteToLog("RealMergeWeb. Web: " + webUrl + " RealAddMergeFolder call failed. Folder: " + folderUrl + ": error: "+ex.Message, false);
                         }
                     }
                 }
             }
             catch (System.Exception ex)
             {
-                WriteToLog("RealMergeWeb. Web: " + x + " error: " + ex.Message, true);
+                WriteToLog("RealMergeWeb. Web: " + webUrl + " error: " + ex.Message, true);
             }
             if (recursive)
             {
@@ -462,7 +462,7 @@ namespace TellaTra
                 }
                 catch (System.Exception ex)
                 {
-                    WriteToLog("RealMergeWeb. Web: " + x + " Prepare sub webs error: " + ex.Message, true);
+                    WriteToLog("RealMergeWeb. Web: " + webUrl + " Prepare sub webs error: " + ex.Message, true);
                 }
             }
 
