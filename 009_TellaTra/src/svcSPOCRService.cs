@@ -1020,7 +1020,7 @@ namespace TellaTra
                         string timeStamp = System.DateTime.Now.ToString("HH:mm:ss  ");
                         if (isError) timeStamp += "ERROR:  ";
                         timeStamp += sInfo;
-                        System.IO.StreamWriter sw = new System.IO.StreamWriter((System.IO.Stream)fs);
+                        System.IO.StreamWriter sw = new System.IO.StreamWriter(fs);
                         sw.WriteLine(timeStamp);
                         sw.Flush();
                         sw.Close();
