@@ -119,14 +119,14 @@ namespace TellaTra
                 // runs outside it so a slow service does not hold up other items.
                 lock (_splock)
                 {
-                    using (SPSite ss = new SPSite(this.SiteID))
+                    using (SPSite site = new SPSite(this.SiteID))
                     {
-                        using (SPWeb ww = ss.OpenWeb(this.WebID))
+                        using (SPWeb web = site.OpenWeb(this.WebID))
                         {
                             SPFile sourceFile = null;
                             try
                             {
-                                sourceFile = ww.GetFileOrFolderObject(this.SourceFileRelativeURL) as SPFile;
+                                sourceFile = web.GetFileOrFolderObject(this.SourceFileRelativeURL) as SPFile;
                             }
                             catch (System.Exception fe)
                             {
@@ -271,14 +271,14 @@ namespace TellaTra
         /// </summary>
         public void DeleteSourceItem()
         {
-            using (SPSite ss = new SPSite(this.SiteID))
+            using (SPSite site = new SPSite(this.SiteID))
             {
-                using (SPWeb ww = ss.OpenWeb(this.WebID))
+                using (SPWeb web = site.OpenWeb(this.WebID))
                 {
                     SPFile sourceFile = null;
                     try
                     {
-                        sourceFile = ww.GetFileOrFolderObject(this.SourceFileRelativeURL) as SPFile;
+                        sourceFile = web.GetFileOrFolderObject(this.SourceFileRelativeURL) as SPFile;
                     }
                     catch { }
                     if (sourceFile == null || !sourceFile.Exists)
