@@ -63,7 +63,7 @@ namespace TellaTra
             this.endpoint = new EndpointAddress(new Uri(sPath));
 
             this.binding = new WSHttpBinding(SecurityMode.None);
-            (this.binding as WSHttpBinding).MaxReceivedMessageSize = 2147483647;
+            (this.binding as WSHttpBinding).MaxReceivedMessageSize = int.MaxValue;
 
             sPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
             sPath = sPath.Substring(0, sPath.LastIndexOf(Path.DirectorySeparatorChar));
