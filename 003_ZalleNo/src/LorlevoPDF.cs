@@ -339,12 +339,12 @@ namespace ZalleNo
                                     // The font size comes from the box height in points; zero is
                                     // replaced because a zero-size font would break the width math
                                     // below.
-                                    float currFontSizePoint = (float)(cWord.Bottom - cWord.Top) / ocrPixelsPerPoint;
+                                    float currFontSizePoint = (cWord.Bottom - cWord.Top) / ocrPixelsPerPoint;
                                     if (currFontSizePoint == 0) currFontSizePoint = 0.1f;
 
-                                    float boxRwidth = (float)(cWord.Right) / ocrPixelsPerPoint;
-                                    float boxLwidth = (float)(cWord.Left) / ocrPixelsPerPoint;
-                                    float boxTop = (float)(cWord.Top) / ocrPixelsPerPoint;
+                                    float boxRwidth = cWord.Right / ocrPixelsPerPoint;
+                                    float boxLwidth = cWord.Left / ocrPixelsPerPoint;
+                                    float boxTop = cWord.Top / ocrPixelsPerPoint;
                                     float currWidth = boxRwidth - boxLwidth;
                                     
 
@@ -410,12 +410,12 @@ namespace ZalleNo
                                 eDocDefinitions.OCRWord cWord = ocrData.secondwords[i];
                                 try
                                 {
-                                    float currFontSizePoint = (float)(cWord.Bottom - cWord.Top) / ocrPixelsPerPoint;
+                                    float currFontSizePoint = (cWord.Bottom - cWord.Top) / ocrPixelsPerPoint;
                                     if (currFontSizePoint == 0) currFontSizePoint = 0.1f;
 
-                                    float boxRwidth = (float)(cWord.Right) / ocrPixelsPerPoint;
-                                    float boxLwidth = (float)(cWord.Left) / ocrPixelsPerPoint;
-                                    float boxTop = (float)(cWord.Top) / ocrPixelsPerPoint;
+                                    float boxRwidth = cWord.Right / ocrPixelsPerPoint;
+                                    float boxLwidth = cWord.Left / ocrPixelsPerPoint;
+                                    float boxTop = cWord.Top / ocrPixelsPerPoint;
                                     float currWidth = boxRwidth - boxLwidth;
 
 
@@ -643,12 +643,12 @@ namespace ZalleNo
                                 eDocDefinitions.OCRWord cWord = ocrData.words[i];
                                 try
                                 {
-                                    float currFontSizePoint = (float)(cWord.Bottom - cWord.Top) / ocrPixelsPerPoint;
+                                    float currFontSizePoint = (cWord.Bottom - cWord.Top) / ocrPixelsPerPoint;
                                     if (currFontSizePoint == 0) currFontSizePoint = 0.1f;
 
-                                    float boxRwidth = (float)(cWord.Right) / ocrPixelsPerPoint;
-                                    float boxLwidth = (float)(cWord.Left) / ocrPixelsPerPoint;
-                                    float boxTop = (float)(cWord.Top) / ocrPixelsPerPoint;
+                                    float boxRwidth = cWord.Right / ocrPixelsPerPoint;
+                                    float boxLwidth = cWord.Left / ocrPixelsPerPoint;
+                                    float boxTop = cWord.Top / ocrPixelsPerPoint;
                                     float currWidth = boxRwidth - boxLwidth;
 
 
