@@ -282,15 +282,15 @@ namespace ConverterConfigurator
 			lblWait.Visible = true;
 			Application.DoEvents();
             SPSite site = new SPSite(siteID);
-            Guid libraryFeatureId;            
+            Guid libraryId;            
             using (site)
             {
-                libraryFeatureId = GetFeatureID("GarraLixLibrary");
-                if (site.Features[libraryFeatureId] == null)
-                    site.Features.Add(libraryFeatureId);
-                Guid menuFeatureId = GetFeatureID("GarraLixMenu");
-                if (site.Features[menuFeatureId] == null)
-                    site.Features.Add(menuFeatureId);                
+                libraryId = GetFeatureID("GarraLixLibrary");
+                if (site.Features[libraryId] == null)
+                    site.Features.Add(libraryId);
+                Guid menuId = GetFeatureID("GarraLixMenu");
+                if (site.Features[menuId] == null)
+                    site.Features.Add(menuId);                
             }
 
             btnRemove.Enabled = true;
@@ -312,15 +312,15 @@ namespace ConverterConfigurator
 			lblWait.Visible = true;
 			Application.DoEvents();
             SPSite site = new SPSite(siteID);
-            Guid libraryFeatureId;            
+            Guid libraryId;            
             using (site)
             {
-                libraryFeatureId = GetFeatureID("GarraLixLibrary");
-                if (site.Features[libraryFeatureId] != null)
-                    site.Features.Remove(libraryFeatureId);
-                Guid menuFeatureId = GetFeatureID("GarraLixMenu");
-                if (site.Features[menuFeatureId] != null)
-                    site.Features.Remove(menuFeatureId);                
+                libraryId = GetFeatureID("GarraLixLibrary");
+                if (site.Features[libraryId] != null)
+                    site.Features.Remove(libraryId);
+                Guid menuId = GetFeatureID("GarraLixMenu");
+                if (site.Features[menuId] != null)
+                    site.Features.Remove(menuId);                
             }
 
             btnRemove.Enabled = false;
